@@ -56,7 +56,15 @@ namespace SytaRen.Utilities.BBCode
             List = 1 << 7,
             ListPoint = 1 << 8,
             Choice = 1 << 9,
-            ChoiceImg = 1 << 10
+            ChoiceImg = 1 << 10,
+            Strong = 1 << 11,
+            RightContent = 1 << 12,
+
+            // Names the page layout reads the same flags by.
+            bold = Bold,
+            italic = Italic,
+            strong = Strong,
+            richTextRight = RightContent
         }
 
         /// <summary>

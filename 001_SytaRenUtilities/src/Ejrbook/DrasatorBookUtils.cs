@@ -124,7 +124,7 @@ namespace SytaRen.Utilities.Ejrbook
         /// Cuts the stream after any page, image, sentence-end, list, list-point or header tag,
         /// strips tags from each piece, then splits each piece into sentences and drops empty ones.
         /// </summary>
-        public static IEnumerable<IEnumerable<string>> SeparateSentencesBBCode(IEnumerable<string> wordTokens)
+        public static IEnumerable<IEnumerable<string>> SeparateSentencesBBCode(this IEnumerable<string> wordTokens)
         {
             List<string> matches = new List<string> { "page", "img", "sen_end", "list", "*", "h1" };
             //Does not account for other scopes being broken, these should probably be forbidden (and detected).

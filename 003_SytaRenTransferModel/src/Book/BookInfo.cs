@@ -56,6 +56,27 @@ namespace SytaRen.TransferModel.Book
         public bool IsDeleted { get; set; }
 
         /// <summary>
+        /// The readability score rounded to a whole number.
+        /// </summary>
+        public int GetLixInt()
+        {
+            return (int)Math.Round(Metadata.Lix);
+        }
+
+        /// <summary>
+        /// Share of the book's words of the given word type, in percent; 0 when unknown.
+        /// </summary>
+        public float GetWordTypePercent(string wordType)
+        {
+            int count;
+            if (Metadata.WordCount <= 0 || Metadata.WordTypeCounts == null || !Metadata.WordTypeCounts.TryGetValue(wordType, out count))
+            {
+                return 0;
+            }
+            return 100f * count / Metadata.WordCount;
+        }
+
+        /// <summary>
         /// Equality and hashing use only Id, so two copies with different metadata are equal.
         /// </summary>
         public override bool Equals(object obj)

@@ -90,6 +90,20 @@ namespace SytaRen.TransferModel.Book
             data[page] = layout;
             layout.Parent = this;
         }
+
+        /// <summary>
+        /// Size of the page area words are laid out in: the screen resolution less the page margins
+        /// the book screen leaves (136.6 left and right, 76.8 above and 130.2 below).
+        /// </summary>
+        public float GetLayoutWidth()
+        {
+            return Resoultion[0] - 273f;
+        }
+
+        public float GetLayoutHeight()
+        {
+            return Resoultion[1] - 207f;
+        }
 	}
 
     /// <summary>

@@ -7,6 +7,10 @@ namespace SytaRen.TransferModel.Customer
     {
         Local,
         UniLogin,
-        Research
+        Research,
+        PWS,
+        None = -1,
+        // The program's own accounts, as the login screen names them.
+        DRASATOR = Local
     }
 }

@@ -7,6 +7,6 @@ namespace SytaRen.TransferModel.Enum
     /// </summary>
     public enum ConsentOptionKey
     {
-        InformedRights, DevAndSharing
+        InformedRights, DevAndSharing, StudentDataAllowedToBeStored
     }
 }

@@ -16,6 +16,7 @@ namespace SytaRen.TransferModel.Enum
         BookCount = 6,
         StudentCount = 7,
         ParentAccess = 8,
-        DistrictAccess = 9
+        DistrictAccess = 9,
+        AllowHelpModes = 10
     }
 }

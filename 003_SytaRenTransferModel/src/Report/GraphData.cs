@@ -52,12 +52,10 @@ namespace SytaRen.TransferModel.Report
         public override int GetHashCode()
         {
             var hashCode = 1812921526;
-            // This hash uses the reference identity of each list, so graphs that are Equal by
-            // content can get different hash codes. That matters if they are used as dictionary or
-            // set keys.
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<Point>>.Default.GetHashCode(Points);
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<string>>.Default.GetHashCode(Legends);
-            hashCode = hashCode * -1521134295 + EqualityComparer<List<bool>>.Default.GetHashCode(Toggled);
+            // Hashes the list lengths, so graphs that are Equal by content hash alike.
+            hashCode = hashCode * -1521134295 + Points.Count;
+            hashCode = hashCode * -1521134295 + Legends.Count;
+            hashCode = hashCode * -1521134295 + Toggled.Count;
             return hashCode;
         }
 
@@ -118,8 +116,8 @@ namespace SytaRen.TransferModel.Report
                 hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Text);
                 hashCode = hashCode * -1521134295 + ColumnValue.GetHashCode();
                 hashCode = hashCode * -1521134295 + ColumnFraction.GetHashCode();
-                // The array is hashed by reference, unlike the content comparison done in Equals.
-                hashCode = hashCode * -1521134295 + EqualityComparer<float[]>.Default.GetHashCode(PlotValues);
+                // The array is hashed by its length, matching the content comparison done in Equals.
+                hashCode = hashCode * -1521134295 + PlotValues.Length;
                 return hashCode;
             }
         }

@@ -186,6 +186,14 @@ namespace SytaRen.TransferModel.Report
                 ElementData = new Dictionary<string, object>();
                 ElementHidden = new Dictionary<string, bool>();
             }
+
+            /// <summary>
+            /// Names of the elements this component holds data or a hidden flag for.
+            /// </summary>
+            public IEnumerable<string> GetMentionedElements()
+            {
+                return ElementHidden.Keys.Union(ElementData.Keys).ToList();
+            }
         }
     }
 }

@@ -222,6 +222,19 @@ namespace SytaRen.TransferModel.Session
 		}
 		
 		/// <summary>
+		/// Records the answer to a survey question; null when that survey is already answered,
+		/// so a second answer is not stored or sent.
+		/// </summary>
+		public SurveyAnswer AddSurveyAnswer(long surveyId, string question, object answer, float time)
+		{
+			if (SurveyAnswers.Any(a => a.SurveyId == surveyId))
+				return null;
+			var surveyAnswer = new SurveyAnswer(Id, surveyId, question, answer, time);
+			SurveyAnswers.Add(surveyAnswer);
+			return surveyAnswer;
+		}
+
+		/// <summary>
 		/// The time argument is ignored; misread words are kept per session.
 		/// </summary>
 		public IEnumerable<int> GetMisread(float time)
@@ -286,6 +299,10 @@ namespace SytaRen.TransferModel.Session
             HeadboxDismissed        = 5,
             SessionChange           = 6,
             MakeChoice              = 7,
+            // Other names under which readers look up the page change (its value is the page index).
+            Page                    = PageChange,
+            Position                = PageChange,
+            PageArrival             = PageChange,
         }
 
 		/// <summary>
@@ -386,7 +403,10 @@ namespace SytaRen.TransferModel.Session
 			public enum HitType {
 				Unknown = 0,
 				Word = 1,
-				Image = 2
+				Image = 2,
+				// Names the analysis uses: a hit on the text, and a gaze outside it (on the picture).
+				stimulus = Word,
+				outside = Image
 			}
 
 			public ScanpathPoint()
@@ -501,8 +521,6 @@ namespace SytaRen.TransferModel.Session
 				builder.Append(this.WordIndex);
 				builder.Append(" startTime=");
 				builder.Append(this.StartTime);
-				builder.Append(" startTime=");
-				builder.Append(this.StartTime);
 				builder.Append(" endTime=");
 				builder.Append(this.EndTime);
 				builder.Append(" xRaw=");
@@ -536,6 +554,8 @@ namespace SytaRen.TransferModel.Session
 					YRel = this.YRel,
 					XRaw = this.XRaw,
 					YRaw = this.YRaw,
+					LeftEye = this.LeftEye,
+					RightEye = this.RightEye,
 					StartTime = this.StartTime,
 					EndTime = this.EndTime,
 					PupilLeft = this.PupilLeft,

@@ -3,6 +3,7 @@ using SytaRen.TransferModel.Planning;
 using SytaRen.TransferModel.Session;
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace SytaRen.TransferModel.User
 {
@@ -42,6 +43,32 @@ namespace SytaRen.TransferModel.User
             this.InstitutionId = -1;
             this.BookOptions = new List<BookInfo>();
             this.BookChoiceProgress = new List<ChoiceProgress>();
+        }
+
+        /// <summary>
+        /// The settings that rule this reading: the planned reading's, else the user's default,
+        /// else free reading of the offered books.
+        /// </summary>
+        public ReadingSettings GetReadingSettings()
+        {
+            if (PlannedReading != null && PlannedReading.Settings != null)
+                return PlannedReading.Settings;
+            if (UserSettings != null && UserSettings.DefaultReading != null)
+                return UserSettings.DefaultReading;
+            return new ReadingSettings
+            {
+                StartRule = ReadingSettings.FromRule.Free,
+                AllowedHelp = new List<ReadingHelpType>(),
+                BookOptions = BookOptions.Select(b => b.Id).ToList()
+            };
+        }
+
+        /// <summary>
+        /// True when the user has progress in the book, i.e. is in the middle of reading it.
+        /// </summary>
+        public bool IsReading(long bookId)
+        {
+            return BookProgress != null && BookProgress.ContainsKey(bookId);
         }
     }
 }

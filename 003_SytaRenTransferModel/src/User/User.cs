@@ -4,6 +4,7 @@ using SytaRen.TransferModel.Extensions;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace SytaRen.TransferModel.User
 {
@@ -66,6 +67,23 @@ namespace SytaRen.TransferModel.User
             this.ConsentOptionKeys = new List<string>();
             this.AuthorizedAtInst = new List<long>();
             this.Notices = new List<JsonTuple<UserNotice, string>>();
+        }
+
+        /// <summary>
+        /// True when the server asks the user to set a new password.
+        /// </summary>
+        public bool ToChangePassword()
+        {
+            return Notices.Any(n => n.First == UserNotice.PasswordResetRequired);
+        }
+
+        /// <summary>
+        /// The name in the genitive: "Anna" gives "Annas", a name ending in s, x or z takes "'".
+        /// </summary>
+        public string GetNamePossessive()
+        {
+            string name = string.IsNullOrEmpty(FullName) ? Username ?? string.Empty : FullName;
+            return name.Length > 0 && "sxzSXZ".IndexOf(name[name.Length - 1]) >= 0 ? name + "'" : name + "s";
         }
 
         public override bool Equals(object obj)

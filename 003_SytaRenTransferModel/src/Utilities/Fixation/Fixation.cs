@@ -1,6 +1,6 @@
 using SytaRen.TransferModel.Basic;
 using SytaRen.TransferModel.Extensions;
-using SytaRen.TransferModel.Session.SessionData;
+using static SytaRen.TransferModel.Session.SessionData;
 using SytaRen.Utilities;
 using SytaRen.Utilities.Extensions;
 using System;

@@ -1,5 +1,5 @@
 using SytaRen.TransferModel.Session;
-using SytaRen.TransferModel.Session.SessionData;
+using static SytaRen.TransferModel.Session.SessionData;
 using SytaRen.Utilities.Extensions;
 using System.Collections;
 using System.Collections.Generic;

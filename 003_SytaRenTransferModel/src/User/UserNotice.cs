@@ -1,0 +1,10 @@
+namespace SytaRen.TransferModel.User
+{
+    /// <summary>
+    /// Notices the server attaches to a user.
+    /// </summary>
+    public enum UserNotice
+    {
+        PasswordResetRequired = 0
+    }
+}
