@@ -29,7 +29,7 @@ public class SentryRuntimeOptionsConfiguration : ScriptableOptionsConfiguration
 				}
 			}
 			//They duplicate most of the info - why?! they log a lot of info about the data they're sending. We just want the URL.
-			if(crumb.Message.StartsWith("WWWBuilder: URL = "))
+			if(crumb.Message.StartsWith("WWWBuilder: URL="))
 			{
 				int startIndex = crumb.Message.IndexOf("Body(");
 				if(startIndex > 0)

@@ -94,4 +94,13 @@ public class TMP_TextMeasured : TextMeshProUGUI
 
 		return sizes;
 	}
+
+	/// <summary>
+	/// Measures the text and returns the widths of its characters, as the two calls above give them.
+	/// </summary>
+	public List<float> GetCharacterWidths(string text)
+	{
+		GetPreferredValuesOptimizedForNonAutoSize(text);
+		return GetSizesAfterCalculatingPreferred(text);
+	}
 }

@@ -26,7 +26,7 @@ public class ListWordType : IWordType
 		// asset.
 		if(!filename.EndsWith(".txt")) filename += ".txt";
 
-		TextAsset type = Resources.Load<TextAsset>(FOLDER + System.IO.Path.DirectorySeparatorChar + filename);
+		TextAsset type = Resources.Load<TextAsset>(FOLDER + "/" + System.IO.Path.GetFileNameWithoutExtension(filename));
 
 		if(type == null)
 		{

@@ -279,9 +279,13 @@ namespace SytaRen.Utilities.Extensions
             }
         }
 
+        /// <summary>
+        /// Adds every item; a null sequence adds nothing, as for GuiWizBookSelector.SetBooks
+        /// without a selection.
+        /// </summary>
         public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
         {
-            foreach (T item in items.ToList())
+            foreach (T item in items?.ToList() ?? new List<T>())
             {
                 collection.Add(item);
             }

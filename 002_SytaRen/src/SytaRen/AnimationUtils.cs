@@ -1,7 +1,6 @@
 using DG.Tweening;
 using SytaRen.Extensions;
 using SytaRen.Table;
-using PridaVia.DataModels;
 using UnityEngine;
 using UnityEngine.UI;
 using Resources = UnityEngine.Resources;

@@ -136,7 +136,7 @@ namespace SytaRen {
 		}
 
 		public IEnumerable<GuiAttention> GetAttentionIcons(ResolvedAttention att) {
-			return allAttentions;
+			return allAttentions.Where(i => i.GetAttention().Attention.Id == att.Attention.Id);
 		}
 
 		public void ClickAttention(ResolvedAttention att) {

@@ -95,7 +95,7 @@ namespace SytaRen
 
 		public void Reset()
 		{
-			textureCover.transform.localScale = Vector2.one;
+			textureCover.transform.localScale = Vector3.one;
 			ShowButtons(false);
 		}
 

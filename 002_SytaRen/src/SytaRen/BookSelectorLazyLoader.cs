@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using SytaRen.Screen.Wizard.GuiWizBookSelector;
+using static SytaRen.Screen.Wizard.GuiWizBookSelector;
 using SytaRen.Extensions;
 using SytaRen.TransferModel.Book;
 

@@ -10,7 +10,6 @@ using System.Linq;
 using System.Collections.Generic;
 
 using SytaRen.Web;
-using SytaRen.WebModels;
 using System.Runtime.CompilerServices;
 using SytaRen.Loading;
 using System.Threading;

@@ -85,7 +85,7 @@ namespace SytaRen
             this.popPrefixAction = PopPrefix;
         }
 
-        public DataCollector(IDictionary<string, string> data, IList<string> tags)
+        public DataCollector(IDictionary<string, string> data, IList<string> tags = null)
         {
             // Passed collections are used as they are, not copied; null gives an unsorted
             // dictionary, unlike the sorted one from the default constructor.
@@ -215,6 +215,7 @@ namespace SytaRen
                     DontLogNextError = DontLogNextError,
                     exception = exception,
                     GroupingKey = GroupingKey,
+                    Level = Level,
                     Message = Message,
                     StackTrace = StackTrace
                 };

@@ -158,6 +158,7 @@ namespace SytaRen
 
         private void OnYearChanged(int year)
         {
+            OnMonthChanged(ddMonth.value);
             NotifyListeners();
         }
 

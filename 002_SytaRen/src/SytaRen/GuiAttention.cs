@@ -1,7 +1,5 @@
 using SytaRen.AttentionPatterns;
 using SytaRen.Extensions;
-using SytaRen.Extensions.DataTypes;
-using SytaRen.Settings;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -8,26 +8,18 @@ using SytaRen.Extensions;
 using SytaRen.TransferModel.Session;
 using SytaRen.TransferModel.User;
 using SytaRen.TransferModel.Extensions;
-using SytaRen.UI;
 using SytaRen.Utilities;
 using SytaRen.Web;
-using SytaRen.Utilities.Progress;
 using SytaRen.DI.Factories;
-using SytaRen.Importing;
 using SytaRen.Reports;
 using SytaRen.Screen;
 using SytaRen.Screen.Transition;
 using TMPro;
 using Zenject;
-using SytaRen.BookSummary.SessionReports;
 using SytaRen.Table;
 using SytaRen.Utilities.Extensions;
-using SytaRen.Utilities.FileManagement;
-using SytaRen.Exceptions;
-using SytaRen.Filters;
 using SytaRen.Screen.Controller;
 using SytaRen.AttentionPatterns;
-using SytaRen.TransferModel.Language;
 using LorbeVik.Processing.AttentionPatterns.Matching;
 using LorbeVik.Processing.Attentions;
 using SmartLocalization;
@@ -115,7 +107,7 @@ namespace SytaRen {
         [ScreenTransition]
         public static ScreenTransition TransitionShowReplay(GuiReplay.ReplayArguments args) {
             return ScreenTransition.CreateCustomTransition<GuiReplay>(
-                c => c.SecureScreen(args)
+                c => c.SecureScreen<GuiReplay, GuiReplay.ReplayArguments>(args)
             );
         }
 

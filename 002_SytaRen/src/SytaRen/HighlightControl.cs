@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using SytaRen.TransferModel.Session;
-using SytaRen.Screen.GuiReplay.ReplayArguments;
+using static SytaRen.Screen.GuiReplay.ReplayArguments;
 using TMPro;
 
 namespace SytaRen {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Sentry;
 using Sentry.Unity;
-using Components.Page;
+using SytaRen.Components.Page;
 using SytaRen.Books;
 using SytaRen.Extensions;
 using SytaRen.Help;
@@ -23,12 +23,11 @@ namespace SytaRen
     public class Page : MonoBehaviour, IPage, ITextSettings
     {
         /// <summary>
-        /// Loaded when the layout has no image key, or when the image has received its sprite. The
-        /// check reads this.image, not the image inside relayoutArea that SetImage fills.
+        /// Loaded when the layout has no image key, or when the image has received its sprite.
         /// </summary>
         public bool IsFullyLoaded()
         {
-            return this.layoutMeasures.ImageKey == null || this.image.sprite != null;
+            return this.layoutMeasures.ImageKey == null || GetSprite() != null;
         }
         public int pageIndex { get; set; }
 

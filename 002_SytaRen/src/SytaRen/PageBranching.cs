@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Components.Page;
+using SytaRen.Components.Page;
 using SytaRen.TransferModel.Book;
 using SytaRen.Books;
 using PridaVia.Enum;
@@ -443,7 +443,7 @@ namespace SytaRen
         {
             // A page without a picture key counts as loaded at once. Otherwise it waits until a
             // sprite has been set.
-            return layoutMeasures.ImageKey == null || image.sprite != null;
+            return layoutMeasures.ImageKey == null || GetSprite() != null;
         }
 
         public void UpdateDynamicElements()
@@ -786,7 +786,7 @@ namespace SytaRen
         
         public class Factory : IPage.Factory
         {
-            public class Custom : Factory.Custom
+            public class Custom : IPage.Factory.Custom
             {
                 public override IPage Create()
                 {

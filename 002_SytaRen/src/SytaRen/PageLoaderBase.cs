@@ -56,7 +56,7 @@ namespace SytaRen
 		protected RectTransform uiPageArea = null;
 
 		/// <summary>How many pages around of the currently displayed one should be ready for display.</summary>
-		public static readonly int STAY_AHEAD;
+		public static readonly int STAY_AHEAD = 3;
 
 		public OnPageLoadedEvent OnPageLoaded { get; } = new OnPageLoadedEvent();
 
@@ -624,7 +624,7 @@ namespace SytaRen
 
 		/// <summary>
 		/// Only reacts to page changes from the book that shares this layout. Layouts are prepared
-		/// for pages curPage+1 up to curPage+STAY_AHEAD-1.
+		/// for pages curPage+1 up to curPage+STAY_AHEAD-1, and none past the end of the book.
 		/// </summary>
 		private void CheckForLoad(MonoBehaviour source, int curPage)
 		{
@@ -634,7 +634,7 @@ namespace SytaRen
 			}
 			for (int i = 1; i < STAY_AHEAD; i++)
 			{
-				if (!layoutMeasures.data.ContainsKey(curPage + i))
+				if (!layoutMeasures.data.ContainsKey(curPage + i) && !endFound)
 				{
 					LoadPageLayout(curPage + i);
 				}

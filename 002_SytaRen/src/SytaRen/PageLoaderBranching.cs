@@ -9,7 +9,6 @@ using PridaVia.Enum;
 using JetBrains.Annotations;
 using UnityEngine;
 using Zenject;
-using SytaRen.Utilities.Debug;
 using UnityEngine.Events;
 using Debug = UnityEngine.Debug;
 

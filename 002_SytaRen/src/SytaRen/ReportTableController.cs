@@ -6,14 +6,13 @@ using SmartLocalization;
 using System;
 using System.Globalization;
 using SytaRen.Extensions;
-using SytaRen.Log;
 using SytaRen.Screen;
 using SytaRen.Screen.Transition;
 using SytaRen.Table;
 using SytaRen.TransferModel.Customer;
 using SytaRen.TransferModel.Report;
 using SytaRen.Web;
-using EventManager;
+using Event = EventManager.Event;
 
 namespace SytaRen {
     /// <summary>
@@ -45,7 +44,7 @@ namespace SytaRen {
         long showingDetails = -1;
 
         [Inject] 
-        public EventManager.EventManager EventManager {
+        public EventManager EventManager {
             private get; set;
         }
 
@@ -91,8 +90,8 @@ namespace SytaRen {
                     report.GetBasisText(),
                     report.GetRangeText(Culture)
                  );
-                // Column 4 holds the bin button that opens the delete confirmation.
-                DRASATORUtils.PlaceHoverButtonInTable(table, index, 4, "Sprites/garbage_bin_default", 
+                // Column 3 holds the bin button that opens the delete confirmation.
+                DRASATORUtils.PlaceHoverButtonInTable(table, index, 3, "Sprites/garbage_bin_default", 
                     () => ShowDeleteDialog(finalReport));
             }
 
@@ -179,7 +178,7 @@ namespace SytaRen {
                 RemoveDetails();
             report.Hidden = true;
             Server.SaveReportInfo(report, (success, code) => dialog.Dismiss());
-            table.DeleteRow(report.Id);
+            table.DeleteRow(table.GetRowOfTag(report.Id));
         }
     }
 }

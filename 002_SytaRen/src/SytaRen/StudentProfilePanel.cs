@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using EventManager;
+using Event = EventManager.Event;
 using SytaRen.DI.Factories;
 using SytaRen.Extensions;
 using SytaRen.Loading;
@@ -41,7 +41,7 @@ namespace SytaRen {
         private UserSettings settings = null;
         private bool dirty = false;
 
-        [Inject] public EventManager.EventManager EventManager { private get; set; }
+        [Inject] public EventManager EventManager { private get; set; }
         [Inject] public ILoginManager Login { private get; set; } 
         [Inject] public IServerAPI Server { private get; set; }
         [Inject] public ReadingHelpFactory ReadingHelpFactory { private get; set; }

@@ -291,7 +291,7 @@ namespace SytaRen
 
         public class Factory : PlaceholderFactory<Word>
         {
-            public class Custom : IFactory<Word>
+            public class Custom : IFactory<Word>, IFactory<IMeasurer>
             {
                 [Inject]
                 public DiContainer Container { get; set; }
@@ -302,6 +302,11 @@ namespace SytaRen
                     // such as EventManager are filled in.
                     var go = Container.InstantiatePrefabResourceForComponent<Word>("Instantiate/General/BookWord");
                     return go;
+                }
+
+                IMeasurer IFactory<IMeasurer>.Create()
+                {
+                    return Create();
                 }
             }
         }

@@ -61,7 +61,7 @@ namespace SytaRen
             }
         }
         
-        public string Font
+        public override string Font
         {
             get { return (Measurer.Font.name); }
             set 
@@ -251,7 +251,7 @@ namespace SytaRen
                         break;
                     case "*":
                         InsertNewline();
-                        if (GotSpaceForWord(token, false, false, currentTokenIndex))
+                        if (GotSpaceForWord(BULLET_POINT, false, false, currentTokenIndex))
                         {
                             CreateWord(BULLET_POINT, null, currentTokenIndex, -1);
                         }

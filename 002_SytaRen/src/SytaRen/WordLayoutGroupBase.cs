@@ -46,7 +46,7 @@ namespace SytaRen
         /// </summary>
         protected WordMeasurerWrapper WordMeasurer => _wordMeasurer ??
                                                      (_wordMeasurer = new WordMeasurerWrapper(Measurer, ScreenController));
-        public string Font { get; set; }
+        public virtual string Font { get; set; }
         public int FontSize { get; set; }
 
         public abstract void Initialize();

@@ -4,7 +4,6 @@ using System.Linq;
 using PridaVia.Enum;
 using SytaRen.Utilities;
 using TMPro;
-using SytaRen.Programbook.SimpleConfig;
 using SytaRen.Utilities.BBCode;
 using SytaRen.Utilities.Extensions;
 using SytaRen.Extensions;
@@ -12,11 +11,9 @@ using SytaRen.Books;
 using UnityEngine.UI;
 using Zenject;
 using UnityEngine;
-using SytaRen.Noheap;
 using SytaRen.TransferModel.Book;
 using SytaRen.TransferModel.Basic;
 using SytaRen.Utilities.Ejrbook;
-using SytaRen.Programbook;
 using UnityEngine.Assertions;
 
 namespace SytaRen
@@ -62,7 +59,7 @@ namespace SytaRen
             }
         }
 
-        public string Font {
+        public override string Font {
             get => Measurer.Font.name;
 
             set {
@@ -277,7 +274,7 @@ namespace SytaRen
                     }
                     case "*": {
                         InsertNewline();
-                        if (!GotSpaceForWord(token, false, false, tokenIndex)) {
+                        if (!GotSpaceForWord(BULLET_POINT, false, false, tokenIndex)) {
                             // Returns the next layout starts from bullet-point...
                             return _previousWord.TokenIndex + 1;
                         }

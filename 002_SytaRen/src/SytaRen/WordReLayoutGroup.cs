@@ -1,5 +1,4 @@
 using SytaRen.Books;
-using SytaRen.Commons;
 using SytaRen.Extensions;
 using SytaRen.Help;
 using SytaRen.TransferModel.Basic;
@@ -7,7 +6,6 @@ using SytaRen.TransferModel.Book;
 using PridaVia.Enum;
 using System.Collections.Generic;
 using System.Linq;
-using Ui;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;

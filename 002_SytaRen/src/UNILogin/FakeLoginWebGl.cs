@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UserModel = SytaRen.TransferModel.User.User;
 using LanguageManager = SmartLocalization.LanguageManager;
-using Vectrosity;
 
 namespace UNILogin
 {

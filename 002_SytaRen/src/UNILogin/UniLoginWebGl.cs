@@ -7,8 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UserModel = SytaRen.TransferModel.User.User;
 using LanguageManager = SmartLocalization.LanguageManager;
-using Components.Buttons.Extensions;
-using Vectrosity;
 using Zenject;
 
 namespace UNILogin

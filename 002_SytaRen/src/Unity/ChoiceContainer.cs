@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Stats;
 using SytaRen.Extensions;
 using UnityEngine;
 using LibraryExtensions = SytaRen.Extensions.LibraryExtensions;

@@ -179,8 +179,7 @@ namespace Unity
 				{
 					ChoiceButton b = _buttons[i];
 					_buttons.Remove(b);
-					// This destroys the ChoiceButton component, not its GameObject.
-					Destroy(b);
+					Destroy(b.gameObject);
 				}
 			}
 		}

@@ -29,7 +29,8 @@ namespace SytaRen.TransferModel.Planning
 
         /// <summary>
         /// When the reading ends. The wizard's ByTime (EndValue in minutes) and ByWords (EndValue
-        /// words) are the rules the book checks as TimeReached and WordIndexReached.
+        /// words) are the rules the book checks as TimeReached and WordIndexReached; the locked
+        /// book preview's ReachPageEnd (EndValue pages) is the book's PageReached.
         /// </summary>
         public enum TerminationRule
         {
@@ -39,7 +40,7 @@ namespace SytaRen.TransferModel.Planning
             WordIndexReached = ByWords,
             BySelection = 2,
             PageReached = 3,
-            ReachPageEnd = 4
+            ReachPageEnd = PageReached
         }
 
         [JsonProperty(PropertyName = "start_rule")]

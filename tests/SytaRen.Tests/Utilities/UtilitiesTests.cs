@@ -62,11 +62,11 @@ namespace SytaRen.Tests.Utilities
         [Fact]
         public void FileUtilsWorkOnPaths()
         {
-            Assert.Equal("b/c d.txt", FileUtils.GetRelativePath("/a/b/c d.txt", "/a"));
-            Assert.Equal("/a/b/c.tar", FileUtils.GetPathWithoutExtension("/a/b/c.tar.gz"));
-            Assert.Equal("page11.txt", FileUtils.GetNextFilename("page9.txt", new[] { "page9.txt", "page10.txt" }));
-            Assert.Equal("notes1.txt", FileUtils.GetNextFilename("notes.txt", new[] { "notes.txt" }));
-            Assert.Equal("new.txt", FileUtils.GetNextFilename("new.txt", null));
+            Assert.Equal("b/c d.txt", global::SytaRen.Utilities.FileUtils.GetRelativePath("/a/b/c d.txt", "/a"));
+            Assert.Equal("/a/b/c.tar", global::SytaRen.Utilities.FileUtils.GetPathWithoutExtension("/a/b/c.tar.gz"));
+            Assert.Equal("page11.txt", global::SytaRen.Utilities.FileUtils.GetNextFilename("page9.txt", new[] { "page9.txt", "page10.txt" }));
+            Assert.Equal("notes1.txt", global::SytaRen.Utilities.FileUtils.GetNextFilename("notes.txt", new[] { "notes.txt" }));
+            Assert.Equal("new.txt", global::SytaRen.Utilities.FileUtils.GetNextFilename("new.txt", null));
         }
     }
 }

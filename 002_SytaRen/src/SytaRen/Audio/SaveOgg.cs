@@ -101,6 +101,7 @@ namespace SytaRen.Audio
             using (var outStream = new MemoryStream(wavBytes))
             using (var memoryStream = new MemoryStream())
             {
+                StripWavHeader(outStream);
                 //
                 // Stage 1: Initialize the Ogg Vorbis encoder
                 //

@@ -27,7 +27,7 @@ namespace SytaRen.Audio
         private string device = null;
         private AudioClip recordingClip = null;
         private AudioClip finalClip = null;
-        private WaveIn NAudioRecording = null;
+        private WaveInEvent NAudioRecording = null;
         /// <summary>
         /// Set by the RecordingStopped handler and acted on in Update, where the Raygun report and
         /// the toast are issued.
@@ -178,6 +178,7 @@ namespace SytaRen.Audio
             Awake();
 
             finalClip = null;
+            endTime = null;
             clipPosition = 0;
             buffers.Clear();
             nAudioBuffers.Clear();
@@ -220,7 +221,7 @@ namespace SytaRen.Audio
                     audioRecorder = "NAudio";
                     // Peak level is tracked per recording and later used for normalization.
                     nAudioVolume = 0;
-                    NAudioRecording = new WaveIn();
+                    NAudioRecording = new WaveInEvent();
                     // 16-bit mono PCM at 22050 Hz, matching the final clip created in
                     // StopRecording.
                     NAudioRecording.WaveFormat = new WaveFormat(MAX_FREQUENCY, 1);
@@ -297,6 +298,7 @@ namespace SytaRen.Audio
                 {
                     NAudioRecording.StopRecording();
                     NAudioRecording = null;
+                    endTime = DateTimeOffset.Now;
                     // Combine the arrays
 
                     int totalSize = nAudioBuffers.Sum(b => b.Length);

@@ -2,14 +2,13 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using SytaRen.BBCode.Rendering;
 using SytaRen.TransferModel.Book;
 using SytaRen.Utilities.BBCode;
 using SytaRen.Utilities.Extensions;
-using PridaVia.Book;
 using PridaVia.Enum;
 using Newtonsoft.Json;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace SytaRen.Books
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SytaRen.BBCode.Rendering;
 using SytaRen.TransferModel.Book;
 using PridaVia.Enum;
 using UnityEngine;
@@ -47,6 +46,21 @@ namespace SytaRen.Books
         }
         public override void Load()
         {
+        }
+
+        public override byte[] GetBytes()
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public override Sprite GetImage(string id)
+        {
+            throw new System.NotSupportedException();
+        }
+
+        public override IEnumerable<string> GetImageIds()
+        {
+            throw new System.NotSupportedException();
         }
 
         public override void GetImageAsync(string key, SpriteDelegate onResponse)

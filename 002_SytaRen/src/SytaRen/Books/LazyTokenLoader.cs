@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using SytaRen.BBCode.Rendering;
-using SytaRen.BBCode.Tokens;
 using SytaRen.Utilities.BBCode;
 using SytaRen.Utilities.Extensions;
 using Newtonsoft.Json;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Books;
-using SytaRen.BBCode.Runtime;
 using SytaRen.TransferModel.Book;
 using SytaRen.TransferModel.EventValues;
 

@@ -482,7 +482,7 @@ namespace SytaRen.Loading
                 if (curDur >= curTimeout) {
                     curTask.MarkJobFailed(-1, SpanStatus.DeadlineExceeded, null);
                     curTask.MarkTimeout();
-                    Debug.LogWarningFormat("TaskTimeout: " + curTask.Id, $@"TaskTimeout {curTask.Id} Job={curTask.Cursor}/{curTask.Count}");
+                    Debug.LogWarning($@"TaskTimeout {curTask.Id} Job={curTask.Cursor}/{curTask.Count}");
                     Logger.LogError("TaskTimeout", GetTaskTimestampsString(), LogType.Log);
                 }
 

@@ -280,7 +280,7 @@ namespace SytaRen.Loading
         }
 
         //mark the current or a particular job as complete successfully or not
-        public void MarkJobComplete(bool isSuccess, int idx = -1)
+        public void MarkJobComplete(bool isSuccess = true, int idx = -1)
         {
             Debug.Log($"MarkJobComplete2 idx: {idx}, isSuccess: {isSuccess}");
             if (isSuccess)
@@ -485,7 +485,7 @@ namespace SytaRen.Loading
             return hasFailed;
         }
 
-        ITransaction currentTransaction;
+        ITransactionTracer currentTransaction;
         bool _alreadyStartingJob;
 
         //invoke the onComplete handler
@@ -546,7 +546,7 @@ namespace SytaRen.Loading
             var startingIndx = url.IndexOf('?');
             if (startingIndx == -1)
             {
-                return "";
+                return url;
             }
 
             var strBuilder = new System.Text.StringBuilder();

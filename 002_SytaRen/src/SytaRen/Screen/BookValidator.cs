@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using Components.Page;
+using SytaRen.Components.Page;
 using SytaRen.Screen.Controller;
 using SytaRen.TransferModel.Book;
 using Newtonsoft.Json;

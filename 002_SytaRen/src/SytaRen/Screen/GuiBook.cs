@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SytaRen.Atoms;
 using SytaRen.Books;
 using SytaRen.Components;
 using SytaRen.Components.Page;
@@ -10,7 +9,6 @@ using SytaRen.Extensions;
 using SytaRen.Help;
 using SytaRen.Loading;
 using SytaRen.Services;
-using SytaRen.SessionManagement;
 using SytaRen.TransferModel.Book;
 using SytaRen.TransferModel.EventValues;
 using SytaRen.TransferModel.Extensions;
@@ -161,10 +159,7 @@ namespace SytaRen.Screen
 							return;
 						}
 
-						// A page limit here is reported as ReadMaximumNumberOfWords, so the
-						// following page-limit branch is reached only when neither condition holds
-						// and thus never ends the book.
-						if (IsPastWordLimit(pl, pageIndex) || IsPastPageLimit(pageIndex))
+						if (IsPastWordLimit(pl, pageIndex))
 						{
 							EndBook(SessionTermination.ReadMaximumNumberOfWords);
 							return;
@@ -1128,19 +1123,19 @@ namespace SytaRen.Screen
 		}
 
 		/// <summary>
-		/// Order decides the reported cause: a word or page limit is reported as
-		/// ReadMaximumNumberOfWords before time, and time before the end page check.
+		/// Order decides the reported cause: a word limit before time, time before a page limit,
+		/// and the end of the book last.
 		/// </summary>
 		private SessionTermination GetTerminationCause(int page)
 		{
 			var pl = GetPageLoader();
-			if (IsPastWordLimit(pl, page) || IsPastPageLimit(page))
+			if (IsPastWordLimit(pl, page))
 				return SessionTermination.ReadMaximumNumberOfWords;
 
 			if (IsTimedAndRunOut())
 				return SessionTermination.RunOutOfTime;
 
-			if (IsEndPage(page))
+			if (IsPastPageLimit(page))
 				return SessionTermination.ReadMaximumNumberOfPages;
 
 			return SessionTermination.EndOfBook;

@@ -1,6 +1,5 @@
 using System;
 using DG.Tweening;
-using MultiTouch;
 using TMPro;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,7 +20,6 @@ using Zenject;
 using UnityEngine;
 using UnityEngine.UI;
 using SytaRen.Web;
-using SytaRen.Exceptions;
 using Random = UnityEngine.Random;
 using SytaRen.Utilities;
 using System.Linq;

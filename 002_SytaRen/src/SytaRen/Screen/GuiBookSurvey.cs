@@ -1,11 +1,9 @@
 using DG.Tweening;
 using TMPro;
-using SytaRen.Exceptions;
 using SytaRen.Extensions;
 using SytaRen.Screen.Transition;
 using SytaRen.TransferModel.Session;
 using SytaRen.Web;
-using SimpleJSON;
 using Zenject;
 using SytaRen.Screen.Controller;
 using SmartLocalization;

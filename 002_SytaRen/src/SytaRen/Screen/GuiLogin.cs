@@ -1,6 +1,5 @@
 using SytaRen.DI.Factories;
 using SytaRen.Extensions;
-using SytaRen.Extensions.Unity;
 using SytaRen.Screen.Transition;
 using SytaRen.Services;
 using SytaRen.TransferModel.Customer;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using SytaRen.DI.Factories;
 using SytaRen.Extensions;
-using SytaRen.Extensions.Unity;
 using SytaRen.Loading;
 using SytaRen.Screen.Transition;
 using SytaRen.Services;

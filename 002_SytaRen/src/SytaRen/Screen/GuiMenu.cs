@@ -6,8 +6,6 @@ using UnityEngine.UI;
 using SytaRen.Services;
 using TMPro;
 using SytaRen.Extensions;
-using SytaRen.Extensions.Unity;
-using SytaRen.Extensions.Library.Avanza;
 using SytaRen.TransferModel.User;
 using SytaRen.Screen.Transition;
 using SytaRen.Utilities.Extensions;
@@ -89,6 +87,13 @@ namespace SytaRen.Screen
             logoCoverBg.gameObject.SetActive(logoCovered);
             gameObject.SetActive(true);
             GetComponent<Canvas>().enabled = true;
+        }
+
+        /// <summary>
+        /// The menu has no show animation, so animated changes nothing.
+        /// </summary>
+        public void Show(bool animated, bool logoCovered = false) {
+            Show(logoCovered);
         }
 
         public void SetOptions(MenuOption[] menuOptions) {

@@ -36,6 +36,16 @@ namespace SytaRen.Screen
 
         public abstract string GetScreenNameKey();
 
+        public string GetLocalizedName()
+        {
+            return SmartLocalization.LanguageManager.Instance.GetTextValue(GetScreenNameKey());
+        }
+
+        public void MoveToTop()
+        {
+            transform.SetAsLastSibling();
+        }
+
         public virtual float Show(bool reset, bool refresh, IEnumerable<IGuiScreen> subscreens)
         {
             // Overrides should call base to keep showTime current. The returned 0 appears to be

@@ -19,7 +19,6 @@ using SytaRen.Utilities.Extensions;
 using SytaRen.Web;
 using Sentry;
 using Zenject;
-using _LoginInfoMock;
 
 namespace SytaRen.Services
 {
@@ -304,18 +303,19 @@ namespace SytaRen.Services
                         task =>
                             this.Server.UpdateUser(data, 
                                 (user, s) => task.MarkJobSuccess("user", user),
-                                this.OnChangeError))
+                                (e, s) => { task.MarkJobFailed(); this.OnChangeError(e, s); }))
                 .SetOnComplete(this.OnPasswordChanged);
             task.ToRotate = this.ScreenInfo.GetTopScreen<GuiLogin>().GetLogo();
             this.EventManager.TriggerEvent(EventManager.Event.StartLoading, this, task);
         }
 
         /// <summary>
-        /// This runs whether or not the update succeeded, so the "password changed" toast shows
-        /// either way. The user is not logged in afterwards; OnBack simply leaves the wizard.
+        /// A failed update has already left the wizard through OnChangeError. The user is not
+        /// logged in afterwards; OnBack simply leaves the wizard.
         /// </summary>
         private void OnPasswordChanged(LoadingCarry carry, bool success)
         {
+            if (!success) return;
             this.Toast.Show(LanguageManager.Instance.GetTextValue("toast.passwordchanged"), false);
             this.EventManager.TriggerEvent(EventManager.Event.OnBack);
         }

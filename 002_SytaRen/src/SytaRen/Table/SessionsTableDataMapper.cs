@@ -6,7 +6,6 @@ using DG.Tweening;
 using SytaRen.Extensions;
 using SytaRen.Services;
 using SytaRen.TransferModel.Enum;
-using SytaRen.TransferModel.Group;
 using SytaRen.TransferModel.Session;
 using SytaRen.Utilities;
 using TMPro;

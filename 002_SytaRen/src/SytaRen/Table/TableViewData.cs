@@ -34,8 +34,7 @@ namespace SytaRen.Table
         {
             this.Data = data;
 
-            // The first call copies data in original order. Later calls clear the list and refill
-            // it only through Sort.
+            // The data is copied in original order; a set sort is applied again below.
             if (_sortedData == null)
             {
                 _sortedData = new List<T>(data);
@@ -43,6 +42,7 @@ namespace SytaRen.Table
             else
             {
                 _sortedData.Clear();
+                _sortedData.AddRange(data);
             }
 
             if (_filteredData == null)

@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using DG.Tweening;
-using OldMoatGames;
 using Zenject;
 using SytaRen.Table;
 
@@ -275,9 +274,8 @@ namespace SytaRen.Table {
             detailsRt.SetParent(_detailsRow.transform, false);
 
             // The details row starts at the left edge of the given column and ends at the right
-            // edge of column + colSpan - 1. xStart sums only the widths, while totalWidth also
-            // adds the spacing between the spanned columns.
-            float xStart = leftSpacing + columns.Take(column).Sum(i => i.Width);
+            // edge of column + colSpan - 1. Both sum the widths and the spacing between columns.
+            float xStart = leftSpacing + columns.Take(column).Sum(i => i.Width) + column * columnSpacing;
             float totalWidth = columns.Take(column + colSpan).Sum(i => i.Width) + (column + colSpan - 1) * columnSpacing;
             float xEnd = leftSpacing + totalWidth;
 

@@ -17,7 +17,7 @@ namespace SytaRen.Unity {
     private DRASATORRaygun DRASATORRaygun;
 
     AudioClip clip;
-    WaveIn NAudioRecording;
+    WaveInEvent NAudioRecording;
 
     void Start() {
       if (Microphone.UseMicrophone()) {
@@ -28,7 +28,7 @@ namespace SytaRen.Unity {
         clip = Microphone.Start(null, false, TIME, UnityAudioCapture.MAX_FREQUENCY);
         DRASATORRaygun.HideLogError = 0;
         if (DRASATORRaygun.LogErrorCount != start) {
-          NAudioRecording = new WaveIn();
+          NAudioRecording = new WaveInEvent();
           NAudioRecording.WaveFormat = new WaveFormat(UnityAudioCapture.MAX_FREQUENCY, 1);
           NAudioRecording.DataAvailable += WaveSource_DataAvailable;
           NAudioRecording.RecordingStopped += WaveSource_RecordingStopped;

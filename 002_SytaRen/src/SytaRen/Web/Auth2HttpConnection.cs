@@ -128,6 +128,7 @@ namespace SytaRen.Web
             token = JsonConvert.DeserializeObject<IdentityServerToken>(tokenJson, Configuration.JSON_SETTINGS);
             if (token.ExpiresIn == 0)
             {
+                token = null;
                 LoginInfo.LoginManager.AccessToken = null;
                 return null;
             }
@@ -196,7 +197,7 @@ namespace SytaRen.Web
             {
                 if (payload == null)
                 {
-                    string jsonPayload = JsonWebToken.Decode(AccessToken, clientSecret, false);
+                    string jsonPayload = new JwtDecoder(new JWT.Serializers.JsonNetSerializer(), new JwtValidator(new JWT.Serializers.JsonNetSerializer(), new UtcDateTimeProvider()), new JwtBase64UrlEncoder()).Decode(AccessToken, clientSecret, false);
                     payload = new JsonWebTokenPayload(jsonPayload);
                 }
                 return payload;

@@ -27,7 +27,6 @@ using SytaRen.Utilities.Extensions;
 using SytaRen.Utilities.Text;
 using UnityEngine;
 using UnityEngine.Networking;
-using Logger = SytaRen.Arch.Logger;
 
 namespace SytaRen.Web
 {
@@ -291,6 +290,7 @@ namespace SytaRen.Web
 			var builder = HttpFactory.Create()
 				.SetPath("api/v1/user/visible")
 				.AddURLParameter("userid", userId.ToString())
+				.AddURLParameter("touserid", toUserId.ToString())
 				.SetJsonBody(isVisible);
 
 			return HttpConnection.Send(builder, BuildSuccessResponseHandler(callback, errorCallback));
@@ -412,7 +412,7 @@ namespace SytaRen.Web
 				.AddURLParameter("userid", userId)
 				.AddURLParameter("institutionid", institutionId);
 
-			return HttpConnection.Send(builder, BuildJsonResponseHandler(callback));
+			return HttpConnection.Send(builder, BuildJsonResponseHandler(callback, errorCallback));
 		}
 
 		public HttpRequest GetNextPlannedReading(long userId, long institutionId, ResponseDelegate<NextReadingBundle> callback, ErrorDelegate errorCallback)
@@ -546,7 +546,7 @@ namespace SytaRen.Web
 				.AddURLParameter("userid", userId)
 				.AddURLParameter("allowhidden", false);
 
-			return HttpConnection.Send(builder, BuildJsonResponseHandler(callback));
+			return HttpConnection.Send(builder, BuildJsonResponseHandler(callback, errorCallback));
 		}
 
 		public HttpRequest SaveSessionInfo(SessionInfo session, ResponseDelegate<SessionInfo> callback)
@@ -607,9 +607,9 @@ namespace SytaRen.Web
 				.SetJsonBody(answer);
 
 			// Only a survey answer with a positive SessionId is sent, and a failed send is cached.
-			// Otherwise the request is cached under a "api/v1/sessiondata" / "sessionid" resource
-			// pair and never sent. In that branch the callback is never invoked and fileCache must
-			// be non-null.
+			// Otherwise the request is cached under the "api/v1/session/data" / "sessionid"
+			// resource pair, and is sent with the id of the cached session once that is resent. In
+			// that branch the callback is never invoked and fileCache must be non-null.
 			if (answer.SessionId > 0)
 			{
 				return SendCacheSecured(builder, BuildSuccessResponseHandler(callback));
@@ -617,7 +617,7 @@ namespace SytaRen.Web
 			else
 			{
 				Debug.Log("About to cache survey!");
-				var resource = new Tuple<string, string>("api/v1/sessiondata", "sessionid");
+				var resource = new Tuple<string, string>("api/v1/session/data", "sessionid");
 				fileCache.CacheThis(builder, resource);
 				return new HttpRequest();
 			}

@@ -65,10 +65,8 @@ namespace SytaRen.Web
                 if (string.IsNullOrEmpty(text)) return null;
                 try
                 {
-                    var data1 = new SessionData();
-                    // Reads with Unity's JsonUtility although the file was written with Newtonsoft
-                    // type names, so only fields JsonUtility understands are filled.
-                    JsonUtility.FromJsonOverwrite(text, data1);
+                    // Read back with the same auto type names it was written with.
+                    var data1 = JsonConvert.DeserializeObject<SessionData>(text, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto });
                     callback.Invoke(data1, HttpStatusCode.OK);
                     return new HttpRequest();
                 }

@@ -178,6 +178,7 @@ public class HttpConnection : IHttpConnection
             {
                 Exception wrappedException = new Exception("Exception on: " + request.Web.uri.ToString(), e);
                 Debug.LogException(wrappedException);
+                if (toTrack) RemoveConnection(key);
                 throw wrappedException;
             }
         }

@@ -8,7 +8,6 @@ using System.Net;
 using SytaRen.Audio;
 using SytaRen.Books;
 using SytaRen.Cache;
-using SytaRen.Logging;
 using SytaRen.TransferModel.Book;
 using SytaRen.TransferModel.Customer;
 using SytaRen.TransferModel.External;
@@ -18,9 +17,7 @@ using SytaRen.TransferModel.Planning;
 using SytaRen.TransferModel.Report;
 using SytaRen.TransferModel.Session;
 using SytaRen.TransferModel.User;
-using SytaRen.Utilities.Audio;
 using SytaRen.Utilities.Text;
-using SytaRen.Web.Model.Proto;
 using Newtonsoft.Json;
 using UnityEngine;
 using ApplicationException = System.ApplicationException;
@@ -861,14 +858,14 @@ namespace SytaRen.Web
                    };
         }
         
+        /// <summary>
+        /// The modifier runs on every status, so it can replace a failed response.
+        /// </summary>
         private ResponseDelegate<T> DoFirst<T>(ResponseModifierDelegate<T> todo, ResponseDelegate<T> callback)
         {
             return delegate (T r, HttpStatusCode s)
                    {
-                       if(s == HttpStatusCode.OK)
-                       {
-                           todo(ref r, ref s);
-                       }
+                       todo(ref r, ref s);
                        callback(r, s);
                    };
         }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SytaRen.TransferModel.Extensions;
 using SytaRen.TransferModel.Session;
-using SytaRen.TransferModel.Session.SessionData;
+using static SytaRen.TransferModel.Session.SessionData;
 using SytaRen.TransferModel.Utilities.Fixation;
 using SytaRen.Utilities.Extensions;
 using LorbeVik.Processing.AttentionPatterns.Matching;

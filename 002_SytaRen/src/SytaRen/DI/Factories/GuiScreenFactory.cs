@@ -28,8 +28,8 @@ namespace SytaRen.DI.Factories {
 				var screen = container.InstantiatePrefabResource(resourcePath).GetSubclassComponent<IGuiScreen>();
 				if (screen == null) {
 					Debug.LogError("IGuiScreen Factory failed to instantiate Screen of type " + type.Name + " at Resources path " + resourcePath);
+					return null;
 				}
-				// After a null screen is logged, this line still dereferences it and throws.
 				screen.gameObject.name = type.Name;
 				return screen;
 			}

@@ -9,7 +9,6 @@ using System.Threading;
 using SytaRen.Unity;
 using SytaRen.TransferModel.Session;
 using SytaRen.Utilities.Extensions;
-using DebugUtility;
 using Extensions.Threading;
 using CalibrationResult = SytaRen.TransferModel.Session.CalibrationResult;
 
@@ -53,6 +52,7 @@ namespace SytaRen.EyeTracking.Tobii
 		public void OnCalibrationStarted()
 		{
 			hasRecalibrated = false;
+			lock(pointStatuses) pointStatuses.Clear();
 			outer.OnCalibrationStarted();
 		}
 

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Tobii.StreamEngine;
 using UnityEngine;
-using DebugUtility;
 using SytaRen.Screen;
 using SytaRen.Screen.Transition;
 using Debug = UnityEngine.Debug;

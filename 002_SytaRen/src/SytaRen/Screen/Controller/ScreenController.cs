@@ -352,10 +352,34 @@ namespace SytaRen.Screen.Controller
                 beforeShow.Invoke(screen);
             }
 
-            // The lambda reads the field when it runs, not when it is created, so a push started
-            // in the meantime changes which block gets shown.
-            Action onInit = () => PushScreen(pushingScreens, reset, refresh);
+            // The block is captured now, so a push started in the meantime cannot change which
+            // block gets shown.
+            var block = pushingScreens;
+            Action onInit = () => PushScreen(block, reset, refresh);
             HandleAsyncInitialization(screen, onInit);
+            return screen;
+        }
+
+        /// <summary>
+        /// Pushes a new screen of type 'T', reset and refreshed. Unless bypassTransition is set,
+        /// the push runs as a transition through the event manager, so every InvokeTransition
+        /// listener sees it start; invokeEndEvent raises EndTransition once it is pushed.
+        /// </summary>
+        /// <returns>The screen, or null while it is still loading</returns>
+        public T PushScreen<T>(bool bypassTransition, bool invokeEndEvent) where T : class, IGuiScreen
+        {
+            T screen;
+            if (bypassTransition)
+            {
+                screen = PushScreen<T>();
+            }
+            else
+            {
+                EventManager.TriggerEvent(EventManager.Event.InvokeTransition, this, Transition.ScreenTransition.CreatePushTransition<T>());
+                screen = GetTopScreen<T>();
+            }
+            if (invokeEndEvent)
+                EventManager.TriggerEvent(EventManager.Event.EndTransition);
             return screen;
         }
 

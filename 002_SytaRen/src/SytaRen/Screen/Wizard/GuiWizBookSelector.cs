@@ -1,5 +1,4 @@
 using SytaRen.TransferModel.Book;
-using SytaRen.Zoom;
 using SmartLocalization;
 using System;
 using System.Collections.Generic;

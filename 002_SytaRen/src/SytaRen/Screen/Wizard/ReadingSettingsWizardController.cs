@@ -258,9 +258,8 @@ namespace SytaRen.Screen.Wizard
 
                 var bfSelector = wizard.GetWizardComponent<GuiWizSimpleSelector>("bookFilter");
                 bfSelector.table.SetColumnWeak(0);
-                // bookFilters and btnFilterClear are single fields; when the web tab exists, its
-                // block assigns them again, so ClearBookFilters and the button-visibility updates
-                // then act on the web tab's filters.
+                // The fields hold this tab's filters and clear button; the web tab keeps its own
+                // in locals.
                 bookFilters = new BookFilterComposite(visibleBooks);
                 bookSelector.SetFilter(bookFilters);
 
@@ -331,7 +330,7 @@ namespace SytaRen.Screen.Wizard
 
                 var bfSelector = wizard.GetWizardComponent<GuiWizSimpleSelector>("bookFilter_web");
                 bfSelector.table.SetColumnWeak(0);
-                bookFilters = new BookFilterComposite(visibleBooks);
+                var bookFilters = new BookFilterComposite(visibleBooks);
                 bookSelector.SetFilter(bookFilters);
 
                 var filterPublishers = new BookFilterString("book.publisher", b => b.Metadata.Publisher);
@@ -357,10 +356,10 @@ namespace SytaRen.Screen.Wizard
                 filterDefaultSound.PlaceIn(bfSelector, 3, visibleBooks);
                 bookFilters.AddBookFilter(filterDefaultSound);
 
-                btnFilterClear = wizard.GetWizardComponent<Button>("btnFilterClear_web");
-                btnFilterClear.onClick.AddListener(ClearBookFilters);
-                bookFilters.OnFilterChanged.AddListener(UpdateBookFilterButtonVisible);
-                UpdateBookFilterButtonVisible();
+                var btnFilterClear = wizard.GetWizardComponent<Button>("btnFilterClear_web");
+                btnFilterClear.onClick.AddListener(() => { bookFilters.Clear(); btnFilterClear.gameObject.SetActive(!bookFilters.IsClear); });
+                bookFilters.OnFilterChanged.AddListener(() => btnFilterClear.gameObject.SetActive(!bookFilters.IsClear));
+                btnFilterClear.gameObject.SetActive(!bookFilters.IsClear);
 
                 yield return 0;
                 bookSelector.SetBooks(visibleBooks, settings.WebBookOptions);

@@ -149,7 +149,7 @@ namespace LorbeVik.Processing.EyeTracking.I2MC
 				var nans = arr.Skip(i).Take(windowsamp).IndexesOf(p => !posSelector(p).HasValue);
 				if(nans.Any())
 				{
-					i = nans.Last() + 1;
+					i += nans.Last() + 1;
 				}
 			}
 			// Samples never covered by a full window get weight 0.
@@ -163,10 +163,9 @@ namespace LorbeVik.Processing.EyeTracking.I2MC
 			// Samples with weight below mean + CutoffStd standard deviations count as fixation
 			// samples.
 			float cutoff = weightcutoffM + _settings.CutoffStd * weightcutoffStd;
-			// ClusterBy groups consecutive runs; runs above the cutoff also become candidates
-			// here.
+			// ClusterBy groups consecutive runs; only the runs below the cutoff become candidates.
 			IEnumerable<IGrouping<bool, Tuple<IGazePoint, float, bool>>> clustered = weightings.ClusterBy(t => t.Item2 < cutoff);
-			var candidates = clustered.Select(grouping => new Fixation(grouping.Select(s => s.Item1))).ToList();
+			var candidates = clustered.Where(grouping => grouping.Key).Select(grouping => new Fixation(grouping.Select(s => s.Item1))).ToList();
 			candidates = MergeClose(candidates, weightings, posSelector);
 			// MinFixDur is in milliseconds and sample times in seconds, hence the division by
 			// 1000.

@@ -45,7 +45,7 @@ namespace LorbeVik.Processing.EyeTracking.IVT
 			var smoothed = savgol.Smooth(velocity.ToArray()).ToList();
 			System.Diagnostics.Debug.WriteLine("IVT DetectEvents Smoothed: {0} ms", sw.ElapsedMilliseconds);
 			sw.Restart();
-			int fixIndex = 0;
+			int fixIndex = 1;
 			int sacIndex = 0;
 			int fixCounter = 0;
 			int sacCounter = 0;
@@ -105,9 +105,8 @@ namespace LorbeVik.Processing.EyeTracking.IVT
 
 			System.Diagnostics.Debug.WriteLine($"IVT DetectEvents Detected: {sw.ElapsedMilliseconds} ms");
 			sw.Restart();
-			// Grouping by fixation index drops key 0, which is both the first fixation's index and
-			// the default for unlabelled samples, so the first fixation never appears in the
-			// result.
+			// Fixation indices start at 1; key 0 is the default for unlabelled samples and is
+			// dropped.
 			var res = PrimitiveUtils.Range(0, fixations.Length - 1)
 				.GroupBy(i => fixations[i])
 				.Where(g => g.Key != 0)
@@ -131,11 +130,7 @@ namespace LorbeVik.Processing.EyeTracking.IVT
 			public EventType EventType { get; set; }
 			public IEnumerable<IGazePoint> Samples { get; set; }
 			public float StartTime { get { return Samples.Min(p => p.StartTime); } }
-			/// <summary>
-			/// Both bounds use sample StartTime, so EndTime is the start of the last sample, not
-			/// its end.
-			/// </summary>
-			public float EndTime { get { return Samples.Max(p => p.StartTime); } }
+			public float EndTime { get { return Samples.Max(p => p.EndTime); } }
 		}
 	}
 }

@@ -1,0 +1,34 @@
+using System;
+using UnityEngine;
+
+namespace SytaRen.Audio
+{
+    /// <summary>
+    /// Records the microphone during a session.
+    /// </summary>
+    public interface IAudioCapture
+    {
+        void StartRecording();
+
+        void StopRecording();
+
+        /// <summary>
+        /// The recording made by the last StartRecording/StopRecording, or null.
+        /// </summary>
+        AudioClip TryGetAudioClip();
+
+        DateTimeOffset? GetStartTime();
+
+        DateTimeOffset? GetEndTime();
+
+        /// <summary>
+        /// The recording's log, one line per event.
+        /// </summary>
+        string GetLog();
+
+        /// <summary>
+        /// Which recorder made the recording: "Unity", "NAudio" or "None".
+        /// </summary>
+        string GetAudioRecorder();
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace SytaRen.EyeTracking
+{
+	/// <summary>
+	/// Part of the gaze pipeline bound in DRASATORInstaller beside <see cref="GazeHandler"/>. Nothing
+	/// in the program asks it for anything, so it holds no state of its own.
+	/// </summary>
+	public class Tracking : MonoBehaviour
+	{
+	}
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace SytaRen.EyeTracking
+{
+	/// <summary>
+	/// Part of the gaze pipeline bound in DRASATORInstaller beside <see cref="GazeHandler"/>. Nothing
+	/// in the program asks it for anything; the trackers' own figures are in
+	/// <see cref="IEyeTracker.GetTrackingStats"/>.
+	/// </summary>
+	public class TrackingQuality : MonoBehaviour
+	{
+	}
+}

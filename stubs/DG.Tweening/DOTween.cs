@@ -1,0 +1,65 @@
+// Stand-in for DOTween (DG.Tweening), a small working replacement: keeps the running tweens and advances
+// them once a frame from a hidden updater object on the engine frame loop.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace DG.Tweening
+{
+    public static class DOTween
+    {
+        private static readonly List<Tweener> running = new List<Tweener>();
+        private static DOTweenUpdater updater;
+
+        /// <summary>
+        /// The settings are accepted for the caller's sake; this replacement has no pooling, safe mode
+        /// or log levels. It only makes sure the updater exists.
+        /// </summary>
+        public static void Init(bool? recycleAllByDefault = null, bool? useSafeMode = null, LogBehaviour? logBehaviour = null)
+        {
+            SecureUpdater();
+        }
+
+        /// <summary>
+        /// Tweens any float from the getter's value at the start to endValue.
+        /// </summary>
+        public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
+        {
+            return new Tweener(null, duration, () =>
+            {
+                float start = getter();
+                return t => setter(start + (endValue - start) * t);
+            });
+        }
+
+        internal static void Add(Tweener tween)
+        {
+            SecureUpdater();
+            if (!running.Contains(tween))
+            {
+                running.Add(tween);
+            }
+        }
+
+        internal static void Remove(Tweener tween)
+        {
+            running.Remove(tween);
+        }
+
+        internal static void Update(float deltaTime)
+        {
+            // A copy, because completing tweens remove themselves and their callbacks may add tweens.
+            foreach (var tween in running.ToArray())
+            {
+                tween.Step(deltaTime);
+            }
+        }
+
+        private static void SecureUpdater()
+        {
+            if (updater == null)
+            {
+                updater = new GameObject("[DOTween]").AddComponent<DOTweenUpdater>();
+            }
+        }
+    }
+}

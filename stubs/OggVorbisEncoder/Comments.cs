@@ -1,0 +1,7 @@
+// Stand-in for the OggVorbisEncoder library (plain, headless): takes the calls and writes no audio; it emits no Ogg pages.
+namespace OggVorbisEncoder
+{
+	public class Comments
+	{
+	}
+}

@@ -1,0 +1,18 @@
+// Stand-in for the Tobii Stream Engine eye tracker library (plain, headless): a machine with no eye tracker attached.
+namespace Tobii.StreamEngine
+{
+	public enum tobii_error_t
+	{
+		TOBII_ERROR_NO_ERROR = 0,
+		TOBII_ERROR_INTERNAL,
+		TOBII_ERROR_INSUFFICIENT_LICENSE,
+		TOBII_ERROR_NOT_SUPPORTED,
+		TOBII_ERROR_CONNECTION_FAILED,
+		TOBII_ERROR_TIMED_OUT,
+		TOBII_ERROR_INVALID_PARAMETER,
+		TOBII_ERROR_ALREADY_SUBSCRIBED,
+		TOBII_ERROR_OPERATION_FAILED,
+		TOBII_ERROR_CALLBACK_IN_PROGRESS,
+		TOBII_ERROR_FIRMWARE_UPGRADE_IN_PROGRESS
+	}
+}

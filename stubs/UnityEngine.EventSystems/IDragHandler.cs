@@ -1,0 +1,8 @@
+// Stand-in for Unity's event system (plain, headless): a UI event handler interface.
+namespace UnityEngine.EventSystems
+{
+	public interface IDragHandler : IEventSystemHandler
+	{
+		void OnDrag(PointerEventData eventData);
+	}
+}
