@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using GuiWizard;
 using SytaRen.Table;
 using SytaRen.TransferModel.Book;
@@ -43,14 +42,9 @@ namespace SytaRen.Tests.Screens
             UnityEngine.EngineLoop.Reset();
             var selector = new GameObject("bookFilter").AddComponent<GuiWizSimpleSelector>();
             selector.gameObject.AddComponent<TableLayoutGroup>();
-            SetField(selector, "labelPrefab", new GameObject("Label").AddComponent<TextMeshProUGUI>());
-            SetField(selector, "dropdownPrefab", new GameObject("Dropdown").AddComponent<TMP_Dropdown>());
+            Fields.Set(selector, "labelPrefab", new GameObject("Label").AddComponent<TextMeshProUGUI>());
+            Fields.Set(selector, "dropdownPrefab", new GameObject("Dropdown").AddComponent<TMP_Dropdown>());
             return selector;
-        }
-
-        private static void SetField(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
         }
 
         private static TMP_Dropdown DropdownInRow(GuiWizSimpleSelector selector, int row)
@@ -129,7 +123,7 @@ namespace SytaRen.Tests.Screens
             UnityEngine.EngineLoop.Reset();
             var field = new GameObject("bookSearch").AddComponent<SearchField>();
             var input = new GameObject("Input").AddComponent<TMP_InputField>();
-            SetField(field, "input", input);
+            Fields.Set(field, "input", input);
             var search = new BookFilterSearch(field);
             int changes = 0;
             search.OnFilterChanged.AddListener(() => changes++);

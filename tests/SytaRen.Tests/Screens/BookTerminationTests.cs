@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using PridaVia.Enum;
 using SytaRen.Audio;
 using SytaRen.Books;
@@ -63,11 +62,6 @@ namespace SytaRen.Tests.Screens
             return part;
         }
 
-        private static void Set(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-        }
-
         private static PageNavigationButtonBase PageButton(string name, Transform parent)
         {
             var holder = new GameObject(name);
@@ -75,7 +69,7 @@ namespace SytaRen.Tests.Screens
             holder.SetActive(false);
             holder.AddComponent<Button>();
             var button = holder.AddComponent<GuiPageButtonSimple>();
-            Set(button, "icon", Part<Image>("Icon", holder.transform));
+            Fields.Set(button, "icon", Part<Image>("Icon", holder.transform));
             holder.SetActive(true);
             return button;
         }
@@ -88,22 +82,22 @@ namespace SytaRen.Tests.Screens
             var root = new GameObject("GuiBook");
             root.SetActive(false);
             var book = root.AddComponent<GuiBook>();
-            Set(book, "pageContainer", Part<RectTransform>("Pages", root.transform));
-            Set(book, "scaleContainer", Part<RectTransform>("Scale", root.transform));
-            Set(book, "pageNumber", Part<TextMeshProUGUI>("PageNumber", root.transform));
-            Set(book, "watermark", Part<TextMeshProUGUI>("Watermark", root.transform));
-            Set(book, "ownBackground", Part<Image>("Background", root.transform));
-            Set(book, "dismissButton", Part<Button>("Dismiss", root.transform));
-            Set(book, "buttonPrevPage", PageButton("Previous", root.transform));
-            Set(book, "buttonNextPage", PageButton("Next", root.transform));
-            Set(book, "alarm", Part<GuiBookAlarm>("Alarm", root.transform));
+            Fields.Set(book, "pageContainer", Part<RectTransform>("Pages", root.transform));
+            Fields.Set(book, "scaleContainer", Part<RectTransform>("Scale", root.transform));
+            Fields.Set(book, "pageNumber", Part<TextMeshProUGUI>("PageNumber", root.transform));
+            Fields.Set(book, "watermark", Part<TextMeshProUGUI>("Watermark", root.transform));
+            Fields.Set(book, "ownBackground", Part<Image>("Background", root.transform));
+            Fields.Set(book, "dismissButton", Part<Button>("Dismiss", root.transform));
+            Fields.Set(book, "buttonPrevPage", PageButton("Previous", root.transform));
+            Fields.Set(book, "buttonNextPage", PageButton("Next", root.transform));
+            Fields.Set(book, "alarm", Part<GuiBookAlarm>("Alarm", root.transform));
             var help = Part<GuiBookHelp>("Help", root.transform);
-            Set(help, "helpButtonContainer", Part<RectTransform>("HelpButtons", help.transform));
-            Set(help, "dismissButton", Part<Button>("HelpDismiss", help.transform));
+            Fields.Set(help, "helpButtonContainer", Part<RectTransform>("HelpButtons", help.transform));
+            Fields.Set(help, "dismissButton", Part<Button>("HelpDismiss", help.transform));
             var audio = Part<AudioClipController>("Audio", help.transform);
-            Set(audio, "player", audio.gameObject.AddComponent<AudioSource>());
-            Set(help, "audioSource", audio);
-            Set(book, "helpOverlay", help);
+            Fields.Set(audio, "player", audio.gameObject.AddComponent<AudioSource>());
+            Fields.Set(help, "audioSource", audio);
+            Fields.Set(book, "helpOverlay", help);
             container.Inject(help);
 
             book.EventManager = events;

@@ -59,11 +59,6 @@ namespace SytaRen.Tests.Screens
             EngineLoop.Reset();
         }
 
-        private static void Set(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-        }
-
         private static T Part<T>(string name, Transform parent) where T : Component
         {
             var part = new GameObject(name).AddComponent<T>();
@@ -80,10 +75,10 @@ namespace SytaRen.Tests.Screens
             var root = new GameObject("GuiWizard");
             root.SetActive(false);
             var wizard = root.AddComponent<GuiWizard.GuiWizard>();
-            Set(wizard, "centerArea", Part<RectTransform>("Center", root.transform));
-            Set(wizard, "leftArea", Part<RectTransform>("Left", root.transform));
-            Set(wizard, "rightArea", Part<RectTransform>("Right", root.transform));
-            Set(wizard, "switchPrefab", Part<Switch>("SwitchPrefab", root.transform));
+            Fields.Set(wizard, "centerArea", Part<RectTransform>("Center", root.transform));
+            Fields.Set(wizard, "leftArea", Part<RectTransform>("Left", root.transform));
+            Fields.Set(wizard, "rightArea", Part<RectTransform>("Right", root.transform));
+            Fields.Set(wizard, "switchPrefab", Part<Switch>("SwitchPrefab", root.transform));
             container.Inject(wizard);
 
             var plan = new CustomerPlan { Features = new Dictionary<PlanFeature, int> { { PlanFeature.AllowHelpModes, 1 } } };
@@ -245,24 +240,24 @@ namespace SytaRen.Tests.Screens
                         break;
                     case WizComponentType.Search:
                         var search = holder.AddComponent<SearchField>();
-                        Set(search, "input", Part<TMP_InputField>("Input", holder.transform));
+                        Fields.Set(search, "input", Part<TMP_InputField>("Input", holder.transform));
                         break;
                     case WizComponentType.SimpleSelector:
                         holder.AddComponent<TableLayoutGroup>();
                         var selector = holder.AddComponent<GuiWizSimpleSelector>();
-                        Set(selector, "labelPrefab", Part<TextMeshProUGUI>("LabelPrefab", null));
-                        Set(selector, "dropdownPrefab", Part<TMP_Dropdown>("DropdownPrefab", null));
+                        Fields.Set(selector, "labelPrefab", Part<TextMeshProUGUI>("LabelPrefab", null));
+                        Fields.Set(selector, "dropdownPrefab", Part<TMP_Dropdown>("DropdownPrefab", null));
                         break;
                     case WizComponentType.BookSelector:
                         var table = holder.AddComponent<TableViewV2>();
-                        Set(table, "columns", Enumerable.Range(0, 5).Select(i => new TableViewColumn { Id = i == 4 ? "valg" : "c" + i }).ToArray());
+                        Fields.Set(table, "columns", Enumerable.Range(0, 5).Select(i => new TableViewColumn { Id = i == 4 ? "valg" : "c" + i }).ToArray());
                         table.OnHeaderToggleClicked = new UnityEvent<int>();
                         table.OnPointerEnterRow = new UnityEvent<int>();
                         table.OnPointerExitRow = new UnityEvent<int>();
                         table.OnCellClicked = new UnityEvent<int, TableViewColumn>();
                         table.OnRowClicked = new UnityEvent<int>();
                         table.OnUpdateRows = new UnityEvent();
-                        Set(holder.AddComponent<GuiWizBookSelector>(), "table", table);
+                        Fields.Set(holder.AddComponent<GuiWizBookSelector>(), "table", table);
                         break;
                     case WizComponentType.BookInfo:
                         holder.AddComponent<BookInfoPanel>();

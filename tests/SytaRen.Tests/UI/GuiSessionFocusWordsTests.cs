@@ -36,11 +36,6 @@ namespace SytaRen.Tests.UI
             }
         }
 
-        private static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-        }
-
         private static T Make<T>(string name) where T : Component
         {
             return new GameObject(name).AddComponent<T>();
@@ -114,18 +109,18 @@ namespace SytaRen.Tests.UI
                 var tables = new[] { "table120", "table360", "tableRemaining" }.ToDictionary(n => n, n => Make<TableLayoutGroup>(n));
                 foreach (var table in tables)
                 {
-                    Set(focusWords, table.Key, table.Value);
+                    Fields.Set(focusWords, table.Key, table.Value);
                 }
                 foreach (var header in new[] { "headerTable120", "headerTable360", "headerTableRemaining" })
                 {
-                    Set(focusWords, header, Make<TextMeshProUGUI>(header));
+                    Fields.Set(focusWords, header, Make<TextMeshProUGUI>(header));
                 }
                 foreach (var button in new[] { "print120", "print360", "printRemaining" })
                 {
-                    Set(focusWords, button, Make<Button>(button));
+                    Fields.Set(focusWords, button, Make<Button>(button));
                 }
-                Set(focusWords, "attentionNotesTextPrefab", prefab);
-                Set(focusWords, "viewDropdown", dropdown);
+                Fields.Set(focusWords, "attentionNotesTextPrefab", prefab);
+                Fields.Set(focusWords, "viewDropdown", dropdown);
                 var server = DispatchProxy.Create<IServerAPI, AnalyticsServer>();
                 focusWords.Server = server;
                 focusWords.EventManager = Make<EventManager>("events");

@@ -37,11 +37,6 @@ namespace SytaRen.Tests.UI
             }
         }
 
-        private static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-        }
-
         /// <summary>
         /// Cells of the data rows, by layout row: the texts, and "bin" for the delete button.
         /// </summary>
@@ -69,8 +64,8 @@ namespace SytaRen.Tests.UI
             try
             {
                 var table = new GameObject("reports").AddComponent<TableView>();
-                Set(table, "headerPrefab", new GameObject("header").AddComponent<TextMeshProUGUI>());
-                Set(table, "textPrefab", new GameObject("text").AddComponent<TextMeshProUGUI>());
+                Fields.Set(table, "headerPrefab", new GameObject("header").AddComponent<TextMeshProUGUI>());
+                Fields.Set(table, "textPrefab", new GameObject("text").AddComponent<TextMeshProUGUI>());
                 var container = new DiContainer();
                 container.Bind<EventManager>().FromNewComponentOnNewGameObject().AsSingle();
                 container.Bind<UIHelpManager>().FromNew().AsSingle();

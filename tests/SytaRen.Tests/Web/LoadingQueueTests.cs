@@ -43,8 +43,8 @@ namespace SytaRen.Tests.Web
             loading.DRASATORRaygun = raygun;
             loading.Logger = logger;
             loading.Server = DispatchProxy.Create<IServerAPI, IdleServer>();
-            SetField(loading, "progressLabel", new GameObject("Progress").AddComponent<TextMeshProUGUI>());
-            SetField(loading, "bgLoadingIcon", new GameObject("Spinner").AddComponent<Image>());
+            Fields.Set(loading, "progressLabel", new GameObject("Progress").AddComponent<TextMeshProUGUI>());
+            Fields.Set(loading, "bgLoadingIcon", new GameObject("Spinner").AddComponent<Image>());
             overlay.SetActive(true);
         }
 
@@ -198,11 +198,6 @@ namespace SytaRen.Tests.Web
             {
                 EngineLoop.Step();
             }
-        }
-
-        private static void SetField(object target, string name, object value)
-        {
-            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
         }
 
         private class RecordingLogger : IErrorLogger
