@@ -17,7 +17,7 @@ namespace SytaRen {
             // listener twice.
             if (woken) return;
             background = GetComponent<Image>();
-            label = GetComponentInChildren<TMP_Text>();
+            label = GetComponentInChildren<TMP_Text>(true);
             btn = GetComponent<Button>();
             // Forwards button clicks to onClick, which exists from construction, so callers may
             // subscribe before Awake has run.
