@@ -3,6 +3,8 @@
 // injection, extra arguments matched by type) and fills [Inject]/[InjectOptional] fields, properties
 // and methods, instantiates components and Resources prefabs with their MonoBehaviours injected before
 // they wake, and resolves the NonLazy roots and the IInitializable bindings for a context.
+// Rebind and InjectGameObject serve only the tests, and Inject is public only for them (the binders
+// and the scene context of this library call it too).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -171,17 +173,6 @@ namespace Zenject
             return GetInstance(list[0]);
         }
 
-        /// <summary>Answers null (the default) when nothing is bound to the contract.</summary>
-        public TContract TryResolve<TContract>() where TContract : class
-        {
-            return (TContract)TryResolve(typeof(TContract));
-        }
-
-        public object TryResolve(Type contractType)
-        {
-            return HasBinding(contractType) ? Resolve(contractType) : null;
-        }
-
         /// <summary>One instance from every binding of the contract, in binding order.</summary>
         private List<TContract> ResolveAll<TContract>()
         {
@@ -300,11 +291,6 @@ namespace Zenject
             return (T)InstantiateComponentOnNewGameObjectInternal(typeof(T), ToTypeValuePairs(extraArgs), null);
         }
 
-        public GameObject InstantiatePrefab(Object prefab)
-        {
-            return InstantiatePrefab(prefab, null);
-        }
-
         public GameObject InstantiatePrefab(Object prefab, Transform parentTransform)
         {
             var gameObject = CreateInactiveCopy(PrefabGameObject(prefab, null), parentTransform, out var shouldActivate);
@@ -324,11 +310,6 @@ namespace Zenject
         public GameObject InstantiatePrefabResource(string resourcePath, Transform parentTransform)
         {
             return InstantiatePrefab(LoadPrefab(resourcePath), parentTransform);
-        }
-
-        public T InstantiatePrefabForComponent<T>(Object prefab, IEnumerable<object> extraArgs = null)
-        {
-            return (T)InstantiatePrefabForComponentInternal(typeof(T), PrefabGameObject(prefab, null), null, ToTypeValuePairs(extraArgs), null);
         }
 
         public T InstantiatePrefabResourceForComponent<T>(string resourcePath, IEnumerable<object> extraArgs = null)
@@ -396,17 +377,7 @@ namespace Zenject
         {
             var component = gameObject.AddComponent(componentType);
             beforeInject?.Invoke(component);
-            var args = new ArgumentList(extraArgs);
-            building.Push(componentType);
-            try
-            {
-                InjectMembers(component, args);
-            }
-            finally
-            {
-                building.Pop();
-            }
-            args.CheckAllUsed(componentType);
+            InjectWithArgs(component, componentType, extraArgs);
             return component;
         }
 
@@ -434,17 +405,7 @@ namespace Zenject
                 throw new ZenjectException("Could not find component with type '" + componentType + "' in prefab" + (resourcePath == null ? " '" + prefab.name + "'" : " at resource path '" + resourcePath + "'"));
             }
             beforeInject?.Invoke(component);
-            var args = new ArgumentList(extraArgs);
-            building.Push(componentType);
-            try
-            {
-                InjectMembers(component, args);
-            }
-            finally
-            {
-                building.Pop();
-            }
-            args.CheckAllUsed(componentType);
+            InjectWithArgs(component, componentType, extraArgs);
             foreach (var behaviour in gameObject.GetComponentsInChildren<MonoBehaviour>(true))
             {
                 if (!ReferenceEquals(behaviour, component))
@@ -512,13 +473,14 @@ namespace Zenject
 
         public void Inject(object injectable)
         {
-            Inject(injectable, null);
+            InjectWithArgs(injectable, injectable.GetType(), null);
         }
 
-        public void Inject(object injectable, IEnumerable<object> extraArgs)
+        /// <summary>Injects the members of one object built as builtType; every extra argument must be taken.</summary>
+        private void InjectWithArgs(object injectable, Type builtType, List<TypeValuePair> extraArgs)
         {
-            var args = new ArgumentList(ToTypeValuePairs(extraArgs));
-            building.Push(injectable.GetType());
+            var args = new ArgumentList(extraArgs);
+            building.Push(builtType);
             try
             {
                 InjectMembers(injectable, args);
@@ -527,7 +489,7 @@ namespace Zenject
             {
                 building.Pop();
             }
-            args.CheckAllUsed(injectable.GetType());
+            args.CheckAllUsed(builtType);
         }
 
         /// <summary>Injects every MonoBehaviour on the GameObject and its children, inactive ones included.</summary>
