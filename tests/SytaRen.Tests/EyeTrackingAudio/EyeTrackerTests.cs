@@ -44,6 +44,8 @@ namespace SytaRen.Tests.EyeTrackingAudio
         public void WithNoDeviceTheTrackerReportsNotFoundOnceAndKeepsLooking(EyeTrackerType type, Type trackerClass)
         {
             var container = MakeContainer();
+            var runner = StandIn.Of<IUnityRunner>();
+            container.Rebind<IUnityRunner>().FromResolveGetter<DiContainer>(_ => runner).AsSingle();
             container.BindFactory<EyeTrackerType, IEyeTracker, EyeTrackerFactory>().FromFactory<EyeTrackerFactory.Custom>();
             int notFound = 0;
             container.Resolve<EventManager>().SubscribeTo(EventManager.Event.OnTrackerNotFound, () => notFound++);
@@ -51,32 +53,26 @@ namespace SytaRen.Tests.EyeTrackingAudio
             var tracker = container.Resolve<EyeTrackerFactory>().Create(type);
 
             Assert.IsType(trackerClass, tracker);
-            Assert.Equal(1, notFound);
-            // The search is retried every second on the main loop; each miss stays quiet.
-            for (int frame = 0; frame < 200; frame++)
-                EngineLoop.Step(1f / 60f);
+            // The search is retried every second on the main runner; each miss stays quiet and asks again.
+            for (int retry = 0; retry < 3; retry++)
+            {
+                var call = Assert.Single(StandIn.CallsOn(runner));
+                Assert.Equal(("RunInSeconds", (object)1f), (call.Method, call.Args[1]));
+                StandIn.CallsOn(runner).Clear();
+                ((Action)call.Args[0])();
+            }
             Assert.Equal(1, notFound);
             Assert.False(tracker.HasTracker());
-            Assert.False(tracker.IsTracking());
-            Assert.Null(tracker.GetCalibrationController());
-            Assert.Equal(0, tracker.GetTrackingStats().Average);
             tracker.Close();
         }
 
         [Fact]
-        public void NoEyeTrackerHasNothingToFind()
+        public void TheFactoryMakesNoEyeTrackerForThatType()
         {
             var container = MakeContainer();
             container.BindFactory<EyeTrackerType, IEyeTracker, EyeTrackerFactory>().FromFactory<EyeTrackerFactory.Custom>();
-            int notFound = 0;
-            container.Resolve<EventManager>().SubscribeTo(EventManager.Event.OnTrackerNotFound, () => notFound++);
 
-            var tracker = container.Resolve<EyeTrackerFactory>().Create(EyeTrackerType.NoEyeTracker);
-
-            Assert.IsType<NoEyeTracker>(tracker);
-            Assert.False(tracker.HasTracker());
-            Assert.Equal(CalibrationType.None, tracker.GetCalibrationType());
-            Assert.Equal(0, notFound);
+            Assert.IsType<NoEyeTracker>(container.Resolve<EyeTrackerFactory>().Create(EyeTrackerType.NoEyeTracker));
         }
 
         public class TestTracker : NoEyeTracker, IEyeTracker

@@ -19,22 +19,14 @@ namespace SytaRen.EyeTracking
 
 		bool HasTracker();
 
-		bool IsTracking();
-
 		string GetModel();
 
 		string GetSerialNumber();
-
-		TrackingStats GetTrackingStats();
-
-		void ResetStats();
 
 		/// <summary>
 		/// The calibration for this tracker, or null when there is no tracker to calibrate.
 		/// </summary>
 		ICalibrationController GetCalibrationController();
-
-		CalibrationType GetCalibrationType();
 
 		void Close();
 	}

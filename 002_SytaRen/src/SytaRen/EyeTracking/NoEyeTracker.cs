@@ -25,11 +25,6 @@ namespace SytaRen.EyeTracking
 			return false;
 		}
 
-		public bool IsTracking()
-		{
-			return false;
-		}
-
 		public string GetModel()
 		{
 			return null;
@@ -40,23 +35,9 @@ namespace SytaRen.EyeTracking
 			return null;
 		}
 
-		public TrackingStats GetTrackingStats()
-		{
-			return new TrackingStats();
-		}
-
-		public void ResetStats()
-		{
-		}
-
 		public ICalibrationController GetCalibrationController()
 		{
 			return null;
-		}
-
-		public CalibrationType GetCalibrationType()
-		{
-			return CalibrationType.None;
 		}
 
 		public void Close()

@@ -1,10 +1,7 @@
 using SytaRen.Services;
 using SytaRen.Unity;
-using SytaRen.Utilities.Extensions;
 using Extensions.Threading;
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using Zenject;
 using ProSDK = global::Tobii.Research;
@@ -38,7 +35,6 @@ namespace SytaRen.EyeTracking.Tobii
 
 		private readonly IUnityRunner runner;
 		private readonly VectorSmoother gazeSmoother;
-		private List<Gaze> receivedSamples;
 		private ProSDK.IEyeTracker tracker;
 		private ProSDK.ScreenBasedCalibration calibration;
 		private bool trackerNotFound;
@@ -49,7 +45,6 @@ namespace SytaRen.EyeTracking.Tobii
 		{
 			this.runner = runner;
 			gazeSmoother = new VectorSmoother(5, .05f);
-			receivedSamples = new List<Gaze>();
 		}
 
 		public void Initialize()
@@ -119,10 +114,6 @@ namespace SytaRen.EyeTracking.Tobii
 			var gaze = new Gaze(gazeSmoother.AddPoint(point.Value), left, right, sampleTime, now);
 			gaze.LeftPupilSize = e.LeftEye.PupilDiameter;
 			gaze.RightPupilSize = e.RightEye.PupilDiameter;
-			lock(receivedSamples)
-			{
-				receivedSamples.Add(gaze);
-			}
 			runner.RunOnMain(() => OnGazeReceived?.Invoke(gaze));
 		}
 
@@ -139,11 +130,6 @@ namespace SytaRen.EyeTracking.Tobii
 			return tracker != null;
 		}
 
-		public bool IsTracking()
-		{
-			return HasTracker();
-		}
-
 		public string GetModel()
 		{
 			return tracker?.Model;
@@ -154,34 +140,9 @@ namespace SytaRen.EyeTracking.Tobii
 			return tracker?.SerialNumber;
 		}
 
-		public TrackingStats GetTrackingStats()
-		{
-			List<double> latencies;
-			lock(receivedSamples)
-			{
-				if(receivedSamples.IsEmpty())
-					return new TrackingStats();
-				latencies = receivedSamples.Select(g => (g.ArrivalTimeStamp - g.TimeStamp).TotalMilliseconds).ToList();
-			}
-			return latencies.Count == 1 ? new TrackingStats(latencies[0], latencies[0], latencies[0], 0.0) : new TrackingStats(latencies.Average(), latencies.Min(), latencies.Max(), latencies.StdDev());
-		}
-
-		public void ResetStats()
-		{
-			lock(receivedSamples)
-			{
-				receivedSamples.Clear();
-			}
-		}
-
 		public ICalibrationController GetCalibrationController()
 		{
 			return HasTracker() ? new TobiiCalibrationProxy(this, runner, new ClientCalibrationController(runner), AsyncRunner) : null;
-		}
-
-		public CalibrationType GetCalibrationType()
-		{
-			return CalibrationType.Optional;
 		}
 
 		public void Close()
