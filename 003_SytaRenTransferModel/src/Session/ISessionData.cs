@@ -14,7 +14,6 @@ namespace SytaRen.TransferModel.Session
 
         IEnumerable<SessionInfo> GetSessionInfos();
         SessionInfo GetInfo(float time);
-        float GetSessionTime(float time);
 
         IEnumerable<SessionData.SessionEvent> GetEvents();
         IEnumerable<SessionData.ScanpathPoint> GetScanpath();

@@ -73,7 +73,7 @@ namespace SytaRen.Tests.EyeTrackingAudio
         /// <summary>
         /// UnityAudioCapture bound as DRASATORInstaller binds it; the toast is a recording stand-in.
         /// </summary>
-        private static (IAudioCapture, IToast) MakeCapture(bool fakeMicrophone)
+        private static (UnityAudioCapture, IToast) MakeCapture(bool fakeMicrophone)
         {
             EngineLoop.Reset();
             var container = new DiContainer();
@@ -89,7 +89,7 @@ namespace SytaRen.Tests.EyeTrackingAudio
             else
                 container.Bind<IMicrophone>().FromFactory<MicrophoneFactory.Custom>().AsSingle();
             container.Bind<IAudioCapture>().To<UnityAudioCapture>().FromNewComponentOnNewGameObject().AsSingle();
-            return (container.Resolve<IAudioCapture>(), toast);
+            return ((UnityAudioCapture)container.Resolve<IAudioCapture>(), toast);
         }
 
         [Fact]

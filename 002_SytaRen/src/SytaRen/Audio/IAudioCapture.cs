@@ -18,17 +18,5 @@ namespace SytaRen.Audio
         AudioClip TryGetAudioClip();
 
         DateTimeOffset? GetStartTime();
-
-        DateTimeOffset? GetEndTime();
-
-        /// <summary>
-        /// The recording's log, one line per event.
-        /// </summary>
-        string GetLog();
-
-        /// <summary>
-        /// Which recorder made the recording: "Unity", "NAudio" or "None".
-        /// </summary>
-        string GetAudioRecorder();
     }
 }

@@ -19,12 +19,5 @@ namespace SytaRen.Books
         /// Names of the tags still open at the given index.
         /// </summary>
         IEnumerable<string> GetOpenScopes(int index);
-
-        /// <summary>
-        /// Returns false when no token exists at the index.
-        /// </summary>
-        bool SetCurrentIndex(int index);
-
-        int GetCurrentIndex();
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 namespace SytaRen.EyeTracking
 {
@@ -16,7 +15,5 @@ namespace SytaRen.EyeTracking
 		void OnGazeHover(DateTime timestamp);
 
 		void OnGazeHoverExit();
-
-		void OnGazeFixation(Vector3 screenPoint);
 	}
 }

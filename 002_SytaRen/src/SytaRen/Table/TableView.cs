@@ -33,8 +33,6 @@ namespace SytaRen.Table
 
         private TableLayoutGroup Layout => this.SecureComponent<TableLayoutGroup>();
 
-        public int RowCount => rowTags.Count;
-
         public void SetHeaders(string[] titles)
         {
             foreach (var header in headers)

@@ -10,14 +10,6 @@ namespace SytaRen.Unity {
 
     void RunOnMain(Action action);
 
-    void RunEveryUpdate(Action action);
-
-    void RemoveTask(Action toRemove);
-
     void RunInSeconds(Action action, float seconds);
-
-    void RunEverySeconds(Action toRun, float intervalSeconds);
-
-    void RunTimesInSeconds(Action toRun, int repetitions, float duration);
   }
 }

@@ -1,12 +1,10 @@
 namespace SytaRen.Plot.Filter
 {
     /// <summary>
-    /// Something whose settings can be read and restored.
+    /// Something whose settings can be restored.
     /// </summary>
     public interface IHaveSettings
     {
-        object GetSettings();
-
         void SetSettings(object settings);
     }
 }

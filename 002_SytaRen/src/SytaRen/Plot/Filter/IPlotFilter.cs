@@ -10,8 +10,6 @@ namespace SytaRen.Plot.Filter
     {
         UnityEvent OnFilterChanged { get; }
 
-        Urgency GetUrgency();
-
         /// <summary>
         /// Prepares the filter for the data before Matches is called.
         /// </summary>

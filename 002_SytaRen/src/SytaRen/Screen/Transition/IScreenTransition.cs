@@ -1,5 +1,3 @@
-using System;
-
 using SytaRen.Screen.Controller;
 
 
@@ -10,11 +8,6 @@ namespace SytaRen.Screen.Transition
     /// </summary>
     public interface IScreenTransition
     {
-        /// <summary>
-        /// The screen type the transition leads to.
-        /// </summary>
-        Type DestinationScreen { get; }
-
         void Invoke(IScreenController sc);
     }
 }
