@@ -11,13 +11,14 @@ namespace UnityEngine.UI
 		public float colorMultiplier;
 		public float fadeDuration;
 
+		/// <summary>White tints, so a graphic keeps its own colour in every state; a short fade.</summary>
 		public static ColorBlock defaultColorBlock => new ColorBlock
 		{
-			normalColor = new Color(1f, 1f, 1f, 1f),
-			highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f),
-			pressedColor = new Color(0.7843137f, 0.7843137f, 0.7843137f, 1f),
-			selectedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f),
-			disabledColor = new Color(0.7843137f, 0.7843137f, 0.7843137f, 0.5019608f),
+			normalColor = Color.white,
+			highlightedColor = Color.white,
+			pressedColor = Color.white,
+			selectedColor = Color.white,
+			disabledColor = Color.white,
 			colorMultiplier = 1f,
 			fadeDuration = 0.1f
 		};

@@ -16,8 +16,6 @@ namespace UnityEngine
 
         public static float timeScale { get; set; } = 1f;
 
-        public static int frameCount => EngineLoop.Frame;
-
         /// <summary>Wall-clock seconds since the program started.</summary>
         public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;
 
