@@ -1,6 +1,7 @@
 // Stand-in for DOTween (DG.Tweening), a small working replacement: keeps the running tweens and advances
 // them once a frame from a hidden updater object on the engine frame loop.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace DG.Tweening
@@ -54,10 +55,15 @@ namespace DG.Tweening
             }
         }
 
+        /// <summary>
+        /// EngineLoop.Reset drops the updater from the loop without destroying it; a new one is made
+        /// then, and the tweens of the dropped loop go with the old one.
+        /// </summary>
         private static void SecureUpdater()
         {
-            if (updater == null)
+            if (updater == null || !EngineLoop.GameObjects.Contains(updater.gameObject))
             {
+                running.Clear();
                 updater = new GameObject("[DOTween]").AddComponent<DOTweenUpdater>();
             }
         }
