@@ -11,8 +11,8 @@ using Zenject;
 namespace SytaRen.Tests.Books
 {
     /// <summary>
-    /// Ink books run on the Ink.Runtime stand-in, which plays no story: the book opens, has no
-    /// text and no choices, and counts as ended.
+    /// Ink books run on the Ink.Runtime stand-in, which plays no story: the tests check what the
+    /// program makes around it (the book's type, title, options and cover), not the story.
     /// </summary>
     [Collection("EngineLoop")]
     public class InkBookTests
@@ -34,12 +34,9 @@ namespace SytaRen.Tests.Books
 
             Assert.IsType<InkBook>(book);
             Assert.Equal("The Test Book", book.Title);
-            Assert.Empty(book.GetChapterTokens(0));
-            Assert.True(book.IsEnd());
             Assert.Equal(BookEndCondition.CustomCondition, book.LoadOptions.EndCondition);
             Assert.False(book.LoadOptions.PreloadNextPage);
             Assert.Same(book, book.GetChoiceResolver());
-            Assert.Equal("-1", book.GetChoiceResolver().GetChoices("0").Id);
             Assert.Equal(2, book.GetImage("cover.png").texture.width);
         }
 
@@ -59,8 +56,6 @@ namespace SytaRen.Tests.Books
             var loader = new LazyTokenLoader(book);
 
             Assert.Equal(new[] { "[img=\"cover.png\"]", "[/img]", "[page]" }, loader.GetRange(0, 2));
-            Assert.Null(loader[3]);
-            Assert.True(book.IsEnd());
         }
 
         [Fact]

@@ -10,9 +10,11 @@ using SytaRen.Screen;
 using SytaRen.Screen.Controller;
 using SytaRen.Services;
 using SytaRen.Tests.Books;
+using SytaRen.Tests.EyeTrackingAudio;
 using SytaRen.TransferModel.Book;
 using SytaRen.TransferModel.Enum;
 using SytaRen.TransferModel.Planning;
+using SytaRen.Web;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -45,7 +47,12 @@ namespace SytaRen.Tests.Screens
             container.BindFactory<BookReadingFormat, WordLayoutGroupBase, WordLayoutGroupBaseFactory>().FromFactory<WordLayoutGroupBaseFactory.Custom>();
             container.BindFactory<IPage, IPage.Factory>().FromFactory<WordsPage.Custom>();
             container.BindFactory<RectTransform, BookReadingFormat, PageLoaderBase, PageLoaderBase.Factory>().FromFactory<LoaderFactory>();
-            container.BindFactory<ReadingHelpType, ReadingHelp, ReadingHelpFactory>().FromFactory<NoHelpFactory>();
+            container.BindFactory<ReadingHelpType, ReadingHelp, ReadingHelpFactory>().FromFactory<ReadingHelpFactory.Custom>();
+            // The services of the helps it makes, which these tests do not use.
+            container.Bind<IServerAPI>().FromResolveGetter<DiContainer>(_ => StandIn.Of<IServerAPI>()).AsSingle();
+            container.Bind<IErrorLogger>().FromResolveGetter<DiContainer>(_ => StandIn.Of<IErrorLogger>()).AsSingle();
+            container.Bind<IWordHighlightEngine>().FromResolveGetter<DiContainer>(_ => StandIn.Of<IWordHighlightEngine>()).AsSingle();
+            container.Bind<IBookWordHighlighter>().FromResolveGetter<DiContainer>(_ => StandIn.Of<IBookWordHighlighter>()).AsSingle();
             events = container.Resolve<EventManager>();
             events.SubscribeTo<SessionTermination>(EventManager.Event.OnSessionEndOfBook, (s, why) => ends.Add(why));
         }
@@ -208,14 +215,6 @@ namespace SytaRen.Tests.Screens
                 loader.WordLayoutGroupBaseFactory = Container.Resolve<WordLayoutGroupBaseFactory>();
                 loader.Init(target, format);
                 return loader;
-            }
-        }
-
-        internal class NoHelpFactory : IFactory<ReadingHelpType, ReadingHelp>
-        {
-            public ReadingHelp Create(ReadingHelpType type)
-            {
-                return null;
             }
         }
 

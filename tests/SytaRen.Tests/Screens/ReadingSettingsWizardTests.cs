@@ -43,7 +43,7 @@ namespace SytaRen.Tests.Screens
             EngineLoop.Reset();
             container.Bind<EventManager>().FromNewComponentOnNewGameObject().AsSingle();
             container.Bind<ILoginManager>().FromFactory<Refusing<ILoginManager>>().AsSingle();
-            container.BindFactory<ReadingHelpType, ReadingHelp, ReadingHelpFactory>().FromFactory<BookTerminationTests.NoHelpFactory>();
+            container.BindFactory<ReadingHelpType, ReadingHelp, ReadingHelpFactory>().FromFactory<NoHelpFactory>();
             container.BindFactory<WizComponentType, GameObject, WizardComponentFactory>().FromFactory<ComponentFactory>();
             container.BindFactory<GameObject, MarkdownTrigger, MarkdownTrigger.Factory>().FromFactory<MarkdownTrigger.Factory.Custom>();
             books = new List<BookInfo>
@@ -270,6 +270,15 @@ namespace SytaRen.Tests.Screens
                 Container.InjectGameObject(holder);
                 return holder;
             }
+        }
+
+        /// <summary>
+        /// Offers no help: the help selector makes a toggle from an engine prefab for each help
+        /// the program's factory offers, and no test can load one.
+        /// </summary>
+        internal class NoHelpFactory : IFactory<ReadingHelpType, ReadingHelp>
+        {
+            public ReadingHelp Create(ReadingHelpType type) => null;
         }
 
         /// <summary>
