@@ -83,14 +83,14 @@ namespace SytaRen.Host
         }
 
         /// <summary>
-        /// The missing prefab (named by the container's error) or the hidden configuration; null
-        /// for any other error.
+        /// The missing prefab (named by the container's error when it finds no prefab) or the hidden
+        /// configuration; null for any other error, a binding or circular dependency among them.
         /// </summary>
         private static string Reason(Exception e)
         {
             for (var inner = e; inner != null; inner = inner.InnerException)
             {
-                if (inner is ZenjectException)
+                if (inner is ZenjectException && inner.Message.Contains("Could not find prefab"))
                 {
                     return "missing engine asset (the scene's prefabs are not part of the repository): " + inner.Message;
                 }
