@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace SytaRen.Audio
 {
     /// <summary>
@@ -9,5 +11,10 @@ namespace SytaRen.Audio
         /// The resource path of a letter sound's clip.
         /// </summary>
         string GetLetterSoundPath(string letterSound);
+
+        /// <summary>
+        /// The clip at a resource path, or null if there is none.
+        /// </summary>
+        AudioClip GetSoundClip(string path);
     }
 }
