@@ -18,8 +18,18 @@ namespace UnityEngine
 
         internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
         {
-            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            Raise(logMessageReceivedThreaded, condition, stackTrace, type);
+            Raise(logMessageReceived, condition, stackTrace, type);
+        }
+
+        /// <summary>Calls each handler; as in Unity, a handler's exception goes to the console, not to the code that logged.</summary>
+        static void Raise(LogCallback callback, string condition, string stackTrace, LogType type)
+        {
+            foreach (LogCallback handler in callback?.GetInvocationList() ?? new Delegate[0])
+            {
+                try { handler(condition, stackTrace, type); }
+                catch (Exception e) { Console.Error.WriteLine(e); }
+            }
         }
 
         /// <summary>The program's data folder: "Data" beside the program.</summary>
@@ -39,7 +49,8 @@ namespace UnityEngine
             }
         }
 
-        public static bool isBatchMode => true;
+        /// <summary>True when the player was started with the -batchmode command-line flag.</summary>
+        public static bool isBatchMode => Array.IndexOf(Environment.GetCommandLineArgs(), "-batchmode") >= 0;
 
         public static bool isFocused => true;
 
