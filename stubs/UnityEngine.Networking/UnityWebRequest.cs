@@ -55,7 +55,16 @@ namespace UnityEngine.Networking
 			return request;
 		}
 
-		public string url { get; set; }
+		private string address;
+
+		/// <summary>
+		/// A relative URL (no scheme) is resolved against http://localhost, as in Unity.
+		/// </summary>
+		public string url
+		{
+			get { return address; }
+			set { address = value == null || value.Contains("://") ? value : "http://localhost/" + value.TrimStart('/'); }
+		}
 
 		public Uri uri => new Uri(url);
 

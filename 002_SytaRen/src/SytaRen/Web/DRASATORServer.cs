@@ -290,7 +290,6 @@ namespace SytaRen.Web
 			var builder = HttpFactory.Create()
 				.SetPath("api/v1/user/visible")
 				.AddURLParameter("userid", userId.ToString())
-				.AddURLParameter("touserid", toUserId.ToString())
 				.SetJsonBody(isVisible);
 
 			return HttpConnection.Send(builder, BuildSuccessResponseHandler(callback, errorCallback));

@@ -48,8 +48,11 @@ namespace SytaRen.Web
         {
             string folderPath = GetCacheFolder();
             // The listing returns names relative to the folder. They are joined back onto the full
-            // cache folder path so GetFile and DeleteCache can use them directly.
-            return FileUtils.GetFilesInFolder(CACHE_FOLDER, "*.dat").Select(f => Path.Combine(folderPath, f));
+            // cache folder path so GetFile and DeleteCache can use them directly. They are listed
+            // in the order they were saved, as a cached survey needs its session sent first; files
+            // saved within one clock tick take the free numbers in turn, so the name breaks a tie.
+            return FileUtils.GetFilesInFolder(CACHE_FOLDER, "*.dat").Select(f => Path.Combine(folderPath, f))
+                .OrderBy(File.GetLastWriteTimeUtc).ThenBy(f => f.Length).ThenBy(f => f, StringComparer.Ordinal);
         }
 
         /// <summary>
