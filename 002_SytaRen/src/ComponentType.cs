@@ -193,8 +193,8 @@ public class ComponentType
 		// Elements refer to each other by Name, so a RelativeTo value must match a Name within the
 		// same component.
 		icon.RelativeTo = "header";
-		// Anchoring at (0, 1) pins the icon to the top-left corner of the header; with offset (0,
-		// 5) it sits 5 units from that corner.
+		// Anchoring at (0, 1) pins the icon to the bottom-left corner of the header; with offset
+		// (0, 5) it sits 5 units below that corner.
 		icon.AnchorMin = new JsonVector2(0, 1);
 		icon.AnchorMax = new JsonVector2(0, 1);
 		icon.OffsetMin = new JsonVector2(0, 5);

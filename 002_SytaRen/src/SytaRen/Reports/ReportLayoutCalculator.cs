@@ -9,7 +9,7 @@ namespace SytaRen.Reports
     /// Lays out the elements of one report component in a given width. Rects are in component
     /// units with y growing downward from the component's top. An element without a RelativeTo is
     /// stacked below everything placed so far. An element relative to another is put at the anchor
-    /// point of that element's rect (anchor y 1 is its top edge, 0 its bottom edge), moved by
+    /// point of that element's rect (anchor y 0 is its top edge, 1 its bottom edge), moved by
     /// OffsetMin, y downward. A size of 0 means: as wide as the room to the right, and as high as
     /// the element turns out (SetActualHeight). Element names may carry a number after the base
     /// name of their definition, as "notes2".
@@ -60,7 +60,7 @@ namespace SytaRen.Reports
                 if (definition.HasAnchor())
                 {
                     x = relative.xMin + definition.AnchorMin.X * relative.width + definition.OffsetMin.X;
-                    y = relative.yMin + (1 - definition.AnchorMin.Y) * relative.height + definition.OffsetMin.Y;
+                    y = relative.yMin + definition.AnchorMin.Y * relative.height + definition.OffsetMin.Y;
                 }
                 else
                 {
