@@ -392,10 +392,10 @@ namespace SytaRen {
             bool notUsed = false;
             var argumentList = data.GetResolvedAttentions();
             AddFocusPointAttentions(argumentList);
-            // Groups visible focus-point attentions by their word and sorts the groups by total
-            // duration, longest first. The table order and the bold top five depend on this order.
+            // Groups visible focus-point attentions by their lowercased word and sorts the groups by
+            // total duration, longest first. The table order and the bold top five depend on this order.
             var attentionGroups=argumentList.Where(a => !a.Attention.Hidden).Where(a => a.Attention.TypeId == FocusPointTypeId)
-                .GroupBy(a => a.GetFocusWord()).OrderByDescending(a => a.Sum(b => b.GetDuration()));
+                .GroupBy(a => a.GetFocusWord().ToLower()).OrderByDescending(a => a.Sum(b => b.GetDuration()));
             int sortedIndex = 0;
 
             // Counts how often each lowercased word appears on the distinct pages the reader

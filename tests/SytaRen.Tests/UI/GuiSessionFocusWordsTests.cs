@@ -92,7 +92,7 @@ namespace SytaRen.Tests.UI
             Resources.RootPath = resources;
             try
             {
-                var data = Session(new[] { "hund", "kat", "bil", "hund", "sol" }, new[] { 1f, 3f, 4f, 2.5f, 0.5f });
+                var data = Session(new[] { "hund", "kat", "bil", "Hund", "sol" }, new[] { 1f, 3f, 4f, 2.5f, 0.5f });
                 data.AddAttention(Focus(1, 0));
                 data.AddAttention(Focus(2, 1));
                 data.AddAttention(Focus(3, 2, hidden: true));
@@ -128,7 +128,7 @@ namespace SytaRen.Tests.UI
                 focusWords.SetSession(data, new User[0]);
                 focusWords.OnEnable();
 
-                // hund: 1 s + 2.5 s over two focus points, seen twice on the page; kat 3 s; sol 0.5 s.
+                // hund: 1 s + 2.5 s over two focus points ("Hund" is the same word), seen twice on the page; kat 3 s; sol 0.5 s.
                 Assert.Equal(new[] { "hund (3.5s, 2/2)", "kat (3.0s, 1/1)" }, Rows(tables["table120"]));
                 Assert.Equal(new[] { "hund (3.5s, 2/2)" }, Rows(tables["table360"]));
                 Assert.Equal(new[] { "sol (0.5s, 1/1)" }, Rows(tables["tableRemaining"]));
