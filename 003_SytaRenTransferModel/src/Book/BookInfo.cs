@@ -56,11 +56,11 @@ namespace SytaRen.TransferModel.Book
         public bool IsDeleted { get; set; }
 
         /// <summary>
-        /// The readability score rounded to a whole number.
+        /// The readability score rounded to a whole number; 0 for a book without metadata.
         /// </summary>
         public int GetLixInt()
         {
-            return (int)Math.Round(Metadata.Lix);
+            return (int)Math.Round(Metadata?.Lix ?? 0);
         }
 
         /// <summary>

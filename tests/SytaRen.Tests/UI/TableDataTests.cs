@@ -120,6 +120,21 @@ namespace SytaRen.Tests.UI
         }
 
         [Fact]
+        public void SessionOfABookWithoutMetadataShowsAnEmptyTitleAndLixZero()
+        {
+            var mapper = new SessionsTableDataMapper { Configuration = new DanishConfiguration(), Culture = Danish, TimeLabels = new[] { "d", "t", "m", "s" } };
+            var data = new TableViewData<SessionInfo>(new[]
+            {
+                new SessionInfo { Book = new BookInfo() },
+                new SessionInfo { Book = new BookInfo { Metadata = new ZipBookMeta { Title = "Hunden", Lix = 12.4f } } }
+            }, mapper);
+
+            data.Sort(Column(4, "lix"), Sorting.Descending);
+            Assert.Equal(new[] { "Hunden", "" }, Texts(data, Column(3, "text")));
+            Assert.Equal(new[] { "12", "0" }, Texts(data, Column(4, "lix")));
+        }
+
+        [Fact]
         public void BookWizardTableShowsChoicesOnlyForAllowedBooks()
         {
             BookInfo Book(long id, string title, int words, int sounds) => new BookInfo
