@@ -2,8 +2,8 @@
 // A language's texts are the TextAsset "Localization/Language.<culture code>" under Resources (for
 // example Localization/Language.da-DK): one "key=value" a line, "\n" in a value standing for a line
 // break, lines starting with '#' ignored. An array text (GetTextArray) is one value whose entries are
-// separated by '|'. No texts ship with the program, so where a language's file is missing every key
-// answers with the key itself.
+// separated by '|'. A key without a text, and every key of a language without a file, answers with
+// the key itself.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using SmartLocalization;
@@ -51,16 +50,27 @@ namespace SytaRen.Tests.UI
                 .ToList();
         }
 
-        [Fact]
-        public void DeletingAReportHidesAndSavesItAndRemovesItsOwnRow()
+        /// <summary>
+        /// Details rows as a plain label; the scene's prefab is an engine asset.
+        /// </summary>
+        private class DetailsRows : IFactory<GuiReportDetailsRow>
+        {
+            public GuiReportDetailsRow Create()
+            {
+                var row = new GameObject("details").AddComponent<GuiReportDetailsRow>();
+                Fields.Set(row, "label", row.gameObject.AddComponent<TextMeshProUGUI>());
+                return row;
+            }
+        }
+
+        /// <summary>
+        /// The reports table with the program's Danish texts, filled with a January and a March report
+        /// and a hidden one between them.
+        /// </summary>
+        private static void WithReports(Action<TableView, ReportTableController, ReportInfo, ReportInfo, SavingServer> test)
         {
             EngineLoop.Reset();
-            string resources = Path.Combine(Path.GetTempPath(), "reports-" + Guid.NewGuid());
-            Directory.CreateDirectory(Path.Combine(resources, "Localization"));
-            File.WriteAllText(Path.Combine(resources, "Localization", "Language.test.txt"), "report.columns=Titel|Grundlag|Periode|Slet\n");
-            string rootPath = Resources.RootPath;
-            Resources.RootPath = resources;
-            LanguageManager.Instance.ChangeLanguage("test");
+            LanguageManager.Instance.ChangeLanguage("da-DK");
             try
             {
                 var table = new GameObject("reports").AddComponent<TableView>();
@@ -70,12 +80,14 @@ namespace SytaRen.Tests.UI
                 container.Bind<EventManager>().FromNewComponentOnNewGameObject().AsSingle();
                 container.Bind<UIHelpManager>().FromNew().AsSingle();
                 container.BindFactory<GameObject, MarkdownTrigger, MarkdownTrigger.Factory>().FromFactory<MarkdownTrigger.Factory.Custom>();
+                container.BindFactory<GuiReportDetailsRow, GuiReportDetailsRow.Factory>().FromFactory<DetailsRows>();
                 var server = DispatchProxy.Create<IServerAPI, SavingServer>();
                 var controller = new ReportTableController(table, container.Resolve<MarkdownTrigger.Factory>())
                 {
                     EventManager = container.Resolve<EventManager>(),
                     Culture = CultureInfo.InvariantCulture,
-                    Server = server
+                    Server = server,
+                    DetailsFactory = container.Resolve<GuiReportDetailsRow.Factory>()
                 };
 
                 var day = new DateTimeOffset(2024, 3, 1, 0, 0, 0, TimeSpan.Zero);
@@ -83,23 +95,46 @@ namespace SytaRen.Tests.UI
                 var hidden = new ReportInfo(12, 5, 101) { Title = "Skjult", CreationTime = day.AddDays(-40), Hidden = true };
                 var march = new ReportInfo(13, 5, 102) { Title = "Marts", CreationTime = day };
                 controller.SetReports(new[] { march, hidden, january }, new ReportTemplate[0]);
+                test(table, controller, january, march, (SavingServer)(object)server);
+            }
+            finally
+            {
+                LanguageManager.Instance.ChangeLanguage(null);
+            }
+        }
 
-                Assert.Equal(4, table.GetComponent<TableLayoutGroup>().GetCells().Count(c => c.row == 0));
+        [Fact]
+        public void DeletingAReportHidesAndSavesItAndRemovesItsOwnRow()
+        {
+            WithReports((table, controller, january, march, server) =>
+            {
+                Assert.Equal(new[] { "Titel", "Grundlag", "Periode", "Slet" }, Enumerable.Range(0, 4).Select(c => table.GetHeader(c).text));
                 Assert.Equal(new[] { "Januar|100||bin@3", "Marts|102||bin@3" }, Rows(table));
 
                 typeof(ReportTableController).GetMethod("RemoveReport", BindingFlags.Instance | BindingFlags.NonPublic)
                     .Invoke(controller, new object[] { null, january });
 
                 Assert.True(january.Hidden);
-                Assert.Equal(new[] { january }, ((SavingServer)(object)server).Saved);
+                Assert.Equal(new[] { january }, server.Saved);
                 Assert.Equal(new[] { "Marts|102||bin@3" }, Rows(table));
-            }
-            finally
+            });
+        }
+
+        [Fact]
+        public void SortingWithDetailsOpenKeepsThemUnderTheirReport()
+        {
+            WithReports((table, controller, january, march, server) =>
             {
-                LanguageManager.Instance.ChangeLanguage(null);
-                Resources.RootPath = rootPath;
-                Directory.Delete(resources, true);
-            }
+                void Click(string text) => table.GetComponentsInChildren<TMP_Text>().First(t => t.text == text).GetComponent<Button>().onClick.Invoke();
+
+                Click("Marts");
+                Click("Titel");
+                Click("Titel");
+                Assert.Equal(new[] { "Marts|102||bin@3", "Marts\n102\n", "Januar|100||bin@3" }, Rows(table));
+
+                Click("Marts");
+                Assert.Equal(new[] { "Marts|102||bin@3", "Januar|100||bin@3" }, Rows(table));
+            });
         }
     }
 }

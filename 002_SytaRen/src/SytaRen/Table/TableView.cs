@@ -205,10 +205,12 @@ namespace SytaRen.Table
             {
                 key = r => cells.FirstOrDefault(c => c.row == r + 1 && c.column == column)?.GetComponent<TMP_Text>()?.text;
             }
-            var order = Enumerable.Range(0, rowTags.Count).ToList();
+            // An untagged row (such as an open details row) moves with the tagged row above it.
+            var order = Enumerable.Range(0, rowTags.Count).Where(r => r == 0 || rowTags[r] != null).ToList();
             order = (sortAscending
                 ? order.OrderBy(key, Comparer<object>.Default)
-                : order.OrderByDescending(key, Comparer<object>.Default)).ToList();
+                : order.OrderByDescending(key, Comparer<object>.Default))
+                .SelectMany(r => Enumerable.Range(r, rowTags.Count - r).TakeWhile(n => n == r || rowTags[n] == null)).ToList();
 
             var newRowOf = new int[order.Count];
             for (int i = 0; i < order.Count; i++)
