@@ -42,6 +42,22 @@ namespace SytaRen.Tests.Processing
             Assert.Equal(gaze.Last().EndTime, fixations[1].EndTime);
         }
 
+        [Fact]
+        public void I2mcFindsTheFixationsAroundLostTracking()
+        {
+            // Tracking is lost for the first samples and, for two samples, within the first fixation.
+            var gaze = GazeSample.Generate(SAMPLES_EACH, SACCADE_SAMPLES, new Vector2(100, 100), new Vector2(600, 120))
+                .Select((s, i) => i < 3 || i == 30 || i == 31 ? new GazeSample(s.StartTime, null) : s).ToList();
+
+            var fixations = MakeI2mc(minFixDur: 0).GetFixations(gaze, new I2MC.DataParams { Frequency = GazeSample.FREQUENCY }).ToList();
+
+            Assert.Equal(2, fixations.Count);
+            Assert.All(fixations.SelectMany(f => f.Samples), s => Assert.NotNull(s.GetAvgCoords()));
+            Assert.Equal(gaze[3].StartTime, fixations[0].StartTime);
+            Assert.InRange(fixations[0].Samples.Average(s => s.GetAvgCoords().Value.X), 95, 110);
+            Assert.InRange(fixations[1].Samples.Average(s => s.GetAvgCoords().Value.X), 590, 605);
+        }
+
         private static I2MC MakeI2mc(float minFixDur = 40)
         {
             return new I2MC(new I2MC.Settings

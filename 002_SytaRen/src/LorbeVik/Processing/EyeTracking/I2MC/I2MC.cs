@@ -121,9 +121,17 @@ namespace LorbeVik.Processing.EyeTracking.I2MC
 			int i = 0;
 			while(i + windowsamp <= arr.Length)
 			{
+				// skip initial nan's
+				// Before each window, jump past the last sample without a position in it, so
+				// clustering only sees positioned samples.
+				var nans = arr.Skip(i).Take(windowsamp).IndexesOf(p => !posSelector(p).HasValue);
+				if(nans.Any())
+				{
+					i += nans.Last() + 1;
+					continue;
+				}
 				IGazePoint[] window = arr.Skip(i).Take(windowsamp).ToArray();
-				// Assumes every sample in the window has a position; a null from the selector
-				// throws on .Value.
+				// Every sample in the window has a position, as the skip above made sure.
 				int[] ids = KMeans.Cluster(window.Select(posSelector).Select(v => new double[] { v.Value.X, v.Value.Y }).ToArray(), 2);
 				if(ids.Distinct().Count() < 2)
 				{
@@ -142,15 +150,7 @@ namespace LorbeVik.Processing.EyeTracking.I2MC
 					}
 					nrtests[i + j]++; // !!! This is different than I2MC.m, where it counts cluster0not1. This method is more true to what I think it should be.
 				}
-				// skip initial nan's
 				i += stepsamp;
-				// After stepping, jump past the last sample without a position in the next window
-				// so clustering only sees positioned samples.
-				var nans = arr.Skip(i).Take(windowsamp).IndexesOf(p => !posSelector(p).HasValue);
-				if(nans.Any())
-				{
-					i += nans.Last() + 1;
-				}
 			}
 			// Samples never covered by a full window get weight 0.
 			return arr.Select((p, index) => Tuple.Create(p, nrtests[index] > 0 ? totalweights[index] / nrtests[index] : 0f, false));
@@ -163,8 +163,9 @@ namespace LorbeVik.Processing.EyeTracking.I2MC
 			// Samples with weight below mean + CutoffStd standard deviations count as fixation
 			// samples.
 			float cutoff = weightcutoffM + _settings.CutoffStd * weightcutoffStd;
-			// ClusterBy groups consecutive runs; only the runs below the cutoff become candidates.
-			IEnumerable<IGrouping<bool, Tuple<IGazePoint, float, bool>>> clustered = weightings.ClusterBy(t => t.Item2 < cutoff);
+			// ClusterBy groups consecutive runs; only the runs below the cutoff of samples with a
+			// position become candidates.
+			IEnumerable<IGrouping<bool, Tuple<IGazePoint, float, bool>>> clustered = weightings.ClusterBy(t => t.Item2 < cutoff && posSelector(t.Item1).HasValue);
 			var candidates = clustered.Where(grouping => grouping.Key).Select(grouping => new Fixation(grouping.Select(s => s.Item1))).ToList();
 			candidates = MergeClose(candidates, weightings, posSelector);
 			// MinFixDur is in milliseconds and sample times in seconds, hence the division by
@@ -181,9 +182,9 @@ namespace LorbeVik.Processing.EyeTracking.I2MC
 				Fixation prev = ret.LastOrDefault();
 				if(prev != null && TooClose(prev, f, posSelector))
 				{
-					// Rebuilds the merged fixation from every sample between the start of prev and
-					// the end of f, including the gap samples.
-					IEnumerable<IGazePoint> inBetweenPs = weightings.SkipWhile(t => t.Item1.StartTime < prev.Samples.First().StartTime).TakeWhile(t => t.Item1.EndTime <= f.Samples.Last().EndTime).Select(t => t.Item1);
+					// Rebuilds the merged fixation from every sample with a position between the
+					// start of prev and the end of f, including the gap samples.
+					IEnumerable<IGazePoint> inBetweenPs = weightings.SkipWhile(t => t.Item1.StartTime < prev.Samples.First().StartTime).TakeWhile(t => t.Item1.EndTime <= f.Samples.Last().EndTime).Select(t => t.Item1).Where(p => posSelector(p).HasValue);
 					Fixation newF = new Fixation(inBetweenPs);
 					// Replacing prev lets the merged fixation be compared with the next candidate,
 					// so chains of close fixations collapse into one.
