@@ -92,7 +92,8 @@ namespace SytaRen.EyeTracking.Tobii
 
         private void CheckTrackerConnected()
         {
-            if (!HasTracker())
+            // The search stops once Close has destroyed the API context.
+            if (!HasTracker() && apiContext != null)
             {
                 if (!FindTracker())
                 {
@@ -166,6 +167,7 @@ namespace SytaRen.EyeTracking.Tobii
             {
                 status = Interop.tobii_api_destroy(apiContext.Value);
                 Assert(status);
+                apiContext = null;
             }
         }
 
