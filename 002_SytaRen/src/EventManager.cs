@@ -29,6 +29,7 @@ public class EventManager : MonoBehaviour
 		OnEditInstitution,
 		OnEditReading,
 		OnEditTeacher,
+		OnHelpCharacter,
 		OnHelpSelected,
 		OnLayoutFlawDetected,
 		OnLogin,

@@ -13,6 +13,15 @@ namespace SytaRen.Utilities.Text
             this.raw = raw;
         }
 
+        /// <summary>
+        /// The letter sounds in reading order. The server separates them by "|" and spells each
+        /// with the letters of the word it stands for, so "sj|o|k" holds "sj", "o" and "k".
+        /// </summary>
+        public string[] GetLetterSounds()
+        {
+            return raw.Split(new[] { '|' }, System.StringSplitOptions.RemoveEmptyEntries);
+        }
+
         public override string ToString()
         {
             return raw;

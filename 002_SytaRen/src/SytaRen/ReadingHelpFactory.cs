@@ -33,10 +33,18 @@ namespace SytaRen
                 // Instantiated through the container so the helps get their injected services.
                 switch (helpType)
                 {
+                    case ReadingHelpType.Word:
+                        return Container.Instantiate<WordHelp>();
                     case ReadingHelpType.Syllables:
                         return Container.Instantiate<SyllablesHelp>();
+                    case ReadingHelpType.Audio:
+                        return Container.Instantiate<AudioHelp>();
+                    case ReadingHelpType.Definitions:
+                        return Container.Instantiate<DefinitionsHelp>();
                     case ReadingHelpType.SignLanguage:
                         return Container.Instantiate<SignLanguageHelp>();
+                    case ReadingHelpType.Gender:
+                        return Container.Instantiate<GenderHelp>();
                     default:
                         return null;
                 }

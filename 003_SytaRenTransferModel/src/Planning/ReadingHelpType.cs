@@ -1,7 +1,8 @@
 namespace SytaRen.TransferModel.Planning
 {
     /// <summary>
-    /// Reading helps a reader may use; sent as numbers.
+    /// Reading helps a reader may use; sent as numbers, which SyllablesHelp.ID and
+    /// SignLanguageHelp.ID repeat.
     /// </summary>
     public enum ReadingHelpType
     {
@@ -9,8 +10,8 @@ namespace SytaRen.TransferModel.Planning
         Word = 1,
         Syllables = 2,
         Audio = 3,
-        SignLanguage = 4,
-        Definitions = 5,
+        Definitions = 4,
+        SignLanguage = 5,
         Gender = 6
     }
 }

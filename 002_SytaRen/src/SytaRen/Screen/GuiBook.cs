@@ -930,6 +930,11 @@ namespace SytaRen.Screen
 			return helpOverlay.IsShowing();
 		}
 
+		public GuiBookHelp GetHelpOverlay()
+		{
+			return helpOverlay;
+		}
+
 		[CanBeNull]
 		public Word GetHelpWord()
 		{

@@ -130,6 +130,14 @@ namespace SytaRen.Screen
             gameObject.SetActive(false);
         }
 
+        /// <summary>
+        /// The book index of the word shown.
+        /// </summary>
+        public int GetShownWordIndex()
+        {
+            return shownWordIndex;
+        }
+
         public bool IsShowing()
         {
             return gameObject.activeSelf;

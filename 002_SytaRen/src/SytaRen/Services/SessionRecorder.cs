@@ -69,6 +69,7 @@ namespace SytaRen.Services
             EventManager.SubscribeTo<GuiBook>(EventManager.Event.OnBeginBook, OnBeginBook);
             EventManager.SubscribeTo(EventManager.Event.OnPageChanged, OnPageChanged);
             EventManager.SubscribeTo<HelpSelectedEventValue>(EventManager.Event.OnSelectHelp, OnSelectHelp);
+            EventManager.SubscribeTo<HelpCharacterEventValue>(EventManager.Event.OnHelpCharacter, OnHelpCharacter);
             EventManager.SubscribeTo<MakeChoiceEventValue>(EventManager.Event.OnChoiceMade, OnChoiceMade);
             EventManager.SubscribeTo<SessionTermination>(EventManager.Event.OnSessionEndOfBook, OnSessionEndOfBook);
             EventManager.SubscribeTo(EventManager.Event.OnSessionTerminated, OnSessionTerminated);
@@ -131,6 +132,14 @@ namespace SytaRen.Services
             if (IsRecording)
             {
                 AddEvent(SessionData.SessionEventType.HelpSelected, value);
+            }
+        }
+
+        private void OnHelpCharacter(MonoBehaviour sender, HelpCharacterEventValue value)
+        {
+            if (IsRecording)
+            {
+                AddEvent(SessionData.SessionEventType.HelpCharacter, value);
             }
         }
 
