@@ -5,8 +5,12 @@ using System.Threading;
 using Extensions.Threading;
 using SytaRen.EyeTracking;
 using SytaRen.EyeTracking.Tobii;
+using SytaRen.Screen;
+using SytaRen.Screen.Controller;
 using SytaRen.Unity;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using ProSDK = Tobii.Research;
 using CalibrationResult = SytaRen.TransferModel.Session.CalibrationResult;
@@ -143,6 +147,57 @@ namespace SytaRen.Tests.EyeTrackingAudio
             Assert.Equal(4, result.Stars);
             Assert.Equal(1f, result.Score);
             Assert.Equal(1, host.Left);
+        }
+
+        /// <summary>
+        /// The calibration screen as its prefab holds it, on the gaze handler given.
+        /// </summary>
+        internal static GuiCalibration CalibrationScreen(GazeHandler gazeHandler)
+        {
+            var root = new GameObject("GuiCalibration");
+            root.SetActive(false);
+            var screen = root.AddComponent<GuiCalibration>();
+            T Part<T>(string name) where T : Component
+            {
+                var part = new GameObject(name).AddComponent<T>();
+                part.transform.SetParent(root.transform, false);
+                return part;
+            }
+            Fields.Set(screen, "point", Part<RectTransform>("Point"));
+            Fields.Set(screen, "buttonStart", Part<Button>("Start"));
+            Fields.Set(screen, "buttonDone", Part<Button>("Done"));
+            Fields.Set(screen, "labelInfo", Part<TextMeshProUGUI>("Info"));
+            Fields.Set(screen, "resultPanel", Part<RectTransform>("Result").gameObject);
+            Fields.Set(screen, "labelResult", Part<TextMeshProUGUI>("ResultText"));
+            screen.GazeHandler = gazeHandler;
+            screen.EventManager = new GameObject("Events").AddComponent<EventManager>();
+            screen.Construct(new GameObject("Canvas").AddComponent<ScreenController>());
+            root.SetActive(true);
+            return screen;
+        }
+
+        [Fact]
+        public void ARetriedPointIsShownWhileItIsSampled()
+        {
+            var (proxy, host) = MakeProxy();
+            host.FailOnce.Add(new Vector2(0.9f, 0.9f));
+            var screen = CalibrationScreen(null);
+            var point = screen.GetComponentsInChildren<RectTransform>(true).First(t => t.name == "Point");
+            var shownWhileSampled = new List<bool>();
+
+            Assert.True(proxy.StartCalibration(4, screen));
+            // The screen shrinks the point while it is sampled, then says the point is done.
+            for (int frame = 0; frame < 3000 && proxy.IsCalibrating | Volatile.Read(ref host.Collections) < 5; frame++)
+            {
+                if (point.localScale.x < 1f)
+                    shownWhileSampled.Add(point.gameObject.activeSelf);
+                EngineLoop.Step(1f / 30f);
+                Thread.Sleep(1);
+            }
+
+            Assert.Equal(5, host.Collections);
+            Assert.NotEmpty(shownWhileSampled);
+            Assert.DoesNotContain(false, shownWhileSampled);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using SytaRen.DI.Factories;
 using SytaRen.Services;
+using SytaRen.TransferModel.Session;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Zenject;
@@ -27,6 +28,12 @@ namespace SytaRen.EyeTracking
 		/// Raised on the main thread with the eyes' positions in the tracking box.
 		/// </summary>
 		public event Action<Eye?, Eye?> OnEyesReceived;
+
+		/// <summary>
+		/// The last calibration result, which each session begun after it carries; null before
+		/// the first calibration.
+		/// </summary>
+		public CalibrationResult CalibrationResult { get; set; }
 
 		private IEyeTracker eyeTracker;
 		private bool creating;

@@ -17,7 +17,8 @@ namespace SytaRen.Screen
     /// Calibrates the eye tracker: the start button hands this screen, as listener, to the
     /// tracker's calibration controller, and the screen draws what the controller reports: a
     /// point that moves to each calibration position and shrinks while it is sampled, then the
-    /// result. While the tracker is lost, no calibration can be started.
+    /// result, which the gaze handler keeps for the sessions to come. While the tracker is lost, no
+    /// calibration can be started.
     /// </summary>
     public class GuiCalibration : GuiScreen, ICalibrationListener
     {
@@ -133,8 +134,12 @@ namespace SytaRen.Screen
             point.gameObject.SetActive(true);
         }
 
+        /// <summary>
+        /// The point is shown again here, as every round, a retry too, ends hiding it.
+        /// </summary>
         public void OnCalibrationPointMoving(Vector2 destination, float movingTime)
         {
+            point.gameObject.SetActive(true);
             point.localScale = Vector3.one;
             point.DOAnchorPos(ToGuiPosition(destination), movingTime).SetEase(Ease.InOutCubic);
         }
@@ -168,6 +173,7 @@ namespace SytaRen.Screen
             {
                 return;
             }
+            GazeHandler.CalibrationResult = result;
             labelResult.SetTextSafe(LanguageManager.Instance.GetTextValue(result.WasSuccess ? "calibration.success" : "calibration.failed"));
             for (int i = 0; i < stars.Length; i++)
             {

@@ -15,8 +15,9 @@ namespace SytaRen.Services
     /// <summary>
     /// Records a reading session. A session starts when GuiBook raises OnBeginBook (Read mode
     /// only) and ends with OnSessionEndOfBook (completed) or OnSessionTerminated (ended early).
-    /// Meanwhile the page changes, the selected helps and the choices become session events, every
-    /// gaze sample of the gaze handler becomes a raw scanpath point, and the microphone records.
+    /// Meanwhile the page changes, the selected helps, the letters a help colours and the choices
+    /// become session events, every gaze sample of the gaze handler becomes a raw scanpath point,
+    /// and the microphone records. The session carries the gaze handler's last calibration result.
     /// At the end the SessionData is saved through the server, then the recording is saved as
     /// the session's audio. OnSessionEnding is raised before saving, OnSessionSaved and
     /// OnDataSaved (with the saved SessionData) once the server answers. Times are seconds since
@@ -108,6 +109,7 @@ namespace SytaRen.Services
                     LastPage = guiBook.GetPage(),
                 },
                 BookLayout = guiBook.GetLayoutMeasures(),
+                CalibrationResult = GazeHandler.CalibrationResult,
             };
             // The first page is shown before OnBeginBook is raised, so it is recorded here.
             AddEvent(SessionData.SessionEventType.PageChange, guiBook.GetPage());
@@ -219,7 +221,7 @@ namespace SytaRen.Services
             session.Info.Termination = source;
             session.Info.IsCompleted = completed;
             session.Info.IsAudioRecorded = audio != null;
-            session.Info.AudioFormat = audio != null ? "wav" : null;
+            session.Info.AudioFormat = audio != null ? ".wav" : null;
 
             EventManager.TriggerEvent(EventManager.Event.OnSessionEnding, null, session);
             Server.SaveSessionData(session, (saved, status) =>
