@@ -56,7 +56,7 @@ namespace SytaRen
 		protected RectTransform uiPageArea = null;
 
 		/// <summary>How many pages around of the currently displayed one should be ready for display.</summary>
-		public static readonly int STAY_AHEAD = 3;
+		public static readonly int STAY_AHEAD;
 
 		public OnPageLoadedEvent OnPageLoaded { get; } = new OnPageLoadedEvent();
 
@@ -539,15 +539,15 @@ namespace SytaRen
 		}
 
 		/// <summary>
-		/// With CustomCondition, preloading depends on a following token existing rather than on
-		/// endFound.
+		/// Preloading needs a token after this page; with NextPagePresent the end must not be found
+		/// yet either, so a replayed layout, whose end is never found, stops at its last page.
 		/// </summary>
 		private bool CanPreloadNextPage(int pageIndex)
 		{
 			switch (BookLoadOptions.EndCondition)
 			{
 				case BookEndCondition.NextPagePresent:
-					return !endFound;
+					return !endFound && IsNextPageAvailable(pageIndex);
 				case BookEndCondition.CustomCondition:
 					return IsNextPageAvailable(pageIndex);
 				default:
@@ -624,7 +624,7 @@ namespace SytaRen
 
 		/// <summary>
 		/// Only reacts to page changes from the book that shares this layout. Layouts are prepared
-		/// for pages curPage+1 up to curPage+STAY_AHEAD-1, and none past the end of the book.
+		/// for pages curPage+1 up to curPage+STAY_AHEAD-1.
 		/// </summary>
 		private void CheckForLoad(MonoBehaviour source, int curPage)
 		{
@@ -634,7 +634,7 @@ namespace SytaRen
 			}
 			for (int i = 1; i < STAY_AHEAD; i++)
 			{
-				if (!layoutMeasures.data.ContainsKey(curPage + i) && !endFound)
+				if (!layoutMeasures.data.ContainsKey(curPage + i))
 				{
 					LoadPageLayout(curPage + i);
 				}
