@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine (plain, headless): assets read from the folder Resources.RootPath on disk.
 // A path names a file without its extension. TextAsset comes from any file, Texture2D and Sprite from image files
-// (missing ones answer a blank placeholder); there are no prefabs, clips or other assets on disk, so those answer null.
+// (missing ones answer a blank placeholder); there are no prefabs, clips or other assets on disk, so those answer null,
+// unless an asset made at run time is held under the path (Hold), as the editor's asset database holds a prefab.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,13 +13,24 @@ namespace UnityEngine
     {
         static readonly string[] s_ImageExtensions = { ".png", ".jpg", ".jpeg", ".bmp", ".gif", ".webp" };
         static readonly Dictionary<(string, Type), Object> s_Cache = new Dictionary<(string, Type), Object>();
+        static readonly Dictionary<string, Object> s_Held = new Dictionary<string, Object>();
 
         /// <summary>The folder that Load reads from.</summary>
         public static string RootPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
         internal static void ClearCache()
         {
-            lock (s_Cache) s_Cache.Clear();
+            lock (s_Cache)
+            {
+                s_Cache.Clear();
+                s_Held.Clear();
+            }
+        }
+
+        /// <summary>Load answers the asset (a prefab or ScriptableObject made in code) for the path until the cache is cleared.</summary>
+        public static void Hold(string path, Object asset)
+        {
+            lock (s_Cache) s_Held[path.Replace('\\', '/').Trim('/')] = asset;
         }
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
@@ -29,7 +41,10 @@ namespace UnityEngine
             path = path.Replace('\\', '/').Trim('/');
             var key = (path, systemTypeInstance);
             lock (s_Cache)
+            {
+                if (s_Held.TryGetValue(path, out var held) && systemTypeInstance.IsInstanceOfType(held)) return held;
                 if (s_Cache.TryGetValue(key, out var cached) && cached) return cached;
+            }
 
             var files = FindFiles(path);
             var asset = files.Select(f => FromFile(f, systemTypeInstance)).FirstOrDefault(a => a != null);

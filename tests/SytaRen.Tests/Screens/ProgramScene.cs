@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using SytaRen.DI;
+using SytaRen.Loading;
+using SytaRen.Screen;
+using SytaRen.Screen.Controller;
+using SytaRen.Screen.Transition;
+using SytaRen.Services;
+using SytaRen.Web;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Zenject;
+
+namespace SytaRen.Tests.Screens
+{
+    /// <summary>
+    /// The program as the scene starts it: the container that DRASATORInstaller fills, with the
+    /// scene's prefabs (engine assets the repository does not hold) made here and held under their
+    /// Resources paths, so that the program's own factories instantiate them. The server
+    /// connection goes to a local HTTP listener (Server). ApplicationSetup is left out: its start
+    /// needs the hidden configuration.
+    /// </summary>
+    internal class ProgramScene : IDisposable
+    {
+        public readonly DiContainer Container = new DiContainer();
+        public readonly LocalServer Server = new LocalServer();
+        private readonly Transform prefabs;
+
+        public ProgramScene()
+        {
+            EngineLoop.Reset();
+            prefabs = new GameObject("Prefabs").transform;
+            prefabs.gameObject.SetActive(false);
+            DRASATORInstaller.Install(Container);
+            HoldCanvas();
+            Prefab<EventManager>("Instantiate/Services/EventManager").gameObject.AddComponent<EventSystem>();
+            HoldDialog();
+
+            var connection = new Auth2HttpConnection(Server.Url, Server.Url, "client", LocalServer.Secret, "scope");
+            Container.Rebind<IHttpConnection>().FromResolveGetter<DiContainer>(c => { c.Inject(connection); connection.Initialize(); return connection; }).AsSingle();
+
+            // The installer's roots in its order, but for ApplicationSetup.
+            Container.Resolve<DRASATORRaygun>();
+            Container.Resolve<Canvas>();
+            Container.Resolve<NavigationController>();
+            Container.Resolve<GuiLoading>().Initialize();
+            Container.Resolve<EventSystem>();
+            Container.Resolve<ILoginManager>();
+            EngineLoop.Step();
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            EngineLoop.Reset();
+        }
+
+        public EventManager Events => Container.Resolve<EventManager>();
+
+        public ScreenController Screens => (ScreenController)Container.Resolve<IScreenController>();
+
+        public T Top<T>() where T : class, IGuiScreen => Screens.GetCurrentScreen() as T;
+
+        public void Transit(ScreenTransition transition)
+        {
+            Events.TriggerEvent(EventManager.Event.InvokeTransition, null, transition);
+        }
+
+        /// <summary>
+        /// Steps frames (letting the server's replies arrive) until the condition holds; false if
+        /// it still does not after a few seconds.
+        /// </summary>
+        public bool StepUntil(Func<bool> condition)
+        {
+            for (int i = 0; i < 500 && !condition(); i++)
+            {
+                EngineLoop.Step();
+                Thread.Sleep(5);
+            }
+            return condition();
+        }
+
+        #region Prefabs
+
+        /// <summary>
+        /// A new prefab holding T, kept under the path; inactive in the hierarchy, as an asset.
+        /// </summary>
+        public T Prefab<T>(string path) where T : Component
+        {
+            var prefab = Part<T>(prefabs, path.Substring(path.LastIndexOf('/') + 1));
+            Resources.Hold(path, prefab.gameObject);
+            return prefab;
+        }
+
+        public static T Part<T>(Component parent, string name) where T : Component
+        {
+            var holder = new GameObject(name);
+            holder.transform.SetParent(parent?.transform, false);
+            return holder.AddComponent<RectTransform>() as T ?? holder.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// A button with its background image and a text below it.
+        /// </summary>
+        public static Button TextButton(Component parent, string name)
+        {
+            var button = Part<Button>(parent, name);
+            button.targetGraphic = button.gameObject.AddComponent<Image>();
+            Part<TextMeshProUGUI>(button, "Text");
+            return button;
+        }
+
+        /// <summary>
+        /// The canvas with the screen controller, the loading overlay, the menu and the toast.
+        /// </summary>
+        private void HoldCanvas()
+        {
+            var canvas = Prefab<Canvas>("Instantiate/Services/Canvas");
+            Part<ScreenController>(canvas, "Screens");
+
+            var loading = Part<GuiLoading>(canvas, "Loading");
+            loading.gameObject.AddComponent<CanvasGroup>();
+            loading.gameObject.AddComponent<Image>();
+            Fields.Set(loading, "progressLabel", Part<TextMeshProUGUI>(loading, "Progress"));
+            Fields.Set(loading, "bgLoadingIcon", Part<Image>(canvas, "ConnectionIcon"));
+
+            var menu = Part<GuiMenu>(canvas, "Menu");
+            menu.gameObject.AddComponent<Canvas>();
+            var item = Part<GuiMenuItem>(prefabs, "MenuItem");
+            item.gameObject.AddComponent<Button>();
+            Fields.Set(item, "background", item.gameObject.AddComponent<Image>());
+            Part<TextMeshProUGUI>(item, "Text");
+            Fields.Set(menu, "itemPrefab", item);
+            Fields.Set(menu, "header", Part<TextMeshProUGUI>(menu, "Header"));
+            var logo = Part<Button>(menu, "Logo");
+            logo.gameObject.AddComponent<Image>();
+            Fields.Set(menu, "logo", logo);
+            Fields.Set(menu, "logoCover", Part<Button>(menu, "LogoCover"));
+            Fields.Set(menu, "logoCoverBg", Part<Image>(menu, "LogoCoverBackground"));
+            var container = Part<RectTransform>(menu, "Container");
+            Fields.Set(menu, "container", container);
+            Fields.Set(menu, "options", Part<VerticalLayoutGroup>(container, "Options"));
+
+            var toast = Part<Toast>(canvas, "Toast");
+            toast.gameObject.AddComponent<CanvasGroup>();
+            Fields.Set(toast, "label", Part<TextMeshProUGUI>(toast, "Label"));
+            Fields.Set(toast, "button", Part<Button>(toast, "Button"));
+            Fields.Set(toast, "warningIcon", Part<Image>(toast, "Warning"));
+            toast.gameObject.SetActive(false);
+        }
+
+        private void HoldDialog()
+        {
+            var dialog = Prefab<GuiDialog>("Screen/GuiDialog");
+            var item = Part<GuiDialogItem>(prefabs, "DialogItem");
+            item.gameObject.AddComponent<Image>();
+            item.gameObject.AddComponent<Button>();
+            item.gameObject.AddComponent<LayoutElement>();
+            Part<TextMeshProUGUI>(item, "Label");
+            Fields.Set(dialog, "itemPrefab", item);
+            Fields.Set(dialog, "labelHeader", Part<TextMeshProUGUI>(dialog, "Header"));
+            Fields.Set(dialog, "labelSubtitle", Part<TextMeshProUGUI>(dialog, "Subtitle"));
+            Fields.Set(dialog, "optionsHorizontal", Part<HorizontalLayoutGroup>(dialog, "Horizontal").GetComponent<RectTransform>());
+            Fields.Set(dialog, "optionsVertical", Part<VerticalLayoutGroup>(dialog, "Vertical").GetComponent<RectTransform>());
+        }
+
+        #endregion
+
+        /// <summary>
+        /// The server on a local HTTP listener: each path answers with what its handler returns
+        /// for the request body (JSON); other paths answer 404. The paths asked are kept in order.
+        /// </summary>
+        internal class LocalServer : IDisposable
+        {
+            public const string Secret = "client-secret";
+
+            private readonly HttpListener listener = new HttpListener();
+            private readonly ConcurrentDictionary<string, Func<string, object>> handlers = new ConcurrentDictionary<string, Func<string, object>>();
+
+            public string Url { get; }
+
+            public ConcurrentQueue<string> Asked { get; } = new ConcurrentQueue<string>();
+
+            public LocalServer()
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Url = $"http://localhost:{port}";
+                listener.Prefixes.Add(Url + "/");
+                listener.Start();
+                listener.BeginGetContext(Answer, null);
+            }
+
+            /// <summary>
+            /// Answers the path (without the leading slash) with the handler's result: a string or
+            /// bytes as they are, anything else as JSON.
+            /// </summary>
+            public void On(string path, Func<string, object> handler)
+            {
+                handlers[path] = handler;
+            }
+
+            private void Answer(IAsyncResult result)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.EndGetContext(result);
+                    listener.BeginGetContext(Answer, null);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                var path = context.Request.Url.AbsolutePath.Trim('/');
+                Asked.Enqueue(path);
+                string body;
+                using (var reader = new StreamReader(context.Request.InputStream))
+                {
+                    body = reader.ReadToEnd();
+                }
+                var reply = handlers.TryGetValue(path, out var handler) ? handler(body) : null;
+                context.Response.StatusCode = reply == null ? 404 : 200;
+                var bytes = reply as byte[] ?? Encoding.UTF8.GetBytes(reply as string ?? Newtonsoft.Json.JsonConvert.SerializeObject(reply));
+                context.Response.ContentType = reply is byte[] ? "application/octet-stream" : "application/json";
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+
+            public void Dispose()
+            {
+                listener.Close();
+            }
+        }
+    }
+}
