@@ -25,8 +25,9 @@ namespace SytaRen.Tests.Screens
     /// The program as the scene starts it: the container that DRASATORInstaller fills, with the
     /// scene's prefabs (engine assets the repository does not hold) made here and held under their
     /// Resources paths, so that the program's own factories instantiate them. The server
-    /// connection goes to a local HTTP listener (Server). ApplicationSetup is left out: its start
-    /// needs the hidden configuration.
+    /// configuration's hidden values are given for a server on a local HTTP listener (Server).
+    /// ApplicationSetup is left out, and of the IInitializables only the loading overlay and the
+    /// server connection are started.
     /// </summary>
     internal class ProgramScene : IDisposable
     {
@@ -43,9 +44,15 @@ namespace SytaRen.Tests.Screens
             HoldCanvas();
             Prefab<EventManager>("Instantiate/Services/EventManager").gameObject.AddComponent<EventSystem>();
             HoldDialog();
+            HoldBookSelection();
 
-            var connection = new Auth2HttpConnection(Server.Url, Server.Url, "client", LocalServer.Secret, "scope");
-            Container.Rebind<IHttpConnection>().FromResolveGetter<DiContainer>(c => { c.Inject(connection); connection.Initialize(); return connection; }).AsSingle();
+            // The values the hidden configuration would give, for a server on localhost.
+            Fields.Set(Container.Resolve<Configuration>(), "internalSafe", new Dictionary<string, string>
+            {
+                { "server.address", Server.Url }, { "server.auth.address", Server.Url }, { "server.auth.client_id", "client" },
+                { "server.auth.client_secret", LocalServer.Secret }, { "server.auth.scope", "scope" }, { "console.debug", "false" },
+                { "version", "1.0.0" }
+            });
 
             // The installer's roots in its order, but for ApplicationSetup.
             Container.Resolve<DRASATORRaygun>();
@@ -53,6 +60,7 @@ namespace SytaRen.Tests.Screens
             Container.Resolve<NavigationController>();
             Container.Resolve<GuiLoading>().Initialize();
             Container.Resolve<EventSystem>();
+            Container.Resolve<DRASATORHttpConnection>().Initialize();
             Container.Resolve<ILoginManager>();
             EngineLoop.Step();
         }
@@ -72,6 +80,16 @@ namespace SytaRen.Tests.Screens
         public void Transit(ScreenTransition transition)
         {
             Events.TriggerEvent(EventManager.Event.InvokeTransition, null, transition);
+        }
+
+        /// <summary>
+        /// The user as the login manager keeps them once logged in, at their first school.
+        /// </summary>
+        public void LoggedIn(SytaRen.TransferModel.User.User user)
+        {
+            var login = Container.Resolve<ILoginManager>();
+            login.GetType().GetProperty(nameof(ILoginManager.CurrentUser)).SetValue(login, user);
+            login.SelectedInstitution = user.Institutions[0];
         }
 
         /// <summary>
@@ -170,6 +188,53 @@ namespace SytaRen.Tests.Screens
             Fields.Set(dialog, "labelSubtitle", Part<TextMeshProUGUI>(dialog, "Subtitle"));
             Fields.Set(dialog, "optionsHorizontal", Part<HorizontalLayoutGroup>(dialog, "Horizontal").GetComponent<RectTransform>());
             Fields.Set(dialog, "optionsVertical", Part<VerticalLayoutGroup>(dialog, "Vertical").GetComponent<RectTransform>());
+        }
+
+        /// <summary>
+        /// The header of the teacher's screens, with its back, help and feedback buttons.
+        /// </summary>
+        public static GuiTeacherHeader Header(Component parent)
+        {
+            var header = Part<GuiTeacherHeader>(parent, "Header");
+            Fields.Set(header, "btnBack", TextButton(header, "Back"));
+            Fields.Set(header, "labelTitle", Part<TextMeshProUGUI>(header, "Title"));
+            Fields.Set(header, "btnEditTitle", TextButton(header, "EditTitle"));
+            Fields.Set(header, "labelSubtitle", Part<TextMeshProUGUI>(header, "Subtitle"));
+            Fields.Set(header, "btnHelp", TextButton(header, "Help").targetGraphic);
+            Fields.Set(header, "btnFeedback", TextButton(header, "Feedback").targetGraphic);
+            var feedback = Part<FeedbackBox>(header, "FeedbackBox");
+            Fields.Set(feedback, "input", Part<TMP_InputField>(feedback, "Input"));
+            Fields.Set(feedback, "btnSend", TextButton(feedback, "Send"));
+            Fields.Set(header, "feedbackBox", feedback);
+            return header;
+        }
+
+        private void HoldBookSelection()
+        {
+            var selection = Prefab<GuiBookSelection>("Screen/GuiBookSelection");
+            Fields.Set(selection, "header", Header(selection));
+            Fields.Set(selection, "ddSortBy", Part<TMP_Dropdown>(selection, "SortBy"));
+            var table = Part<VerticalLayoutGroup>(selection, "Stories");
+            var paginator = table.gameObject.AddComponent<Paginator>();
+            Fields.Set(paginator, "buttonPrevious", TextButton(selection, "Previous"));
+            Fields.Set(paginator, "buttonNext", TextButton(selection, "Next"));
+            Fields.Set(paginator, "labelPage", Part<TextMeshProUGUI>(selection, "Page"));
+            Fields.Set(selection, "tableStories", table);
+
+            var item = Prefab<BookItem>("Instantiate/General/BookItem");
+            item.gameObject.AddComponent<Button>();
+            Fields.Set(item, "background", item.gameObject.AddComponent<Image>());
+            var cover = Part<Image>(item, "Cover");
+            cover.gameObject.AddComponent<Shadow>();
+            Fields.Set(item, "textureCover", cover);
+            Fields.Set(item, "labelStoryName", Part<TextMeshProUGUI>(item, "Title"));
+            var buttons = Part<HorizontalLayoutGroup>(item, "Buttons");
+            Fields.Set(item, "panelButtons", buttons);
+            var read = TextButton(buttons, "Read");
+            Fields.Set(item, "buttonRead", read);
+            Fields.Set(item, "iconRead", Part<Image>(read, "Icon"));
+            Fields.Set(item, "buttonContinue", TextButton(buttons, "Continue"));
+            Fields.Set(item, "lixNumber", Part<TextMeshProUGUI>(item, "Lix"));
         }
 
         #endregion

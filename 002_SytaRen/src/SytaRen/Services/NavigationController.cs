@@ -65,7 +65,10 @@ namespace SytaRen.Services
                 {
                     if (success)
                     {
-                        Transit(ScreenTransition.CreatePushTransition<GuiBookSelection, NextReadingBundle>(carry.GetValue<NextReadingBundle>("bundle")));
+                        // Pushed before it is given the books, which it lays out with lookups
+                        // that pass over an inactive screen.
+                        var bundle = carry.GetValue<NextReadingBundle>("bundle");
+                        Transit(ScreenTransition.CreateCustomTransition<GuiBookSelection>(c => c.PushScreen<GuiBookSelection>()?.Initialize(bundle)));
                     }
                 });
             EventManager.TriggerEvent(EventManager.Event.StartLoading, this, task);
