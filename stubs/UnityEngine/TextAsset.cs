@@ -7,6 +7,11 @@ namespace UnityEngine
     {
         readonly byte[] m_Bytes;
 
+        /// <summary>A text asset made at run time.</summary>
+        public TextAsset(string text) : this("", Encoding.UTF8.GetBytes(text))
+        {
+        }
+
         internal TextAsset(string name, byte[] bytes)
         {
             this.name = name;

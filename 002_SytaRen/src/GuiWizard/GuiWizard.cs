@@ -91,6 +91,10 @@ namespace GuiWizard
         public void Initialize(Config config)
         {
             this.config = config;
+            // Built active, as the controller and the switches find their texts with lookups
+            // that pass over inactive objects; the screen is left as it was after.
+            bool active = gameObject.activeSelf;
+            gameObject.SetActive(true);
             foreach (WizardTab tab in config.Tabs)
             {
                 var areas = new[] { NewArea(centerArea, tab.Title), NewArea(leftArea, tab.Title), NewArea(rightArea, tab.Title) };
@@ -121,6 +125,7 @@ namespace GuiWizard
             }
 
             config.Controller.OnWizardConfigured(this);
+            gameObject.SetActive(active);
         }
 
         public bool HasWizardComponent(string tag)

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using GuiWizard;
+using SmartLocalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -11,11 +14,14 @@ using SytaRen.Loading;
 using SytaRen.Screen;
 using SytaRen.Screen.Controller;
 using SytaRen.Screen.Transition;
+using SytaRen.Screen.Wizard;
 using SytaRen.Services;
+using SytaRen.Table;
 using SytaRen.Web;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using Zenject;
 
@@ -42,9 +48,11 @@ namespace SytaRen.Tests.Screens
             prefabs.gameObject.SetActive(false);
             DRASATORInstaller.Install(Container);
             HoldCanvas();
+            Resources.Hold("Instantiate/Services/BookWordHighlighter", ScriptableObject.CreateInstance<SytaRen.Help.BookWordHighlighter>());
             Prefab<EventManager>("Instantiate/Services/EventManager").gameObject.AddComponent<EventSystem>();
             HoldDialog();
             HoldBookSelection();
+            HoldWizard();
 
             // The values the hidden configuration would give, for a server on localhost.
             Fields.Set(Container.Resolve<Configuration>(), "internalSafe", new Dictionary<string, string>
@@ -67,6 +75,7 @@ namespace SytaRen.Tests.Screens
 
         public void Dispose()
         {
+            LanguageManager.Instance.ChangeLanguage(null);
             Server.Dispose();
             EngineLoop.Reset();
         }
@@ -90,6 +99,15 @@ namespace SytaRen.Tests.Screens
             var login = Container.Resolve<ILoginManager>();
             login.GetType().GetProperty(nameof(ILoginManager.CurrentUser)).SetValue(login, user);
             login.SelectedInstitution = user.Institutions[0];
+        }
+
+        /// <summary>
+        /// Makes the lines ("key=text") the language's texts.
+        /// </summary>
+        public void Texts(string lines)
+        {
+            Resources.Hold("Localization/Language.test", new TextAsset(lines));
+            LanguageManager.Instance.ChangeLanguage("test");
         }
 
         /// <summary>
@@ -235,6 +253,60 @@ namespace SytaRen.Tests.Screens
             Fields.Set(item, "iconRead", Part<Image>(read, "Icon"));
             Fields.Set(item, "buttonContinue", TextButton(buttons, "Continue"));
             Fields.Set(item, "lixNumber", Part<TextMeshProUGUI>(item, "Lix"));
+        }
+
+        /// <summary>
+        /// The wizard screen, and each kind of its components as its prefab holds it.
+        /// </summary>
+        private void HoldWizard()
+        {
+            var wizard = Prefab<GuiWizard.GuiWizard>("Screen/GuiWizard");
+            Fields.Set(wizard, "header", Part<TextMeshProUGUI>(wizard, "Header"));
+            Fields.Set(wizard, "tabHeaderContainer", Part<RectTransform>(wizard, "Tabs"));
+            var tab = Part<TabHeader>(prefabs, "TabHeader");
+            Fields.Set(tab, "button", tab.gameObject.AddComponent<Button>());
+            Fields.Set(tab, "labelTitle", Part<TextMeshProUGUI>(tab, "Title"));
+            Fields.Set(wizard, "tabHeaderPrefab", tab);
+            Fields.Set(wizard, "centerArea", Part<RectTransform>(wizard, "Center"));
+            Fields.Set(wizard, "leftArea", Part<RectTransform>(wizard, "Left"));
+            Fields.Set(wizard, "rightArea", Part<RectTransform>(wizard, "Right"));
+            var toggle = Prefab<Toggle>("Instantiate/Wizard/ComponentToggle");
+            Part<TextMeshProUGUI>(toggle, "Label");
+            var switchPrefab = Part<GuiWizard.Switch>(prefabs, "Switch");
+            Fields.Set(switchPrefab, "optionPrefab", toggle);
+            Fields.Set(wizard, "switchPrefab", switchPrefab);
+            foreach (var button in new[] { "buttonPrevious", "buttonNext", "buttonComplete", "buttonCancel" })
+            {
+                Fields.Set(wizard, button, TextButton(wizard, button));
+            }
+            Prefab<TextMeshProUGUI>("Instantiate/Table/TableTextMedium");
+
+            const string component = "Instantiate/Wizard/Component";
+            Prefab<TextMeshProUGUI>(component + WizComponentType.Header);
+            Prefab<TextMeshProUGUI>(component + WizComponentType.Hint);
+            Part<TextMeshProUGUI>(Prefab<Button>(component + WizComponentType.Button), "Label");
+            Prefab<TMP_InputField>(component + WizComponentType.Input);
+            Prefab<TMP_Dropdown>(component + WizComponentType.Dropdown);
+            var spinner = Prefab<Spinner>(component + WizComponentType.Spinner);
+            Fields.Set(spinner, "label", Part<TextMeshProUGUI>(spinner, "Label"));
+            Fields.Set(spinner, "buttonUp", Part<Button>(spinner, "Up"));
+            Fields.Set(spinner, "buttonDown", Part<Button>(spinner, "Down"));
+            var search = Prefab<SearchField>(component + WizComponentType.Search);
+            Fields.Set(search, "input", Part<TMP_InputField>(search, "Input"));
+            var selector = Prefab<TableLayoutGroup>(component + WizComponentType.SimpleSelector).gameObject.AddComponent<GuiWizSimpleSelector>();
+            Fields.Set(selector, "labelPrefab", Part<TextMeshProUGUI>(prefabs, "LabelPrefab"));
+            Fields.Set(selector, "dropdownPrefab", Part<TMP_Dropdown>(prefabs, "DropdownPrefab"));
+            var table = Prefab<TableViewV2>(component + WizComponentType.BookSelector);
+            Fields.Set(table, "columns", Enumerable.Range(0, 5).Select(i => new TableViewColumn { Id = i == 4 ? "valg" : "c" + i }).ToArray());
+            table.OnHeaderToggleClicked = new UnityEvent<int>();
+            table.OnPointerEnterRow = new UnityEvent<int>();
+            table.OnPointerExitRow = new UnityEvent<int>();
+            table.OnCellClicked = new UnityEvent<int, TableViewColumn>();
+            table.OnRowClicked = new UnityEvent<int>();
+            table.OnUpdateRows = new UnityEvent();
+            Fields.Set(table.gameObject.AddComponent<GuiWizBookSelector>(), "table", table);
+            Prefab<BookInfoPanel>(component + WizComponentType.BookInfo);
+            Prefab<TableLayoutGroup>(component + WizComponentType.HelpModesSelector).gameObject.AddComponent<GuiWizHelpModes>();
         }
 
         #endregion
