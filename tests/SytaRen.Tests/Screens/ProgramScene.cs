@@ -17,6 +17,7 @@ using SytaRen.Screen.Transition;
 using SytaRen.Screen.Wizard;
 using SytaRen.Services;
 using SytaRen.Table;
+using SytaRen.TransferModel.Customer;
 using SytaRen.Web;
 using TMPro;
 using UnityEngine;
@@ -53,6 +54,7 @@ namespace SytaRen.Tests.Screens
             HoldDialog();
             HoldBookSelection();
             HoldWizard();
+            HoldLogin();
 
             // The values the hidden configuration would give, for a server on localhost.
             Fields.Set(Container.Resolve<Configuration>(), "internalSafe", new Dictionary<string, string>
@@ -309,6 +311,31 @@ namespace SytaRen.Tests.Screens
             Prefab<TableLayoutGroup>(component + WizComponentType.HelpModesSelector).gameObject.AddComponent<GuiWizHelpModes>();
         }
 
+        /// <summary>
+        /// The login screen, offering the local form and UniLogin, and the local form.
+        /// </summary>
+        private void HoldLogin()
+        {
+            var login = Prefab<GuiLogin>("Screen/GuiLogin");
+            Fields.Set(login, "logo", Part<Image>(login, "Logo"));
+            Fields.Set(login, "loginArea", Part<RectTransform>(login, "LoginArea"));
+            var version = Part<TextMeshProUGUI>(login, "Version");
+            version.gameObject.AddComponent<Button>();
+            Fields.Set(login, "versionNumber", version);
+            Fields.Set(login, "labelExitHint", Part<TextMeshProUGUI>(login, "ExitHint"));
+            Fields.Set(login, "LoginGreeting", Part<TextMeshProUGUI>(login, "Greeting"));
+            Fields.Set(login, "exitHint", Part<RectTransform>(login, "ExitHintArea"));
+            var method = TextButton(login, "LoginMethod").gameObject.AddComponent<ImageButton>();
+            method.states = new[] { new ImageButton.NamedImage { name = "Local" }, new ImageButton.NamedImage { name = "UniLogin" } };
+            Fields.Set(login, "buttonLoginMethod", method);
+            Fields.Set(login, "dataSources", new[] { DataSource.Local, DataSource.UniLogin });
+
+            var local = Prefab<LocalLogin>("Instantiate/Login/Local");
+            Fields.Set(local, "inputUsername", Part<TMP_InputField>(local, "Username"));
+            Fields.Set(local, "inputPassword", Part<TMP_InputField>(local, "Password"));
+            Fields.Set(local, "buttonLogin", TextButton(local, "Login"));
+        }
+
         #endregion
 
         /// <summary>
@@ -347,6 +374,25 @@ namespace SytaRen.Tests.Screens
                 handlers[path] = handler;
             }
 
+            /// <summary>
+            /// A reply with another status than 200.
+            /// </summary>
+            public class Status
+            {
+                public int Code { get; set; }
+                public object Body { get; set; }
+            }
+
+            /// <summary>
+            /// A token for the user id, as the auth server gives it.
+            /// </summary>
+            public static object Token(long userId)
+            {
+                var claims = new Dictionary<string, object> { { "id", userId }, { "exp", DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds() } };
+                var jwt = new JWT.JwtEncoder(new JWT.Algorithms.HMACSHA256Algorithm(), new JWT.Serializers.JsonNetSerializer(), new JWT.JwtBase64UrlEncoder()).Encode(claims, Secret);
+                return new Dictionary<string, object> { { "access_token", jwt }, { "expires_in", 3600 }, { "token_type", "Bearer" } };
+            }
+
             private void Answer(IAsyncResult result)
             {
                 HttpListenerContext context;
@@ -367,7 +413,8 @@ namespace SytaRen.Tests.Screens
                     body = reader.ReadToEnd();
                 }
                 var reply = handlers.TryGetValue(path, out var handler) ? handler(body) : null;
-                context.Response.StatusCode = reply == null ? 404 : 200;
+                context.Response.StatusCode = reply == null ? 404 : (reply as Status)?.Code ?? 200;
+                reply = reply is Status status ? status.Body : reply;
                 var bytes = reply as byte[] ?? Encoding.UTF8.GetBytes(reply as string ?? Newtonsoft.Json.JsonConvert.SerializeObject(reply));
                 context.Response.ContentType = reply is byte[] ? "application/octet-stream" : "application/json";
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
