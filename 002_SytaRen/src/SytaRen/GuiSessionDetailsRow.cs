@@ -11,8 +11,8 @@ namespace SytaRen
 {
 	/// <summary>
 	/// Details row opened under a session in the student's sessions table: the session's book,
-	/// the teacher notes, and the earlier readings of the same planned chain.
-	/// Clicking the row (onClick) closes it.
+	/// the teacher notes, and the earlier readings of the same planned chain, with a button that
+	/// replays the session. Clicking the row (onClick) closes it.
 	/// </summary>
 	public class GuiSessionDetailsRow : MonoBehaviour
 	{
@@ -38,6 +38,10 @@ namespace SytaRen
 		[SerializeField] private TMP_Text titleLabel = null;
 		[SerializeField] private TMP_Text notesLabel = null;
 		[SerializeField] private TMP_Text chainLabel = null;
+		[SerializeField] private Button replayButton = null;
+
+		[Inject]
+		public EventManager EventManager { private get; set; }
 
 		public Button.ButtonClickedEvent onClick
 		{
@@ -55,6 +59,7 @@ namespace SytaRen
 				? Enumerable.Empty<SessionInfo>()
 				: earlierSessions.Where(s => s.ChainInfo != null && s.ChainInfo.Id == session.ChainInfo.Id).OrderBy(s => s.GlobalStartTime);
 			chainLabel.SetTextSafe(string.Join("\n", chain.Select(s => $"{s.ChainInfo.ChainIndex + 1}/{s.ChainInfo.ChainLength} {s.Book?.Metadata?.Title}")));
+			replayButton.onClick.AddListener(() => EventManager.TriggerEvent(global::EventManager.Event.InvokeTransition, this, Screen.GuiStudent.TransitionReplaySession(session)));
 		}
 	}
 }

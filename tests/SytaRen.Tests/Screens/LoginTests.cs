@@ -28,9 +28,7 @@ namespace SytaRen.Tests.Screens
                     : new ProgramScene.LocalServer.Status { Code = 400, Body = new { error = "invalid_grant" } });
                 scene.Server.On("api/v1/user", _ => new[] { student });
                 scene.Server.On("api/v1/plannedreading/next", _ => new NextReadingBundle { BookProgress = new Dictionary<long, int>() });
-                // As ApplicationSetup starts the program.
-                scene.Screens.PushScreen<GuiLogin>(bypassTransition: false, invokeEndEvent: true);
-                var form = scene.Top<GuiLogin>().GetComponentInChildren<LocalLogin>();
+                var form = scene.StartAtLogin().GetComponentInChildren<LocalLogin>();
                 var fields = form.GetComponentsInChildren<TMP_InputField>();
                 var button = form.GetComponentInChildren<Button>();
 

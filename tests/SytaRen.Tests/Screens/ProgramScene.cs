@@ -9,6 +9,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using SytaRen.Audio;
 using SytaRen.DI;
 using SytaRen.Loading;
 using SytaRen.Screen;
@@ -55,6 +56,8 @@ namespace SytaRen.Tests.Screens
             HoldBookSelection();
             HoldWizard();
             HoldLogin();
+            HoldReplay();
+            HoldBook();
 
             // The values the hidden configuration would give, for a server on localhost.
             Fields.Set(Container.Resolve<Configuration>(), "internalSafe", new Dictionary<string, string>
@@ -91,6 +94,14 @@ namespace SytaRen.Tests.Screens
         public void Transit(ScreenTransition transition)
         {
             Events.TriggerEvent(EventManager.Event.InvokeTransition, null, transition);
+        }
+
+        /// <summary>
+        /// Shows the login screen as ApplicationSetup starts the program with it.
+        /// </summary>
+        public GuiLogin StartAtLogin()
+        {
+            return Screens.PushScreen<GuiLogin>(bypassTransition: false, invokeEndEvent: true);
         }
 
         /// <summary>
@@ -336,6 +347,129 @@ namespace SytaRen.Tests.Screens
             Fields.Set(local, "buttonLogin", TextButton(local, "Login"));
         }
 
+        /// <summary>
+        /// The session row with its replay button, and the replay screen with its attention bar
+        /// and focus word panel.
+        /// </summary>
+        private void HoldReplay()
+        {
+            var row = Prefab<GuiSessionDetailsRow>("Instantiate/Table/SessionDetailsRow");
+            Fields.Set(row, "button", row.gameObject.AddComponent<Button>());
+            foreach (var label in new[] { "titleLabel", "notesLabel", "chainLabel" })
+            {
+                Fields.Set(row, label, Part<TextMeshProUGUI>(row, label));
+            }
+            Fields.Set(row, "replayButton", TextButton(row, "Replay"));
+
+            var replay = Prefab<GuiReplay>("Screen/GuiReplay");
+            Fields.Set(replay, "header", Header(replay));
+            var highlights = Part<HighlightControl>(replay, "Highlights");
+            Fields.Set(highlights, "btnHighlightPrev", TextButton(highlights, "Previous"));
+            Fields.Set(highlights, "btnHighlightNext", TextButton(highlights, "Next"));
+            var title = Part<TextMeshProUGUI>(highlights, "Title");
+            title.gameObject.AddComponent<Button>();
+            Fields.Set(highlights, "highlightTitle", title);
+            Fields.Set(replay, "highlightControl", highlights);
+            foreach (var button in new[] { "buttonPlay", "buttonBackward", "buttonForward" })
+            {
+                Fields.Set(replay, button, TextButton(replay, button));
+            }
+            Fields.Set(replay, "labelTime", Part<TextMeshProUGUI>(replay, "Time"));
+            Fields.Set(replay, "gazePoint", Part<RectTransform>(replay, "Gaze"));
+            var icons = Part<AttentionIconHandler>(replay, "Attentions");
+            Fields.Set(icons, "progressBar", Part<RectTransform>(replay, "Progress"));
+            Fields.Set(replay, "attentionIcons", icons);
+
+            var focusWords = Part<GuiSessionFocusWords>(replay, "FocusWords");
+            foreach (var table in new[] { "table120", "table360", "tableRemaining" })
+            {
+                Fields.Set(focusWords, table, Part<TableLayoutGroup>(focusWords, table));
+            }
+            foreach (var header in new[] { "headerTable120", "headerTable360", "headerTableRemaining" })
+            {
+                Fields.Set(focusWords, header, Part<TextMeshProUGUI>(focusWords, header));
+            }
+            foreach (var button in new[] { "print120", "print360", "printRemaining" })
+            {
+                Fields.Set(focusWords, button, Part<Button>(focusWords, button));
+            }
+            var notes = Part<TextMeshProUGUI>(prefabs, "NotesText");
+            notes.gameObject.AddComponent<LayoutElement>();
+            Fields.Set(focusWords, "attentionNotesTextPrefab", notes);
+            var view = Part<TMP_Dropdown>(focusWords, "View");
+            view.options.Add(new TMP_Dropdown.OptionData("frequent"));
+            view.options.Add(new TMP_Dropdown.OptionData("long"));
+            Fields.Set(focusWords, "viewDropdown", view);
+            Fields.Set(replay, "focusWords", focusWords);
+
+            Part<AttentionUndoStack>(replay, "Undo");
+            Attention(Prefab<GuiAttention>("Instantiate/General/Attention"));
+            var group = Prefab<GuiAttentionGroup>("Instantiate/General/AttentionGroup");
+            Fields.Set(group, "summary", Attention(Part<GuiAttention>(group, "Summary")));
+            Fields.Set(group, "container", Part<RectTransform>(group, "Container"));
+        }
+
+        private static GuiAttention Attention(GuiAttention attention)
+        {
+            attention.gameObject.AddComponent<Button>();
+            Fields.Set(attention, "icon", Part<Image>(attention, "Icon"));
+            Fields.Set(attention, "hideButton", Part<Button>(attention, "Hide"));
+            Fields.Set(attention, "countLabel", Part<TextMeshProUGUI>(Part<RectTransform>(attention, "Number"), "Count"));
+            return attention;
+        }
+
+        /// <summary>
+        /// The reading screen and the parts its pages are made of.
+        /// </summary>
+        private void HoldBook()
+        {
+            var book = Prefab<GuiBook>("Screen/GuiBook");
+            Fields.Set(book, "pageContainer", Part<RectTransform>(book, "Pages"));
+            Fields.Set(book, "scaleContainer", Part<RectTransform>(book, "Scale"));
+            Fields.Set(book, "pageNumber", Part<TextMeshProUGUI>(book, "PageNumber"));
+            Fields.Set(book, "watermark", Part<TextMeshProUGUI>(book, "Watermark"));
+            Fields.Set(book, "ownBackground", Part<Image>(book, "Background"));
+            Fields.Set(book, "dismissButton", Part<Button>(book, "Dismiss"));
+            foreach (var name in new[] { "buttonPrevPage", "buttonNextPage" })
+            {
+                var button = TextButton(book, name).gameObject.AddComponent<GuiPageButtonSimple>();
+                Fields.Set(button, "icon", Part<Image>(button, "Icon"));
+                Fields.Set(book, name, button);
+            }
+            Fields.Set(book, "alarm", Part<GuiBookAlarm>(book, "Alarm"));
+            var help = Part<GuiBookHelp>(book, "Help");
+            Fields.Set(help, "helpButtonContainer", Part<RectTransform>(help, "HelpButtons"));
+            Fields.Set(help, "dismissButton", Part<Button>(help, "HelpDismiss"));
+            Fields.Set(help, "helpButtonPrefab", TextButton(prefabs, "HelpButton"));
+            var audio = Part<AudioClipController>(help, "Audio");
+            Fields.Set(audio, "player", audio.gameObject.AddComponent<AudioSource>());
+            Fields.Set(help, "audioSource", audio);
+            Fields.Set(book, "helpOverlay", help);
+
+            Prefab<PageLoader>("Instantiate/General/PageLoader");
+            Prefab<PageLoaderBranching>("Instantiate/General/PageLoaderBranching");
+            var page = Prefab<PageBranching>("Instantiate/General/PageBranching");
+            var words = Part<WordReLayoutGroup>(page, "Words");
+            Fields.Set(words, "pageRoot", words.GetComponent<RectTransform>());
+            Fields.Set(page, "relayoutArea", words);
+            var images = Part<RectTransform>(page, "Image");
+            Fields.Set(page, "imageContainer", images);
+            Fields.Set(page, "image", Part<Image>(images, "Picture"));
+            var leftImages = Part<RectTransform>(page, "LeftImage");
+            Fields.Set(page, "leftImageContainer", leftImages);
+            Fields.Set(page, "leftImage", Part<Image>(leftImages, "Picture"));
+            var label = Prefab<TMP_TextMeasured>("Instantiate/General/BookWord");
+            label.font = ScriptableObject.CreateInstance<TMP_FontAsset>();
+            label.font.name = "Quicksand";
+            var word = label.gameObject.AddComponent<Word>();
+            word.wordButton = word.gameObject.AddComponent<Button>();
+            Fields.Set(word, "addButton", Part<Button>(word, "Add"));
+            var choice = Prefab<ChoiceButton>("Instantiate/General/ChoiceButton");
+            choice.targetGraphic = choice.gameObject.AddComponent<Image>();
+            Fields.Set(choice, "chosenColor", Color.red);
+            Fields.Set(choice, "disabledColor", Color.gray);
+        }
+
         #endregion
 
         /// <summary>
@@ -415,7 +549,8 @@ namespace SytaRen.Tests.Screens
                 var reply = handlers.TryGetValue(path, out var handler) ? handler(body) : null;
                 context.Response.StatusCode = reply == null ? 404 : (reply as Status)?.Code ?? 200;
                 reply = reply is Status status ? status.Body : reply;
-                var bytes = reply as byte[] ?? Encoding.UTF8.GetBytes(reply as string ?? Newtonsoft.Json.JsonConvert.SerializeObject(reply));
+                var json = Newtonsoft.Json.JsonConvert.SerializeObject(reply, new Newtonsoft.Json.JsonSerializerSettings { TypeNameHandling = Newtonsoft.Json.TypeNameHandling.Auto });
+                var bytes = reply as byte[] ?? Encoding.UTF8.GetBytes(reply as string ?? json);
                 context.Response.ContentType = reply is byte[] ? "application/octet-stream" : "application/json";
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();

@@ -1,15 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Books;
 using SytaRen.AttentionPatterns;
+using SytaRen.Books;
 using SytaRen.Extensions;
 using SytaRen.Loading;
 using SytaRen.TransferModel.Extensions;
 using SytaRen.TransferModel.Planning;
 using SytaRen.TransferModel.Session;
+using SytaRen.Web;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Zenject;
 
 namespace SytaRen.Screen
 {
@@ -17,7 +21,10 @@ namespace SytaRen.Screen
     /// Plays a recorded reading session back: the book, pushed below as a subscreen in replay
     /// mode, turns its pages as the reader did, and a point shows where the reader looked. The
     /// session is loaded first unless it is given. Play starts at the given attention, else at
-    /// the first highlight, else at the start; the highlights can be stepped through.
+    /// the first highlight, else at the start; the highlights can be stepped through. The choices
+    /// show as made by then, the session's attentions of the toggled types lie on the progress
+    /// bar, and the focus word panel lists the session's focus words. An attention hidden from
+    /// the bar, or brought back by undo, is saved.
     /// </summary>
     public class GuiReplay : GuiScreen, IInitializable<GuiReplay.ReplayArguments>, IAsyncInitialization
     {
@@ -85,15 +92,32 @@ namespace SytaRen.Screen
         private TMP_Text labelTime = null;
         [SerializeField]
         private RectTransform gazePoint = null;
+        [SerializeField]
+        private AttentionIconHandler attentionIcons = null;
+        [SerializeField]
+        private GuiSessionFocusWords focusWords = null;
+
+        [Inject]
+        public ServerImageResolver.Factory ImageResolverFactory { private get; set; }
+        [Inject]
+        public IServerAPI Server { private get; set; }
 
         private ReplayArguments args = null;
         private GuiBook book = null;
+        private ReplayChoiceResolver choiceResolver = null;
         private float time = 0f;
         private bool playing = false;
 
         private SessionData Data
         {
             get { return args.Data; }
+        }
+
+        private void Awake()
+        {
+            EventManager.SubscribeTo<Attention>(global::EventManager.Event.OnAttentionChanged, OnAttentionChanged);
+            EventManager.SubscribeTo(global::EventManager.Event.OnAttentionPatternChange, OnAttentionPatternChange);
+            EventManager.SubscribeTo<ResolvedAttention>(global::EventManager.Event.OnAttentionUndoHide, OnAttentionUndoHide);
         }
 
         private void Start()
@@ -146,20 +170,30 @@ namespace SytaRen.Screen
         public override float Show(bool reset, bool refresh, IEnumerable<IGuiScreen> subscreens)
         {
             base.Show(reset, refresh, subscreens);
+            // Given while the screen is still hidden, as the panel builds its lists when it shows.
+            focusWords.SetSession(Data, new[] { Data.Info.User });
             gameObject.SetActive(true);
             header.SetTitle(Data.Info?.Book?.Metadata?.Title);
             header.EnableBack(Controller);
             if (reset)
             {
                 book = subscreens.OfType<GuiBook>().First();
+                // The choices are shown as they were made, at the time played.
+                choiceResolver = new ReplayChoiceResolver(Data.Events.Select(MakeChoiceReplayEvent.Create).Where(e => e != null).ToList());
                 book.Initialize(new GuiBook.BookStartArgs
                 {
                     BookInfo = Data.Info.Book,
                     BookLayout = Data.GetBookLayout(0f),
+                    ImageResolver = ImageResolverFactory.Create(Data.Info.Book, Data.GetBookLayout(0f)),
+                    ChoiceResolver = choiceResolver,
                     DisplayMode = GuiBook.DisplayMode.Replay,
                     ReadingSettings = Data.Info.ReadingSettings ?? new ReadingSettings(),
                     StartPage = Data.Info.FirstPage
                 });
+
+                attentionIcons.RemoveAttentions();
+                Data.GetResolvedAttentions().ForEach(a => attentionIcons.AddAttention(a, GoToAttention));
+                attentionIcons.ReflectAttentionTypeToggle(args.ToggledAttentions);
 
                 if (args.Highlights.Count > 0)
                 {
@@ -213,6 +247,38 @@ namespace SytaRen.Screen
             return args.Highlights.Count > 0 ? args.Highlights[0].TimeSelector(Data) : 0f;
         }
 
+        private void GoToAttention(ResolvedAttention attention)
+        {
+            SetTime(attention.GetStartTime());
+        }
+
+        /// <summary>
+        /// A hidden or restored attention is saved with the session.
+        /// </summary>
+        private void OnAttentionChanged(MonoBehaviour sender, Attention attention)
+        {
+            Server.SaveAttention(attention, null);
+        }
+
+        /// <summary>
+        /// The bar is laid out again, grouping only the attentions still shown.
+        /// </summary>
+        private void OnAttentionPatternChange()
+        {
+            attentionIcons.ReflectAttentionTypeToggle(args.ToggledAttentions);
+        }
+
+        /// <summary>
+        /// An attention hidden by mistake comes back on the bar, undoing what hiding it did.
+        /// </summary>
+        private void OnAttentionUndoHide(MonoBehaviour sender, ResolvedAttention attention)
+        {
+            attention.Attention.Hidden = false;
+            EventManager.TriggerEvent(global::EventManager.Event.OnAttentionChanged, this, attention.Attention);
+            attentionIcons.AddAttention(attention, GoToAttention);
+            EventManager.TriggerEvent(global::EventManager.Event.OnAttentionPatternChange);
+        }
+
         /// <summary>
         /// Shows the session as it was at the time: the page then read and the gaze then.
         /// </summary>
@@ -221,6 +287,7 @@ namespace SytaRen.Screen
             time = Mathf.Clamp(seconds, 0f, Data.LengthSeconds);
             int total = Mathf.RoundToInt(time);
             labelTime.SetTextSafe($"{total / 60}:{total % 60:00}");
+            choiceResolver.SetRelativeTime(time);
 
             SessionData.SessionEvent pageChange = Data.GetPreviousPageChange(time);
             if (pageChange != null && pageChange.GetValueInt() != book.GetPage())
