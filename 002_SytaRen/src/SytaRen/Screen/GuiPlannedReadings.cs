@@ -4,14 +4,15 @@ using SmartLocalization;
 using SytaRen.Loading;
 using SytaRen.Table;
 using SytaRen.TransferModel.Planning;
+using SytaRen.TransferModel.Report;
 using UnityEngine;
 using Zenject;
 
 namespace SytaRen.Screen
 {
     /// <summary>
-    /// The planned readings of a reading group, loaded before the screen shows. A reading is
-    /// opened for editing by clicking it; a new one is planned for the whole group.
+    /// The planned readings and the reports of a reading group, loaded before the screen shows.
+    /// A reading is opened for editing by clicking it; a new one is planned for the whole group.
     /// </summary>
     public class GuiPlannedReadings : GuiScreen, IInitializable<long>, IAsyncInitialization
     {
@@ -21,6 +22,8 @@ namespace SytaRen.Screen
         private TableView tableReadings = null;
         [SerializeField]
         private DRASATORComboButton btnCreateReading = null;
+        [SerializeField]
+        private GuiGroupReportsList reports = null;
 
         [Inject]
         public Services.ILoginManager Login { private get; set; }
@@ -28,6 +31,8 @@ namespace SytaRen.Screen
         private long groupId;
         private ReadingGroup group = null;
         private List<PlannedReading> readings = new List<PlannedReading>();
+        private List<ReportInfo> reportInfos = new List<ReportInfo>();
+        private List<ReportTemplate> templates = new List<ReportTemplate>();
 
         private void Start()
         {
@@ -48,6 +53,10 @@ namespace SytaRen.Screen
                 (r, s) => t.MarkJobSuccess("group", r.FirstOrDefault())));
             loadAsync.AddJob("GetPlannedReadings", t => t.Server.GetPlannedReadings(groupId,
                 (r, s) => t.MarkJobSuccess("readings", r)));
+            loadAsync.AddJob("GetReportInfosForGroup", t => t.Server.GetReportInfosForGroup(groupId,
+                (r, s) => t.MarkJobSuccess("reports", r), (e, s) => t.MarkJobFailed()));
+            loadAsync.AddJob("GetReportTemplatesForInstitution", t => t.Server.GetReportTemplatesForInstitution(Login.SelectedInstitution.Id,
+                (r, s) => t.MarkJobSuccess("templates", r), (e, s) => t.MarkJobFailed()));
             loadBeforeShow = true;
         }
 
@@ -55,6 +64,8 @@ namespace SytaRen.Screen
         {
             group = carry.GetValue<ReadingGroup>("group");
             readings = carry.GetValue<List<PlannedReading>>("readings") ?? new List<PlannedReading>();
+            reportInfos = carry.GetValue<List<ReportInfo>>("reports") ?? new List<ReportInfo>();
+            templates = carry.GetValue<List<ReportTemplate>>("templates") ?? new List<ReportTemplate>();
         }
 
         public override float Show(bool reset, bool refresh, IEnumerable<IGuiScreen> subscreens)
@@ -70,6 +81,7 @@ namespace SytaRen.Screen
                 tableReadings.WriteToNewRow(() => EventManager.TriggerEvent(global::EventManager.Event.OnEditReading, this, curReading),
                     reading.Id, true, reading.GetTitle(), (reading.Users?.Count ?? 0).ToString());
             }
+            reports.PopulateTable(group, reportInfos, templates);
             return 0f;
         }
 
