@@ -188,9 +188,9 @@ namespace SytaRen.Services
             var task = TaskFactory.Create("DeletePlannedReading");
             foreach (long userId in reading.Users)
             {
-                task.AddParallelJob("ExcludeUserFromPlannedReading", (t, idx) => Server.ExcludeUserFromPlannedReading(reading.Id, userId, true,
-                    (r, s) => t.MarkJobSuccess(idx),
-                    (e, s) => t.MarkJobFailed(idx)));
+                task.AddJob("ExcludeUserFromPlannedReading", t => Server.ExcludeUserFromPlannedReading(reading.Id, userId, true,
+                    (r, s) => t.MarkJobSuccess(),
+                    (e, s) => t.MarkJobFailed()));
             }
             task.SetOnComplete((carry, success) =>
             {

@@ -1,0 +1,313 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GuiWizard;
+using Newtonsoft.Json;
+using SmartLocalization;
+using SytaRen.Help;
+using SytaRen.Screen;
+using SytaRen.Screen.Wizard;
+using SytaRen.Services;
+using SytaRen.Table;
+using SytaRen.TransferModel.Book;
+using SytaRen.TransferModel.Customer;
+using SytaRen.TransferModel.Planning;
+using SytaRen.TransferModel.Report;
+using SytaRen.TransferModel.User;
+using SytaRen.Web;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace SytaRen.Tests.Screens
+{
+    /// <summary>
+    /// The events that the teacher's buttons, the server connection and the eye tracker raise,
+    /// handled in the program's container: each reaches its wizard, dialog, toast and server call.
+    /// </summary>
+    [Collection("EngineLoop")]
+    public class EventHandlerTests
+    {
+        private static readonly Institution School = new Institution { Id = 7, Name = "Nord" };
+
+        private static ProgramScene Scene()
+        {
+            var scene = new ProgramScene();
+            HoldWizard(scene);
+            scene.Prefab<ShownScreen>("Screen/ShownScreen");
+            scene.Container.Resolve<ILoginManager>().SelectedInstitution = School;
+            return scene;
+        }
+
+        /// <summary>
+        /// The wizard screen, its components as ReadingSettingsWizardTests makes them, and the
+        /// toggle and text that the help modes selector places.
+        /// </summary>
+        private static void HoldWizard(ProgramScene scene)
+        {
+            var wizard = scene.Prefab<GuiWizard.GuiWizard>("Screen/GuiWizard");
+            Fields.Set(wizard, "header", ProgramScene.Part<TextMeshProUGUI>(wizard, "Header"));
+            Fields.Set(wizard, "tabHeaderContainer", ProgramScene.Part<RectTransform>(wizard, "Tabs"));
+            var tab = scene.Prefab<TabHeader>("Test/TabHeader");
+            Fields.Set(tab, "button", tab.gameObject.AddComponent<Button>());
+            Fields.Set(tab, "labelTitle", ProgramScene.Part<TextMeshProUGUI>(tab, "Title"));
+            Fields.Set(wizard, "tabHeaderPrefab", tab);
+            foreach (var area in new[] { "centerArea", "leftArea", "rightArea" })
+            {
+                Fields.Set(wizard, area, ProgramScene.Part<RectTransform>(wizard, area));
+            }
+            Fields.Set(wizard, "switchPrefab", scene.Prefab<Switch>("Test/Switch"));
+            foreach (var button in new[] { "Previous", "Next", "Complete", "Cancel" })
+            {
+                Fields.Set(wizard, "button" + button, ProgramScene.TextButton(wizard, button));
+            }
+
+            var components = scene.Container.Instantiate<ReadingSettingsWizardTests.ComponentFactory>();
+            var assets = scene.Prefab<RectTransform>("Test/Components");
+            foreach (WizComponentType type in Enum.GetValues(typeof(WizComponentType)))
+            {
+                var component = components.Create(type);
+                component.transform.SetParent(assets, false);
+                // The book table is left as ReadingSettingsWizardTests leaves it: not woken.
+                component.SetActive(type != WizComponentType.BookSelector);
+                Resources.Hold("Instantiate/Wizard/Component" + type, component);
+            }
+            var toggle = scene.Prefab<Toggle>("Instantiate/Wizard/ComponentToggle");
+            ProgramScene.Part<TextMeshProUGUI>(toggle, "Label");
+            scene.Prefab<TextMeshProUGUI>("Instantiate/Table/TableTextMedium");
+            Resources.Hold("Instantiate/Services/BookWordHighlighter", ScriptableObject.CreateInstance<BookWordHighlighter>());
+        }
+
+        private static GuiWizard.GuiWizard Wizard(ProgramScene scene)
+        {
+            Assert.True(scene.StepUntil(() => scene.Top<GuiWizard.GuiWizard>() != null), "the wizard is shown");
+            // The wizard sets up its buttons when it starts, on the next frame.
+            EngineLoop.Step();
+            return scene.Top<GuiWizard.GuiWizard>();
+        }
+
+        private static void Complete(GuiWizard.GuiWizard wizard)
+        {
+            wizard.GetComponentsInChildren<Button>(true).First(b => b.name == "Complete").onClick.Invoke();
+        }
+
+        private static void Type(GuiWizard.GuiWizard wizard, string tag, string text)
+        {
+            wizard.GetWizardComponent<TMP_InputField>(tag).text = text;
+        }
+
+        private static void Raise(ProgramScene scene, EventManager.Event e, object payload = null)
+        {
+            scene.Events.TriggerEvent(e, null, payload);
+        }
+
+        [Fact]
+        public void EditReading_OpensTheSettingsWizardOverTheSchoolsBooks_AndCompletingSavesTheReading()
+        {
+            using (var scene = Scene())
+            {
+                string saved = null;
+                scene.Server.On("api/v1/book", body => new[] { new BookInfo { Id = 1, IsAccessible = true, Metadata = new ZipBookMeta { Title = "Ræven" } } });
+                scene.Server.On("api/v1/plannedreading", body => { saved = body; return "9"; });
+                var reading = new PlannedReading { InstitutionId = School.Id, Users = { 5 } };
+                reading.Settings.BookOptions = new List<long> { 1 };
+
+                Raise(scene, EventManager.Event.OnEditReading, reading);
+                var wizard = Wizard(scene);
+                Assert.True(scene.StepUntil(() => wizard.GetWizardComponent<GuiWizBookSelector>("books").GetToggledBookIds()?.Any() == true));
+                Complete(wizard);
+
+                Assert.True(scene.StepUntil(() => saved != null && scene.Top<GuiWizard.GuiWizard>() == null), "saved and closed");
+                var sent = JsonConvert.DeserializeObject<PlannedReading>(saved);
+                Assert.Equal(new long[] { 1 }, sent.Settings.BookOptions);
+                Assert.Equal(new long[] { 5 }, sent.Users);
+                Assert.Equal(9, reading.Id);
+            }
+        }
+
+        [Fact]
+        public void PromptDeleteReading_AsksFirst_AndYesExcludesTheReadingsUserAndLoadsTheScreenAgain()
+        {
+            using (var scene = Scene())
+            {
+                string excluded = null;
+                bool done = false;
+                scene.Server.On("api/v1/plannedreading/exclude", body => { excluded = body; return "true"; });
+                scene.Transit(Screen.Transition.ScreenTransition.CreatePushTransition<ShownScreen>());
+                var below = scene.Top<ShownScreen>();
+                var reading = new PlannedReading { Id = 9, Users = { 5 } };
+
+                Raise(scene, EventManager.Event.OnPromptDeleteReading, new Tuple<PlannedReading, Action>(reading, () => done = true));
+                var options = scene.Top<GuiDialog>().GetComponentsInChildren<GuiDialogItem>();
+                Assert.Equal(2, options.Length);
+                Assert.Null(excluded);
+                options[1].GetButton().onClick.Invoke();
+
+                Assert.True(scene.StepUntil(() => below.Refreshes == 2), "the screen below loads again");
+                Assert.Equal("true", excluded);
+                Assert.True(done);
+                Assert.Same(below, scene.Top<ShownScreen>());
+            }
+        }
+
+        [Fact]
+        public void CreateUser_OpensTheUserWizardForANewStudent_AndCompletingRegistersThem()
+        {
+            using (var scene = Scene())
+            {
+                string registered = null;
+                scene.Server.On("api/v1/account/register", body => { registered = body; return "12"; });
+
+                Raise(scene, EventManager.Event.OnCreateUser);
+                var wizard = Wizard(scene);
+                Type(wizard, "inputUsername", "anna");
+                Type(wizard, "inputFullName", "Anna Berg");
+                Type(wizard, "inputPassword", "hemmelig");
+                Type(wizard, "inputPasswordRepeat", "hemmelig");
+                Complete(wizard);
+
+                Assert.True(scene.StepUntil(() => registered != null && scene.Top<GuiWizard.GuiWizard>() == null), "registered and closed");
+                Assert.Contains("Username=anna", registered);
+                Assert.Contains("Password=hemmelig", registered);
+                Assert.Contains("InstitutionId=7", registered);
+                Assert.Contains("IsTeacher=False", registered);
+            }
+        }
+
+        [Fact]
+        public void EditTeacher_OpensTheTeachersOwnSettings_AndCompletingSavesAccountAndSettings()
+        {
+            using (var scene = Scene())
+            {
+                var teacher = new User { Id = 3, Username = "lene", FullName = "Lene", IsTeacher = true };
+                string updated = null, settings = null;
+                scene.Server.On("api/v1/user/settings", body =>
+                {
+                    if (body.Length == 0)
+                    {
+                        return new UserSettings { User = teacher, InstitutionId = School.Id, SharingNotes = SharingLevel.Institution };
+                    }
+                    settings = body;
+                    return "true";
+                });
+                scene.Server.On("api/v1/account/update", body => { updated = body; return teacher; });
+
+                Raise(scene, EventManager.Event.OnEditTeacher, teacher);
+                var wizard = Wizard(scene);
+                Assert.Equal("Lene", wizard.GetWizardComponent<TMP_InputField>("inputFullName").text);
+                Type(wizard, "inputFullName", "Lene Holm");
+                Complete(wizard);
+
+                Assert.True(scene.StepUntil(() => settings != null && scene.Top<GuiWizard.GuiWizard>() == null), "saved and closed");
+                Assert.Contains("UserId=3", updated);
+                Assert.Contains("FullName=Lene+Holm", updated);
+                Assert.Equal(SharingLevel.Institution, JsonConvert.DeserializeObject<UserSettings>(settings).SharingNotes);
+            }
+        }
+
+        /// <summary>
+        /// The group's screen with its planned readings and its reports list.
+        /// </summary>
+        private static void HoldGroupScreen(ProgramScene scene)
+        {
+            var text = scene.Prefab<TextMeshProUGUI>("Test/TableText");
+            var screen = scene.Prefab<GuiPlannedReadings>("Screen/GuiPlannedReadings");
+            var reports = ProgramScene.Part<GuiGroupReportsList>(screen, "Reports");
+            foreach (var (owner, field) in new (Component, string)[] { (screen, "tableReadings"), (reports, "tableReports") })
+            {
+                var table = ProgramScene.Part<TableView>(owner, field);
+                Fields.Set(table, "headerPrefab", text);
+                Fields.Set(table, "textPrefab", text);
+                Fields.Set(owner, field, table);
+            }
+            foreach (var (owner, field) in new (Component, string)[] { (screen, "btnCreateReading"), (reports, "btnCreateReport") })
+            {
+                var button = ProgramScene.Part<DRASATORComboButton>(owner, field);
+                Fields.Set(button, "label", ProgramScene.Part<TextMeshProUGUI>(button, "Label"));
+                Fields.Set(button, "icon", ProgramScene.Part<Image>(ProgramScene.Part<RectTransform>(button, "IconHolder"), "Icon"));
+                Fields.Set(button, "labelRight", ProgramScene.Part<TextMeshProUGUI>(button, "LabelRight"));
+                Fields.Set(owner, field, button);
+            }
+            Fields.Set(screen, "header", ProgramScene.Header(screen));
+            Fields.Set(screen, "reports", reports);
+        }
+
+        [Fact]
+        public void GroupScreenListsTheGroupsReports_AndANewReportIsCreatedAndListedAgain()
+        {
+            string resources = Path.Combine(Path.GetTempPath(), "group-" + Guid.NewGuid());
+            Directory.CreateDirectory(Path.Combine(resources, "Localization"));
+            File.WriteAllText(Path.Combine(resources, "Localization", "Language.test.txt"), "report.columns=Titel|Grundlag|Periode|Slet\n");
+            string rootPath = Resources.RootPath;
+            Resources.RootPath = resources;
+            LanguageManager.Instance.ChangeLanguage("test");
+            try
+            {
+                using (var scene = Scene())
+                {
+                    HoldGroupScreen(scene);
+                    scene.LoggedIn(new User { Id = 3, IsTeacher = true, Institutions = { School } });
+                    var reports = new List<ReportInfo> { new ReportInfo(11, 4) { Title = "Marts" } };
+                    string created = null;
+                    scene.Server.On("api/v1/readinggroup", body => new[] { new ReadingGroup { Id = 4, Name = "3.A", InstitutionId = School.Id } });
+                    scene.Server.On("api/v1/plannedreading", body => new PlannedReading[0]);
+                    scene.Server.On("api/v1/report/template", body => new ReportTemplate[0]);
+                    scene.Server.On("api/v1/report/info", body => reports);
+                    scene.Server.On("api/v1/report", body => { created = body; reports.Add(new ReportInfo(12, 4) { Title = "Ny" }); return "12"; });
+
+                    // The teacher's main screen stands below, as the group is opened from it.
+                    scene.Transit(Screen.Transition.ScreenTransition.CreatePushTransition<ShownScreen>());
+                    scene.Transit(GuiStudent.TransitionGroupOfPlannedReading(4));
+                    Assert.True(scene.StepUntil(() => scene.Top<GuiPlannedReadings>() != null), "the group's screen is shown");
+                    var list = scene.Top<GuiPlannedReadings>().GetComponentInChildren<GuiGroupReportsList>();
+                    Func<IEnumerable<string>> titles = () => list.GetComponentsInChildren<TMP_Text>().Select(t => t.text);
+                    Assert.Contains("Marts", titles());
+
+                    list.GetComponentsInChildren<Button>().First(b => b.name == "btnCreateReport").onClick.Invoke();
+
+                    Assert.True(scene.StepUntil(() => titles().Contains("Ny")), "the new report is listed");
+                    Assert.Equal(4, JsonConvert.DeserializeObject<Report>(created).Info.GroupId);
+                }
+            }
+            finally
+            {
+                LanguageManager.Instance.ChangeLanguage(null);
+                Resources.RootPath = rootPath;
+                Directory.Delete(resources, true);
+            }
+        }
+
+        [Fact]
+        public void TrackerNotFoundOrRefused_IsToldInAStickyToast()
+        {
+            using (var scene = Scene())
+            {
+                var toast = (Toast)scene.Container.Resolve<IToast>();
+                var label = toast.GetComponentsInChildren<TMP_Text>(true).First(t => t.name == "Label");
+
+                Raise(scene, EventManager.Event.OnTrackerNotFound);
+                Assert.True(toast.gameObject.activeSelf);
+                Assert.Equal("error.notracker", label.text);
+                Raise(scene, EventManager.Event.OnTrackerInvalid);
+                Assert.Equal("error.invalidtracker", label.text);
+                Assert.True(toast.GetComponentsInChildren<Image>(true).First(i => i.name == "Warning").gameObject.activeSelf);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A screen that counts how often it is shown with its data loaded anew.
+    /// </summary>
+    public class ShownScreen : TestScreen
+    {
+        public int Refreshes { get; private set; }
+
+        public override float Show(bool reset, bool refresh, IEnumerable<IGuiScreen> subscreens)
+        {
+            Refreshes += refresh ? 1 : 0;
+            return base.Show(reset, refresh, subscreens);
+        }
+    }
+}
