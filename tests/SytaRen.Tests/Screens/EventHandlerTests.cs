@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using GuiWizard;
 using Newtonsoft.Json;
-using SmartLocalization;
-using SytaRen.Help;
 using SytaRen.Screen;
 using SytaRen.Screen.Wizard;
 using SytaRen.Services;
@@ -31,53 +27,17 @@ namespace SytaRen.Tests.Screens
     public class EventHandlerTests
     {
         private static readonly Institution School = new Institution { Id = 7, Name = "Nord" };
+        private static readonly User Teacher = new User { Id = 3, Username = "lene", FullName = "Lene", IsTeacher = true, Institutions = { School } };
 
+        /// <summary>
+        /// The program with the teacher logged in at the school.
+        /// </summary>
         private static ProgramScene Scene()
         {
             var scene = new ProgramScene();
-            HoldWizard(scene);
             scene.Prefab<ShownScreen>("Screen/ShownScreen");
-            scene.Container.Resolve<ILoginManager>().SelectedInstitution = School;
+            scene.LoggedIn(Teacher);
             return scene;
-        }
-
-        /// <summary>
-        /// The wizard screen, its components as ReadingSettingsWizardTests makes them, and the
-        /// toggle and text that the help modes selector places.
-        /// </summary>
-        private static void HoldWizard(ProgramScene scene)
-        {
-            var wizard = scene.Prefab<GuiWizard.GuiWizard>("Screen/GuiWizard");
-            Fields.Set(wizard, "header", ProgramScene.Part<TextMeshProUGUI>(wizard, "Header"));
-            Fields.Set(wizard, "tabHeaderContainer", ProgramScene.Part<RectTransform>(wizard, "Tabs"));
-            var tab = scene.Prefab<TabHeader>("Test/TabHeader");
-            Fields.Set(tab, "button", tab.gameObject.AddComponent<Button>());
-            Fields.Set(tab, "labelTitle", ProgramScene.Part<TextMeshProUGUI>(tab, "Title"));
-            Fields.Set(wizard, "tabHeaderPrefab", tab);
-            foreach (var area in new[] { "centerArea", "leftArea", "rightArea" })
-            {
-                Fields.Set(wizard, area, ProgramScene.Part<RectTransform>(wizard, area));
-            }
-            Fields.Set(wizard, "switchPrefab", scene.Prefab<Switch>("Test/Switch"));
-            foreach (var button in new[] { "Previous", "Next", "Complete", "Cancel" })
-            {
-                Fields.Set(wizard, "button" + button, ProgramScene.TextButton(wizard, button));
-            }
-
-            var components = scene.Container.Instantiate<ReadingSettingsWizardTests.ComponentFactory>();
-            var assets = scene.Prefab<RectTransform>("Test/Components");
-            foreach (WizComponentType type in Enum.GetValues(typeof(WizComponentType)))
-            {
-                var component = components.Create(type);
-                component.transform.SetParent(assets, false);
-                // The book table is left as ReadingSettingsWizardTests leaves it: not woken.
-                component.SetActive(type != WizComponentType.BookSelector);
-                Resources.Hold("Instantiate/Wizard/Component" + type, component);
-            }
-            var toggle = scene.Prefab<Toggle>("Instantiate/Wizard/ComponentToggle");
-            ProgramScene.Part<TextMeshProUGUI>(toggle, "Label");
-            scene.Prefab<TextMeshProUGUI>("Instantiate/Table/TableTextMedium");
-            Resources.Hold("Instantiate/Services/BookWordHighlighter", ScriptableObject.CreateInstance<BookWordHighlighter>());
         }
 
         private static GuiWizard.GuiWizard Wizard(ProgramScene scene)
@@ -90,7 +50,7 @@ namespace SytaRen.Tests.Screens
 
         private static void Complete(GuiWizard.GuiWizard wizard)
         {
-            wizard.GetComponentsInChildren<Button>(true).First(b => b.name == "Complete").onClick.Invoke();
+            wizard.GetComponentsInChildren<Button>(true).First(b => b.name == "buttonComplete").onClick.Invoke();
         }
 
         private static void Type(GuiWizard.GuiWizard wizard, string tag, string text)
@@ -181,7 +141,7 @@ namespace SytaRen.Tests.Screens
         {
             using (var scene = Scene())
             {
-                var teacher = new User { Id = 3, Username = "lene", FullName = "Lene", IsTeacher = true };
+                var teacher = scene.Container.Resolve<ILoginManager>().CurrentUser;
                 string updated = null, settings = null;
                 scene.Server.On("api/v1/user/settings", body =>
                 {
@@ -237,45 +197,30 @@ namespace SytaRen.Tests.Screens
         [Fact]
         public void GroupScreenListsTheGroupsReports_AndANewReportIsCreatedAndListedAgain()
         {
-            string resources = Path.Combine(Path.GetTempPath(), "group-" + Guid.NewGuid());
-            Directory.CreateDirectory(Path.Combine(resources, "Localization"));
-            File.WriteAllText(Path.Combine(resources, "Localization", "Language.test.txt"), "report.columns=Titel|Grundlag|Periode|Slet\n");
-            string rootPath = Resources.RootPath;
-            Resources.RootPath = resources;
-            LanguageManager.Instance.ChangeLanguage("test");
-            try
+            using (var scene = Scene())
             {
-                using (var scene = Scene())
-                {
-                    HoldGroupScreen(scene);
-                    scene.LoggedIn(new User { Id = 3, IsTeacher = true, Institutions = { School } });
-                    var reports = new List<ReportInfo> { new ReportInfo(11, 4) { Title = "Marts" } };
-                    string created = null;
-                    scene.Server.On("api/v1/readinggroup", body => new[] { new ReadingGroup { Id = 4, Name = "3.A", InstitutionId = School.Id } });
-                    scene.Server.On("api/v1/plannedreading", body => new PlannedReading[0]);
-                    scene.Server.On("api/v1/report/template", body => new ReportTemplate[0]);
-                    scene.Server.On("api/v1/report/info", body => reports);
-                    scene.Server.On("api/v1/report", body => { created = body; reports.Add(new ReportInfo(12, 4) { Title = "Ny" }); return "12"; });
+                HoldGroupScreen(scene);
+                scene.Texts("report.columns=Titel|Grundlag|Periode|Slet");
+                var reports = new List<ReportInfo> { new ReportInfo(11, 4) { Title = "Marts" } };
+                string created = null;
+                scene.Server.On("api/v1/readinggroup", body => new[] { new ReadingGroup { Id = 4, Name = "3.A", InstitutionId = School.Id } });
+                scene.Server.On("api/v1/plannedreading", body => new PlannedReading[0]);
+                scene.Server.On("api/v1/report/template", body => new ReportTemplate[0]);
+                scene.Server.On("api/v1/report/info", body => reports);
+                scene.Server.On("api/v1/report", body => { created = body; reports.Add(new ReportInfo(12, 4) { Title = "Ny" }); return "12"; });
 
-                    // The teacher's main screen stands below, as the group is opened from it.
-                    scene.Transit(Screen.Transition.ScreenTransition.CreatePushTransition<ShownScreen>());
-                    scene.Transit(GuiStudent.TransitionGroupOfPlannedReading(4));
-                    Assert.True(scene.StepUntil(() => scene.Top<GuiPlannedReadings>() != null), "the group's screen is shown");
-                    var list = scene.Top<GuiPlannedReadings>().GetComponentInChildren<GuiGroupReportsList>();
-                    Func<IEnumerable<string>> titles = () => list.GetComponentsInChildren<TMP_Text>().Select(t => t.text);
-                    Assert.Contains("Marts", titles());
+                // The teacher's main screen stands below, as the group is opened from it.
+                scene.Transit(Screen.Transition.ScreenTransition.CreatePushTransition<ShownScreen>());
+                scene.Transit(GuiStudent.TransitionGroupOfPlannedReading(4));
+                Assert.True(scene.StepUntil(() => scene.Top<GuiPlannedReadings>() != null), "the group's screen is shown");
+                var list = scene.Top<GuiPlannedReadings>().GetComponentInChildren<GuiGroupReportsList>();
+                Func<IEnumerable<string>> titles = () => list.GetComponentsInChildren<TMP_Text>().Select(t => t.text);
+                Assert.Contains("Marts", titles());
 
-                    list.GetComponentsInChildren<Button>().First(b => b.name == "btnCreateReport").onClick.Invoke();
+                list.GetComponentsInChildren<Button>().First(b => b.name == "btnCreateReport").onClick.Invoke();
 
-                    Assert.True(scene.StepUntil(() => titles().Contains("Ny")), "the new report is listed");
-                    Assert.Equal(4, JsonConvert.DeserializeObject<Report>(created).Info.GroupId);
-                }
-            }
-            finally
-            {
-                LanguageManager.Instance.ChangeLanguage(null);
-                Resources.RootPath = rootPath;
-                Directory.Delete(resources, true);
+                Assert.True(scene.StepUntil(() => titles().Contains("Ny")), "the new report is listed");
+                Assert.Equal(4, JsonConvert.DeserializeObject<Report>(created).Info.GroupId);
             }
         }
 
