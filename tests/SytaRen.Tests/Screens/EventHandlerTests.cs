@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
+using SytaRen.Loading;
 using SytaRen.Screen;
 using SytaRen.Screen.Wizard;
 using SytaRen.Services;
@@ -221,6 +222,30 @@ namespace SytaRen.Tests.Screens
 
                 Assert.True(scene.StepUntil(() => titles().Contains("Ny")), "the new report is listed");
                 Assert.Equal(4, JsonConvert.DeserializeObject<Report>(created).Info.GroupId);
+            }
+        }
+
+        [Fact]
+        public void ExpiredLogin_FailsTheWaitingJobAtOnce_AndGoesBackToTheLoginScreen()
+        {
+            using (var scene = Scene())
+            {
+                var claims = new Dictionary<string, object> { { "id", Teacher.Id }, { "exp", DateTimeOffset.UtcNow.AddMinutes(-1).ToUnixTimeSeconds() } };
+                var jwt = new JWT.JwtEncoder(new JWT.Algorithms.HMACSHA256Algorithm(), new JWT.Serializers.JsonNetSerializer(), new JWT.JwtBase64UrlEncoder()).Encode(claims, ProgramScene.LocalServer.Secret);
+                scene.Container.Resolve<IHttpConnection>().Authenticate($"{{\"access_token\":\"{jwt}\",\"expires_in\":3600,\"token_type\":\"Bearer\"}}");
+                scene.Transit(Screen.Transition.ScreenTransition.CreatePushTransition<ShownScreen>());
+                bool? loaded = null;
+                var task = scene.Container.Resolve<LoadingTask.Factory>().Create("Students")
+                    .AddJob("GetUserStatsForInstitution", t => t.Server.GetUserStatsForInstitution(School.Id, null, (r, s) => t.MarkJobComplete(s), (e, s) => t.MarkJobFailed()))
+                    .SetOnComplete((carry, success) => loaded = success);
+
+                scene.Events.TriggerEvent(EventManager.Event.StartLoading, null, task);
+
+                Assert.True(scene.StepUntil(() => loaded != null), "the job ends before its timeout");
+                Assert.False(loaded);
+                Assert.NotNull(scene.Top<GuiLogin>());
+                Assert.Equal(1, scene.Screens.Count);
+                Assert.Null(scene.Container.Resolve<ILoginManager>().CurrentUser);
             }
         }
 
