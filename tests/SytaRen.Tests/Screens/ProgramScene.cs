@@ -52,6 +52,7 @@ namespace SytaRen.Tests.Screens
             HoldCanvas();
             Resources.Hold("Instantiate/Services/BookWordHighlighter", ScriptableObject.CreateInstance<SytaRen.Help.BookWordHighlighter>());
             Prefab<EventManager>("Instantiate/Services/EventManager").gameObject.AddComponent<EventSystem>();
+            Prefab<AudioClipLibrary>("Instantiate/Services/AudioClipLibrary");
             HoldDialog();
             HoldBookSelection();
             HoldWizard();

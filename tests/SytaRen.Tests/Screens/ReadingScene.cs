@@ -31,7 +31,7 @@ namespace SytaRen.Tests.Screens
     /// controller, with the real help factory, highlight engine and session recorder. The server
     /// answers letter sounds from LetterSounds and keeps the sessions it is
     /// given; the microphone hands back a clip. Pages are LabelledPage, since the page prefabs are
-    /// engine assets. (BookTerminationTests builds the screen alike, with no helps.)
+    /// engine assets.
     /// </summary>
     internal class ReadingScene
     {

@@ -6,6 +6,7 @@ using SytaRen.TransferModel.Book;
 using SytaRen.TransferModel.Customer;
 using SytaRen.TransferModel.Enum;
 using SytaRen.TransferModel.Planning;
+using SytaRen.TransferModel.User;
 using TMPro;
 using UnityEngine.UI;
 using Xunit;
@@ -23,6 +24,7 @@ namespace SytaRen.Tests.Screens
         {
             using (var scene = new ProgramScene())
             {
+                scene.LoggedIn(new User { Id = 3, IsTeacher = true, Institutions = { new Institution { Id = 7, Name = "Nord" } } });
                 scene.Texts("wizard.reading.termination.switch=Tid|Ord|Valg\nmain.clear=Ryd");
                 var plan = new CustomerPlan { Features = new Dictionary<PlanFeature, int> { { PlanFeature.AllowHelpModes, 1 } } };
                 var books = new List<BookInfo> { new BookInfo { Id = 1, IsAccessible = true, Metadata = new ZipBookMeta { Title = "Ræven" } } };
