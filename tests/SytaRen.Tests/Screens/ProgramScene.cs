@@ -52,7 +52,7 @@ namespace SytaRen.Tests.Screens
             HoldCanvas();
             Resources.Hold("Instantiate/Services/BookWordHighlighter", ScriptableObject.CreateInstance<SytaRen.Help.BookWordHighlighter>());
             Prefab<EventManager>("Instantiate/Services/EventManager").gameObject.AddComponent<EventSystem>();
-            Prefab<AudioClipLibrary>("Instantiate/Services/AudioClipLibrary");
+            Fields.Set(Prefab<AudioClipLibrary>("Instantiate/Services/AudioClipLibrary"), "soundFileMapping", new TextAsset("sound\tfile"));
             HoldDialog();
             HoldBookSelection();
             HoldWizard();
@@ -155,6 +155,16 @@ namespace SytaRen.Tests.Screens
             var holder = new GameObject(name);
             holder.transform.SetParent(parent?.transform, false);
             return holder.AddComponent<RectTransform>() as T ?? holder.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// A table cell as its prefab holds it: a label, and an image with a button.
+        /// </summary>
+        private static TableViewCell Cell(TableViewCell cell)
+        {
+            Fields.Set(cell, "label", Part<TextMeshProUGUI>(cell, "Label"));
+            Fields.Set(cell, "image", Part<Button>(cell, "Image").gameObject.AddComponent<Image>());
+            return cell;
         }
 
         /// <summary>
@@ -307,6 +317,7 @@ namespace SytaRen.Tests.Screens
             Fields.Set(spinner, "buttonDown", Part<Button>(spinner, "Down"));
             var search = Prefab<SearchField>(component + WizComponentType.Search);
             Fields.Set(search, "input", Part<TMP_InputField>(search, "Input"));
+            Fields.Set(search, "deleteButton", Part<Button>(search, "Delete"));
             var selector = Prefab<TableLayoutGroup>(component + WizComponentType.SimpleSelector).gameObject.AddComponent<GuiWizSimpleSelector>();
             Fields.Set(selector, "labelPrefab", Part<TextMeshProUGUI>(prefabs, "LabelPrefab"));
             Fields.Set(selector, "dropdownPrefab", Part<TMP_Dropdown>(prefabs, "DropdownPrefab"));
@@ -318,6 +329,17 @@ namespace SytaRen.Tests.Screens
             table.OnCellClicked = new UnityEvent<int, TableViewColumn>();
             table.OnRowClicked = new UnityEvent<int>();
             table.OnUpdateRows = new UnityEvent();
+            Fields.Set(table, "headerRow", Part<RectTransform>(table, "Header"));
+            Fields.Set(table, "bodyArea", Part<RectTransform>(table, "Body"));
+            Fields.Set(table, "scrollView", Part<ScrollRect>(table, "Scroll"));
+            var header = Part<TableViewHeaderCell>(prefabs, "HeaderCell");
+            Fields.Set(header, "sortingIndicator", Part<RectTransform>(header, "Sorting"));
+            Cell(header);
+            Fields.Set(table, "headerCellPrefab", header);
+            var row = Part<TableViewRow>(prefabs, "Row");
+            Fields.Set(row, "cellPrefab", Cell(Part<TableViewCell>(prefabs, "Cell")));
+            Fields.Set(row, "clickableCellPrefab", Cell(Part<TableViewCell>(prefabs, "ClickableCell")));
+            Fields.Set(table, "rowPrefab", row);
             Fields.Set(table.gameObject.AddComponent<GuiWizBookSelector>(), "table", table);
             Prefab<BookInfoPanel>(component + WizComponentType.BookInfo);
             Prefab<TableLayoutGroup>(component + WizComponentType.HelpModesSelector).gameObject.AddComponent<GuiWizHelpModes>();

@@ -14,6 +14,7 @@ using SytaRen.Extensions;
 using SytaRen.TransferModel.Customer;
 using SytaRen.TransferModel.Enum;
 using SytaRen.TransferModel.Planning;
+using SytaRen.TransferModel.User;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -25,14 +26,13 @@ namespace SytaRen.Tests.Screens
 {
     /// <summary>
     /// The reading settings wizard turning the chosen options into ReadingSettings: the
-    /// controller's config built into a GuiWizard, filled from stored settings, changed as the
-    /// user changes the controls, and completed. The components are made as their prefabs hold
-    /// them; no reading help is offered, as the help prefabs are engine assets.
+    /// controller's config shown as its callers show it (OnShowWizard) for a logged-in teacher,
+    /// filled from stored settings, changed as the user changes the controls, and completed.
     /// </summary>
     [Collection("EngineLoop")]
     public class ReadingSettingsWizardTests : IDisposable
     {
-        private readonly DiContainer container = new DiContainer();
+        private readonly ProgramScene scene = new ProgramScene();
         private readonly List<BookInfo> books;
         private ReadingSettings completed = null;
         private int errors = 0;
@@ -40,12 +40,7 @@ namespace SytaRen.Tests.Screens
 
         public ReadingSettingsWizardTests()
         {
-            EngineLoop.Reset();
-            container.Bind<EventManager>().FromNewComponentOnNewGameObject().AsSingle();
-            container.Bind<ILoginManager>().FromFactory<Refusing<ILoginManager>>().AsSingle();
-            container.BindFactory<ReadingHelpType, ReadingHelp, ReadingHelpFactory>().FromFactory<NoHelpFactory>();
-            container.BindFactory<WizComponentType, GameObject, WizardComponentFactory>().FromFactory<ComponentFactory>();
-            container.BindFactory<GameObject, MarkdownTrigger, MarkdownTrigger.Factory>().FromFactory<MarkdownTrigger.Factory.Custom>();
+            scene.LoggedIn(new User { Id = 3, IsTeacher = true, Institutions = { new Institution { Id = 7, Name = "Nord" } } });
             books = new List<BookInfo>
             {
                 new BookInfo { Id = 1, IsAccessible = true, Metadata = new ZipBookMeta { Title = "Ræven", Publisher = "Alfa" } },
@@ -56,39 +51,26 @@ namespace SytaRen.Tests.Screens
 
         public void Dispose()
         {
-            EngineLoop.Reset();
-        }
-
-        private static T Part<T>(string name, Transform parent) where T : Component
-        {
-            var part = new GameObject(name).AddComponent<T>();
-            part.transform.SetParent(parent, false);
-            return part;
+            scene.Dispose();
         }
 
         /// <summary>
-        /// Builds the wizard of the controller and runs it up to the point where the user can
-        /// choose, as showing the wizard does.
+        /// Shows the wizard of the controller and runs it up to the point where the user can
+        /// choose.
         /// </summary>
         private GuiWizard.GuiWizard Open(ReadingSettings stored, bool allowWeb = false)
         {
-            var root = new GameObject("GuiWizard");
-            root.SetActive(false);
-            var wizard = root.AddComponent<GuiWizard.GuiWizard>();
-            Fields.Set(wizard, "centerArea", Part<RectTransform>("Center", root.transform));
-            Fields.Set(wizard, "leftArea", Part<RectTransform>("Left", root.transform));
-            Fields.Set(wizard, "rightArea", Part<RectTransform>("Right", root.transform));
-            Fields.Set(wizard, "switchPrefab", Part<Switch>("SwitchPrefab", root.transform));
-            container.Inject(wizard);
-
             var plan = new CustomerPlan { Features = new Dictionary<PlanFeature, int> { { PlanFeature.AllowHelpModes, 1 } } };
             controller = new ReadingSettingsWizardController(plan, stored, books, s => completed = s, () => errors++, allowWeb);
-            wizard.Initialize(controller.GetWizardConfig());
-            IEnumerator ready = controller.OnWizardReadyCoroutine(wizard);
-            while (ready.MoveNext())
+            scene.Events.TriggerEvent(EventManager.Event.OnShowWizard, null, controller.GetWizardConfig());
+            scene.StepUntil(() => scene.Top<GuiWizard.GuiWizard>() != null);
+            // The wizard starts its controller on its first frame; the controller waits a frame
+            // before and after filling each book tab.
+            for (int i = 0; i < 5; i++)
             {
+                EngineLoop.Step();
             }
-            return wizard;
+            return scene.Top<GuiWizard.GuiWizard>();
         }
 
         private static ReadingSettings Stored()
@@ -144,6 +126,29 @@ namespace SytaRen.Tests.Screens
             Assert.Equal(ReadingSettings.TerminationRule.ByWords, completed.EndRule);
             Assert.Equal(120, completed.EndValue);
             Assert.Equal("Quicksand", completed.Font);
+        }
+
+        [Fact]
+        public void SwitchOptionsAndClearButton_CarryTheirTexts()
+        {
+            scene.Texts("wizard.reading.termination.switch=Tid|Ord|Valg\nmain.clear=Ryd");
+            var wizard = Open(Stored());
+
+            Assert.Equal(new[] { "Tid", "Ord", "Valg" }, wizard.GetWizardComponent<Switch>("switchTerm").GetComponentsInChildren<Toggle>(true).Select(t => t.GetComponentInChildren<TMP_Text>(true).text));
+            Assert.Equal("Ryd", wizard.GetWizardComponent<Button>("btnFilterClear").GetComponentInChildren<TMP_Text>(true).text);
+            Assert.False(wizard.IsOverlay());
+        }
+
+        [Fact]
+        public void TickingSignLanguage_TicksTheWordItNeeds_AndBothAreSaved()
+        {
+            var wizard = Open(Stored());
+            var help = wizard.GetWizardComponent<GuiWizHelpModes>("help");
+
+            help.GetComponentsInChildren<Button>(true).Single(b => b.GetComponent<TMP_Text>()?.text == "readinghelp.signlanguage").onClick.Invoke();
+
+            Assert.True(Complete(wizard));
+            Assert.Equal(new[] { ReadingHelpType.Word, ReadingHelpType.SignLanguage }, completed.AllowedHelp.OrderBy(h => h));
         }
 
         [Fact]
@@ -204,97 +209,6 @@ namespace SytaRen.Tests.Screens
             Assert.False(clear.gameObject.activeSelf);
             Assert.Equal(2, webPublisher.value);
             Assert.True(webClear.gameObject.activeSelf);
-        }
-
-        /// <summary>
-        /// Makes each kind of wizard component as its prefab holds it, inactive until placed.
-        /// </summary>
-        internal class ComponentFactory : IFactory<WizComponentType, GameObject>
-        {
-            [Inject]
-            public DiContainer Container { private get; set; }
-
-            public GameObject Create(WizComponentType type)
-            {
-                var holder = new GameObject(type.ToString());
-                holder.SetActive(false);
-                holder.AddComponent<RectTransform>();
-                switch (type)
-                {
-                    case WizComponentType.Header:
-                    case WizComponentType.Hint:
-                        holder.AddComponent<TextMeshProUGUI>();
-                        break;
-                    case WizComponentType.Button:
-                        holder.AddComponent<Button>();
-                        Part<TextMeshProUGUI>("Label", holder.transform);
-                        break;
-                    case WizComponentType.Input:
-                        holder.AddComponent<TMP_InputField>();
-                        break;
-                    case WizComponentType.Dropdown:
-                        holder.AddComponent<TMP_Dropdown>();
-                        break;
-                    case WizComponentType.Spinner:
-                        holder.AddComponent<Spinner>();
-                        break;
-                    case WizComponentType.Search:
-                        var search = holder.AddComponent<SearchField>();
-                        Fields.Set(search, "input", Part<TMP_InputField>("Input", holder.transform));
-                        break;
-                    case WizComponentType.SimpleSelector:
-                        holder.AddComponent<TableLayoutGroup>();
-                        var selector = holder.AddComponent<GuiWizSimpleSelector>();
-                        Fields.Set(selector, "labelPrefab", Part<TextMeshProUGUI>("LabelPrefab", null));
-                        Fields.Set(selector, "dropdownPrefab", Part<TMP_Dropdown>("DropdownPrefab", null));
-                        break;
-                    case WizComponentType.BookSelector:
-                        var table = holder.AddComponent<TableViewV2>();
-                        Fields.Set(table, "columns", Enumerable.Range(0, 5).Select(i => new TableViewColumn { Id = i == 4 ? "valg" : "c" + i }).ToArray());
-                        table.OnHeaderToggleClicked = new UnityEvent<int>();
-                        table.OnPointerEnterRow = new UnityEvent<int>();
-                        table.OnPointerExitRow = new UnityEvent<int>();
-                        table.OnCellClicked = new UnityEvent<int, TableViewColumn>();
-                        table.OnRowClicked = new UnityEvent<int>();
-                        table.OnUpdateRows = new UnityEvent();
-                        Fields.Set(holder.AddComponent<GuiWizBookSelector>(), "table", table);
-                        break;
-                    case WizComponentType.BookInfo:
-                        holder.AddComponent<BookInfoPanel>();
-                        break;
-                    case WizComponentType.HelpModesSelector:
-                        holder.AddComponent<TableLayoutGroup>();
-                        holder.AddComponent<GuiWizHelpModes>();
-                        break;
-                }
-                Container.InjectGameObject(holder);
-                return holder;
-            }
-        }
-
-        /// <summary>
-        /// Offers no help: the help selector makes a toggle from an engine prefab for each help
-        /// the program's factory offers, and no test can load one.
-        /// </summary>
-        internal class NoHelpFactory : IFactory<ReadingHelpType, ReadingHelp>
-        {
-            public ReadingHelp Create(ReadingHelpType type) => null;
-        }
-
-        /// <summary>
-        /// A service the wizard is handed but does not ask anything here.
-        /// </summary>
-        internal class Refusing<T> : DispatchProxy, IFactory<T> where T : class
-        {
-            public T Create()
-            {
-                return DispatchProxy.Create<T, Refusing<T>>();
-            }
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args)
-            {
-                throw new NotSupportedException(targetMethod.Name);
-            }
         }
     }
 }
