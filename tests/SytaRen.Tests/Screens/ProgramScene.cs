@@ -442,11 +442,11 @@ namespace SytaRen.Tests.Screens
         }
 
         /// <summary>
-        /// The reading screen and the parts its pages are made of.
+        /// The reading screen's parts as its prefab holds them, made while it is inactive; the
+        /// help overlay's button prefab goes under prefabs.
         /// </summary>
-        private void HoldBook()
+        internal static void BookParts(GuiBook book, Component prefabs)
         {
-            var book = Prefab<GuiBook>("Screen/GuiBook");
             Fields.Set(book, "pageContainer", Part<RectTransform>(book, "Pages"));
             Fields.Set(book, "scaleContainer", Part<RectTransform>(book, "Scale"));
             Fields.Set(book, "pageNumber", Part<TextMeshProUGUI>(book, "PageNumber"));
@@ -468,6 +468,14 @@ namespace SytaRen.Tests.Screens
             Fields.Set(audio, "player", audio.gameObject.AddComponent<AudioSource>());
             Fields.Set(help, "audioSource", audio);
             Fields.Set(book, "helpOverlay", help);
+        }
+
+        /// <summary>
+        /// The reading screen and the parts its pages are made of.
+        /// </summary>
+        private void HoldBook()
+        {
+            BookParts(Prefab<GuiBook>("Screen/GuiBook"), prefabs);
 
             Prefab<PageLoader>("Instantiate/General/PageLoader");
             Prefab<PageLoaderBranching>("Instantiate/General/PageLoaderBranching");

@@ -19,7 +19,6 @@ using SytaRen.TransferModel.Planning;
 using SytaRen.TransferModel.Session;
 using SytaRen.Utilities.Text;
 using SytaRen.Web;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
@@ -83,25 +82,6 @@ namespace SytaRen.Tests.Screens
             Container.Bind<T>().FromResolveGetter<DiContainer>(_ => value).AsSingle();
         }
 
-        internal static T Part<T>(string name, Transform parent) where T : Component
-        {
-            var part = new GameObject(name).AddComponent<T>();
-            part.transform.SetParent(parent, false);
-            return part;
-        }
-
-        private static PageNavigationButtonBase PageButton(string name, Transform parent)
-        {
-            var holder = new GameObject(name);
-            holder.transform.SetParent(parent, false);
-            holder.SetActive(false);
-            holder.AddComponent<Button>();
-            var button = holder.AddComponent<GuiPageButtonSimple>();
-            Fields.Set(button, "icon", Part<Image>("Icon", holder.transform));
-            holder.SetActive(true);
-            return button;
-        }
-
         /// <summary>
         /// The reading screen as its prefab holds it, on top of the screen controller, started
         /// with the given arguments.
@@ -111,26 +91,9 @@ namespace SytaRen.Tests.Screens
             var root = new GameObject("GuiBook");
             root.SetActive(false);
             var book = root.AddComponent<GuiBook>();
-            Fields.Set(book, "pageContainer", Part<RectTransform>("Pages", root.transform));
-            Fields.Set(book, "scaleContainer", Part<RectTransform>("Scale", root.transform));
-            Fields.Set(book, "pageNumber", Part<TextMeshProUGUI>("PageNumber", root.transform));
-            Fields.Set(book, "watermark", Part<TextMeshProUGUI>("Watermark", root.transform));
-            Fields.Set(book, "ownBackground", Part<Image>("Background", root.transform));
-            Fields.Set(book, "dismissButton", Part<Button>("Dismiss", root.transform));
-            Fields.Set(book, "buttonPrevPage", PageButton("Previous", root.transform));
-            Fields.Set(book, "buttonNextPage", PageButton("Next", root.transform));
-            Fields.Set(book, "alarm", Part<GuiBookAlarm>("Alarm", root.transform));
-            var help = Part<GuiBookHelp>("Help", root.transform);
-            Fields.Set(help, "helpButtonContainer", Part<RectTransform>("HelpButtons", help.transform));
-            var helpButton = Part<Button>("HelpButton", help.transform);
-            helpButton.gameObject.AddComponent<Image>();
-            Fields.Set(help, "helpButtonPrefab", helpButton);
-            Fields.Set(help, "dismissButton", Part<Button>("HelpDismiss", help.transform));
+            ProgramScene.BookParts(book, book);
+            var help = book.GetHelpOverlay();
             Fields.Set(help, "centerWord", LabelledPage.NewWord("CenterWord", help.transform));
-            var audio = Part<AudioClipController>("Audio", help.transform);
-            Fields.Set(audio, "player", audio.gameObject.AddComponent<AudioSource>());
-            Fields.Set(help, "audioSource", audio);
-            Fields.Set(book, "helpOverlay", help);
             Container.Inject(help);
 
             book.EventManager = Events;
@@ -219,7 +182,7 @@ namespace SytaRen.Tests.Screens
             holder.AddComponent<TMP_TextMeasured>();
             var word = holder.AddComponent<Word>();
             word.wordButton = holder.AddComponent<Button>();
-            Fields.Set(word, "addButton", ReadingScene.Part<Button>("Add", holder.transform));
+            Fields.Set(word, "addButton", ProgramScene.Part<Button>(word, "Add"));
             return word;
         }
 
