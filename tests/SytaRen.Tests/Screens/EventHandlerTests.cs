@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
+using SytaRen.Extensions;
 using SytaRen.Loading;
 using SytaRen.Screen;
 using SytaRen.Screen.Wizard;
@@ -114,26 +115,46 @@ namespace SytaRen.Tests.Screens
         }
 
         [Fact]
-        public void CreateUser_OpensTheUserWizardForANewStudent_AndCompletingRegistersThem()
+        public void CreateUser_OpensTheUserWizardForANewStudent_AndCompletingRegistersThemAndSavesTheirSettings()
         {
             using (var scene = Scene())
             {
-                string registered = null;
-                scene.Server.On("api/v1/account/register", body => { registered = body; return "12"; });
+                string registered = null, settings = null;
+                object answer = "42";
+                scene.Server.On("api/v1/account/register", body => { registered = body; return answer; });
+                scene.Server.On("api/v1/user/settings", body => { settings = body; return "true"; });
+                GuiWizard.GuiWizard Fill()
+                {
+                    Raise(scene, EventManager.Event.OnCreateUser);
+                    var wizard = Wizard(scene);
+                    Type(wizard, "inputUsername", "anna");
+                    Type(wizard, "inputFullName", "Anna Berg");
+                    Type(wizard, "inputPassword", "hemmelig");
+                    Type(wizard, "inputPasswordRepeat", "hemmelig");
+                    wizard.GetWizardComponent<TMP_Dropdown>("ddSharing").SetValueByTag(SharingLevel.All);
+                    Complete(wizard);
+                    return wizard;
+                }
 
-                Raise(scene, EventManager.Event.OnCreateUser);
-                var wizard = Wizard(scene);
-                Type(wizard, "inputUsername", "anna");
-                Type(wizard, "inputFullName", "Anna Berg");
-                Type(wizard, "inputPassword", "hemmelig");
-                Type(wizard, "inputPasswordRepeat", "hemmelig");
-                Complete(wizard);
-
-                Assert.True(scene.StepUntil(() => registered != null && scene.Top<GuiWizard.GuiWizard>() == null), "registered and closed");
+                Fill();
+                Assert.True(scene.StepUntil(() => settings != null && scene.Top<GuiWizard.GuiWizard>() == null), "registered, saved and closed");
                 Assert.Contains("Username=anna", registered);
                 Assert.Contains("Password=hemmelig", registered);
                 Assert.Contains("InstitutionId=7", registered);
                 Assert.Contains("IsTeacher=False", registered);
+                var saved = JsonConvert.DeserializeObject<UserSettings>(settings);
+                Assert.Equal(42, saved.Id);
+                Assert.Equal(School.Id, saved.InstitutionId);
+                Assert.Equal(SharingLevel.All, saved.SharingNotes);
+
+                // A refused register sends no settings, and the wizard stays open.
+                registered = settings = null;
+                answer = new ProgramScene.LocalServer.Status { Code = 400, Body = new { error = "taken" } };
+                var refused = Fill();
+                var toast = (Toast)scene.Container.Resolve<IToast>();
+                Assert.True(scene.StepUntil(() => registered != null && toast.gameObject.activeSelf), "refused and told");
+                Assert.Null(settings);
+                Assert.Same(refused, scene.Top<GuiWizard.GuiWizard>());
             }
         }
 

@@ -211,16 +211,21 @@ namespace SytaRen.Services
         {
             var student = new User();
             var wizard = new UserSettingsWizardController(student, Login.SelectedInstitution, new UserSettings { User = student }, Culture,
-                (settings, account) => RegisterUser(account), Toast.ShowError);
+                RegisterUser, Toast.ShowError);
             OnShowWizard(this, wizard.GetWizardConfig());
         }
 
-        private void RegisterUser(RegisterModel account)
+        /// <summary>
+        /// The new student's settings are saved under the id that the server gave them, at the
+        /// school they were registered at.
+        /// </summary>
+        private void RegisterUser(UserSettings settings, RegisterModel account)
         {
             var task = TaskFactory.Create("RegisterUser")
                 .AddJob("Register", t => Server.Register(account,
-                    (id, s) => t.MarkJobSuccess(),
+                    (id, s) => { settings.Id = id; settings.InstitutionId = account.InstitutionId; t.MarkJobSuccess(); },
                     (e, s) => { Toast.ShowError(e.Code); t.MarkJobFailed(); }))
+                .AddJob("SaveUserSettings", t => Server.SaveUserSettings(settings, (r, s) => t.MarkJobSuccess(), (e, s) => t.MarkJobFailed()))
                 .SetOnComplete((carry, success) => GoBackIf(success));
             EventManager.TriggerEvent(EventManager.Event.StartLoading, this, task);
         }
