@@ -116,7 +116,7 @@ namespace SytaRen.Utilities.BBCode
             {
                 //Is long representation?
                 //[tag=")"]...[/tag]
-                if (token[token.Length - 2] == '"')
+                if (token[token.Length - 2] == '"' && token.IndexOf("=\"") >= 0)
                 {
                     int tagSep = token.IndexOf("=\"");
                     // For [img="a"], tagSep is 4, giving name "img" and value "a".
