@@ -40,7 +40,7 @@ public class CalcWordType : IWordType
 		// Groups runs of the same character; for example, "letter" has the run "tt" and matches.
 		all.Add(new CalcWordType("wordtype.doubleconsonant", w => w.ClusterBy(c => c).Any(c => c.Count() >= 2 && c.First().IsConsonant())));
 		// Matches three or more consonants in a row; for example, "strong" matches on "str".
-		all.Add(new CalcWordType("wordtype.consonantcluster", w => w.ClusterBy(c => c.IsConsonant()).Any(c => c.Count() >= 3)));
+		all.Add(new CalcWordType("wordtype.consonantcluster", w => w.ClusterBy(c => c.IsConsonant()).Any(c => c.Count() >= 3 && c.First().IsConsonant())));
 
 		return all;
 	}
