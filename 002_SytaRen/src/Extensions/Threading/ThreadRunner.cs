@@ -68,6 +68,7 @@ namespace Extensions.Threading {
                 if (exceptionHandler != null)
                 {
                     exceptionHandler(e);
+                    return;
                 }
                 // An unhandled exception on a plain thread can end the process in .NET; the flag
                 // stays false and no callback is delivered.
