@@ -40,13 +40,14 @@ namespace SytaRen.Tests.Processing
         }
 
         [Fact]
-        public void VertAccAdjustGivesTheMeanSpacingError()
+        public void VertAccAdjustGivesTheMeanOffsetFromTheLineCentres()
         {
-            // Lines read 60 apart where 50 was expected.
-            float? offset = new VertAccAdjust().OptimizeOffset(PointsOnLines(100, 160, 220), new float[] { 100, 150, 200 });
+            // Lines read 10 below where they were expected, with the expected spacing; the samples
+            // average 0.1 above their line.
+            float? offset = new VertAccAdjust().OptimizeOffset(PointsOnLines(110, 160, 210), new float[] { 100, 150, 200 });
 
             Assert.NotNull(offset);
-            Assert.Equal(10f, offset.Value, 1);
+            Assert.Equal(9.9f, offset.Value, 1);
         }
 
         [Fact]
@@ -58,6 +59,8 @@ namespace SytaRen.Tests.Processing
             // All points at one height cannot be split into three lines.
             var oneLine = Enumerable.Range(0, 10).Select(i => (IGazePoint)new GazeSample(i * 0.1f, new Vector2(20 * i, 100)));
             Assert.Null(adjust.OptimizeOffset(oneLine, new float[] { 100, 150, 200 }));
+            // One expected line gives no spacing to compare.
+            Assert.Null(adjust.OptimizeOffset(oneLine, new float[] { 100 }));
         }
 
         private class DoubleComparer : IEqualityComparer<double>

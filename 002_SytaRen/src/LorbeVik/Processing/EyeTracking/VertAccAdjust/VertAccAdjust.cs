@@ -31,13 +31,14 @@ namespace LorbeVik.Processing.EyeTracking.VertAccAdjust
             var curRowsDist = curLineCenters.SelectByPrev((c,p) => p == 0 ? 0 : Math.Abs(c - p)).Skip(1);
 
             var distDiffs = rowsDist.Select((r, i) => r - curRowsDist.ElementAt(i));
+            if (!curRowsDist.Any()) return null;
             var sdDist = distDiffs.StdDev(f => f);
             // A match is accepted only if the spacing errors vary by less than 20% of the first
             // expected spacing. For example, a spacing of 50 needs a standard deviation below 10.
             if (sdDist < 0.2 * curRowsDist.First())
             {
                 //WE have an awesome match!
-                var avgDist = distDiffs.Average();
+                var avgDist = rows.Select((r, i) => r - curLineCenters[i]).Average();
                 return avgDist;
             }
 
