@@ -64,7 +64,7 @@ namespace SytaRen
             var goGUI = go.GetGUIPosition(true);
             // Divides by the element's world scale to turn screen distance into content units.
             var pixToYMin = GetScrollDistanceToElement(scrollRT, goGUI) / go.transform.lossyScale.y;
-            var pixToYMax = pixToYMin + goGUI.height;
+            var pixToYMax = pixToYMin + goGUI.height / go.transform.lossyScale.y;
             ScrollToVerticalArea(scrollRect.GetComponent<RectTransform>(), pixToYMin, pixToYMax, animateTime);
         }
         
