@@ -121,6 +121,9 @@ namespace SytaRen
         /// </summary>
         void Application_logMessageReceivedThreaded(string condition, string stackTrace, LogType type)
         {
+            // Main-thread messages are already handled by Application_logMessageReceived.
+            if (Thread.CurrentThread == MainThread)
+                return;
             if (type == LogType.Exception || type == LogType.Error)
             {
                 
