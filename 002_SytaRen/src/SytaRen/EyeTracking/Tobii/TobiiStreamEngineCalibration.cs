@@ -199,8 +199,8 @@ namespace SytaRen.EyeTracking.Tobii
 				{
 					EventManager.TriggerEventNextFrame(EventManager.Event.OnTrackerConnectionLost);
 					EventManager.TriggerEventNextFrame(EventManager.Event.InvokeTransition, null, ScreenTransition.CreatePushTransition<GuiCalibration>());
+					OnTrackerConnectionLost();
 				});
-				OnTrackerConnectionLost();
 				// The stop command is not sent to the device in this path.
 				return;//Do not send stop command				
 			}
@@ -213,7 +213,11 @@ namespace SytaRen.EyeTracking.Tobii
 			status = Interop.tobii_calibration_retrieve(deviceContext, out rawData);
 			Assert(status);
 			List<tobii_calibration_point_data_t> points;
-			Assert(Interop.tobii_calibration_parse(apiContext, rawData, out points));
+			// Without retrieved data no point is reported, so every point counts as missing.
+			if(status == tobii_error_t.TOBII_ERROR_NO_ERROR)
+				Assert(Interop.tobii_calibration_parse(apiContext, rawData, out points));
+			else
+				points = new List<tobii_calibration_point_data_t>();
 			// Converts the device's per-point data into accuracies, using the display area and
 			// screen size in centimetres.
 			var abstResult = points.ToAbstraction(displayArea, pointPosition.Count, screenSizeCM);
