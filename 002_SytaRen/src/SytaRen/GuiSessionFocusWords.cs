@@ -400,7 +400,7 @@ namespace SytaRen {
 
             // Counts how often each lowercased word appears on the distinct pages the reader
             // arrived at, skipping pages with no layout words. A page visited twice is counted
-            // once. The lookups by focus word below expect the word to be a key here.
+            // once. A focus word that is not a key here counts as zero below.
             var countedWords = data.GetEvents(SessionData.SessionEventType.PageArrival).Select(e => e.GetValueInt())
                 .Distinct().Where(p => data.BookLayout?.GetPageLayout(p)?.Words != null)
                 .SelectMany(p => data.BookLayout.GetPageLayout(p).Words.Select(w=>w.Word.ToLower())).GroupBy(w=>w)
@@ -442,25 +442,27 @@ namespace SytaRen {
                 }
 
                 var attGroup = attentionGroup.ToArray();
+                int presentedCount;
+                countedWords.TryGetValue(wordLower, out presentedCount);
                // A word may appear in both the 120 and 360 tables. It goes to the remaining table
                // only when it is in neither.
                if (show120)
                {
                    var action = new Action(() => OnFocusWordClicked(wordLower, key120, attGroup));
                     words120.Add(wordLower);
-                    AddFocusWord(ref row, action, attGroup, wordLower, countedWords[wordLower], table120,sortedIndex);
+                    AddFocusWord(ref row, action, attGroup, wordLower, presentedCount, table120,sortedIndex);
                 }
                 if (show360)
                 {
                     var action360 = new Action(() => OnFocusWordClicked(wordLower, key360, attGroup));
                     words360.Add(wordLower);
-                    AddFocusWord(ref row360, action360, attGroup, wordLower, countedWords[wordLower], table360,sortedIndex);
+                    AddFocusWord(ref row360, action360, attGroup, wordLower, presentedCount, table360,sortedIndex);
                 }
                 if (!show360 && !show120)
                 {
                     var actionRemaining = new Action(() => OnFocusWordClicked(wordLower, keyRemaining, attGroup));
                     wordsRemaining.Add(wordLower);
-                    AddFocusWord(ref rowRemaining, actionRemaining, attGroup, wordLower, countedWords[wordLower], tableRemaining,sortedIndex);
+                    AddFocusWord(ref rowRemaining, actionRemaining, attGroup, wordLower, presentedCount, tableRemaining,sortedIndex);
                 }
 
                 // The index counts every group in the overall duration order, not per table, so
