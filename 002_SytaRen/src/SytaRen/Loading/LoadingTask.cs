@@ -383,6 +383,7 @@ namespace SytaRen.Loading
                 jobsCompleted.Add(null);
 
                 var curJob = jobs[index];
+                var runningIdx = index;
 
                 using(var stackTraceMarker = DRASATORRaygun.SetStackTraceInfo("StartNextJob()", "StartNextJob()->" + curJob.Id))
                 {
@@ -408,6 +409,7 @@ namespace SytaRen.Loading
                             jobsStarted.Add(DateTimeOffset.UtcNow);
                             jobsCompleted.Add(null);
                             jobNext.Span = currentTransaction.StartChild("Job[" + next + "] " + jobNext.Id);
+                            runningIdx = next;
                             SpanOverride = jobNext.Span;
                             curReporter = jobNext.RunParallel(this, next);
                             SpanOverride = null;
@@ -428,7 +430,7 @@ namespace SytaRen.Loading
                     {
                         // A throwing Run is treated as a failure of the current job, so the queue
                         // stops instead of crashing the caller.
-                        MarkJobFailed();
+                        MarkJobFailed(runningIdx);
 
                         Logger.LogException(exception);
                     }
@@ -606,7 +608,7 @@ namespace SytaRen.Loading
         /// </summary>
         public bool StillWorking()
         {
-            while (index < jobsStarted.Count)
+            while (index >= 0 && index < jobsStarted.Count)
             {
                 if (jobsCompleted[index] == null)
                 {
