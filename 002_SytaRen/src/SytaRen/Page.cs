@@ -334,8 +334,8 @@ namespace SytaRen
 
         /// <summary>
         /// Each word is compared with the image rect and every word before it, using an overlap
-        /// threshold of 0.5. The dictionary is keyed by rect, so two words with identical rects
-        /// make Add throw instead of being reported.
+        /// threshold of 0.5. The dictionary is keyed by rect, so a later word with an identical
+        /// rect replaces the earlier entry instead of adding a second one.
         /// </summary>
         private void CheckOverlappingWords()
         {
@@ -393,7 +393,7 @@ namespace SytaRen
                     }
                 }
 
-                dict.Add(wordRect, word);
+                dict[wordRect] = word;
             }
         }
 

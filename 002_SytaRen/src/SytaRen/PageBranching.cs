@@ -322,7 +322,7 @@ namespace SytaRen
                         return; //Only report the first overlap
                     }
                 }
-                wordAreas.Add(wordRect, word);
+                wordAreas[wordRect] = word;
             }
         }
 
