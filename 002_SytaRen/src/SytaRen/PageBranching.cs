@@ -233,9 +233,9 @@ namespace SytaRen
                 }
             }
 
-            // This check uses the page area already widened by 4 on every side, so a page may
-            // spill up to 4 units past the screen resolution without being reported.
-            if (pageArea.X < 0 || pageArea.Y < 0 || pageArea.XMax > UnityEngine.Screen.currentResolution.width || pageArea.YMax > UnityEngine.Screen.currentResolution.height)
+            // This check allows for the page area already being widened by 4 on every side, so a
+            // page may spill up to 4 units past the screen edges without being reported.
+            if (pageArea.X + 8 < 0 || pageArea.Y + 8 < 0 || pageArea.XMax - 8 > UnityEngine.Screen.currentResolution.width || pageArea.YMax - 8 > UnityEngine.Screen.currentResolution.height)
             {
                 var dataCollector = PopulateDataCollector();
                 dataCollector["PageRect"] = pageArea;
