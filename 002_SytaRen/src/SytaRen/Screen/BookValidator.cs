@@ -32,13 +32,14 @@ namespace SytaRen.Screen
             EventManager.SubscribeTo(EventManager.Event.OnPageChanged, OnPageChanged);
             EventManager.SubscribeTo(EventManager.Event.OnLayoutFlawDetected, OnLayoutFlawDetected);
 
-            // The screen is read only once here. The wait loop sees later changes only if this
-            // same object becomes the active selection screen.
+            // The screen is read here and again each frame until it is the active selection
+            // screen.
             IGuiScreen bookSelectionGui = ScreenController.GetCurrentScreen();
             // Wait until this is the current guiscreen
             while (!(bookSelectionGui is GuiBookSelection) || !((bookSelectionGui as MonoBehaviour).gameObject.activeSelf))
             {
                 yield return null;
+                bookSelectionGui = ScreenController.GetCurrentScreen();
             }
 
             GuiBookSelection bookSelection = bookSelectionGui as GuiBookSelection;
