@@ -244,10 +244,10 @@ namespace SytaRen.Screen {
 			long currentUserId = this.Login.CurrentUser.Id;
 			if(GetReadingBundle().PlannedReading != null) {
 				return GetReadingBundle().PlannedReading.Settings.StartRule;
-			} else if (GetReadingBundle().UserSettings != null) {
+			} else if (GetReadingBundle().UserSettings != null && GetReadingBundle().UserSettings.DefaultReading != null) {
 				return GetReadingBundle().UserSettings.DefaultReading.StartRule;
 			} else {
-				// With neither a plan nor user settings, Parent is used, which shows Play for
+				// With neither a plan nor default user reading settings, Parent is used, which shows Play for
 				// every book and Continue only where progress exists.
 				return ReadingSettings.FromRule.Parent;
 			}
