@@ -633,7 +633,7 @@ namespace SytaRen.Screen
                 .AddJob("MaybeSaveUser", t => MaybeSaveUser(t, wizardUser))
                 .AddJob("SaveUserSettings", t => t.Server.SaveUserSettings(this.settings,
                     (res, status) => t.MarkJobSuccess(),
-                    (req, status) => t.MarkJobSuccess()))
+                    (req, status) => t.MarkJobFailed()))
                 .SetOnComplete(OnUserSettingsSaved);
             EventManager.TriggerEvent(EventManager.Event.StartLoading, this, saveSettingsTask);
         }
@@ -674,8 +674,11 @@ namespace SytaRen.Screen
                 RefreshStudentName();
             }
 
-            // The screen goes back once the task completes, whether or not the saves succeeded.
-            EventManager.TriggerEvent(EventManager.Event.OnBack);
+            // The wizard closes only when the saves succeeded; on failure it stays open.
+            if (success)
+            {
+                EventManager.TriggerEvent(EventManager.Event.OnBack);
+            }
         }
 
         private void ToggleDetails(int rowIndex)
