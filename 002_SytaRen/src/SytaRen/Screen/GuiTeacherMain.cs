@@ -167,7 +167,7 @@ namespace SytaRen.Screen {
 			tabs.SetTabText(2, LanguageManager.Instance.GetTextValue("teacher.tabs.analysis"));
 			tabs.SetTabText(3, LanguageManager.Instance.GetTextValue("teacher.tabs.reports"));
 			Institution inst = Login.SelectedInstitution;
-			UpdateCreateUserButton(inst);
+			if (inst != null) UpdateCreateUserButton(inst);
 		}
 
 		private void UpdateCreateUserButton(Institution institution) {
