@@ -46,6 +46,19 @@ namespace DG.Tweening
             running.Remove(tween);
         }
 
+        /// <summary>
+        /// Stops every running tween on the target and returns how many were stopped.
+        /// </summary>
+        internal static int Kill(Object target, bool complete)
+        {
+            var onTarget = running.Where(t => t.Target == target).ToArray();
+            foreach (var tween in onTarget)
+            {
+                tween.Kill(complete);
+            }
+            return onTarget.Length;
+        }
+
         internal static void Update(float deltaTime)
         {
             // A copy, because completing tweens remove themselves and their callbacks may add tweens.

@@ -7,6 +7,11 @@ namespace DG.Tweening
 {
     public static class ShortcutExtensions
     {
+        public static int DOKill(this Component target, bool complete = false)
+        {
+            return DOTween.Kill(target, complete);
+        }
+
         public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode)
         {
             // LocalAxisAdd: the end value is added on top of the rotation the target has at the start.

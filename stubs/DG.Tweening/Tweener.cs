@@ -28,6 +28,8 @@ namespace DG.Tweening
             DOTween.Add(this);
         }
 
+        internal UnityEngine.Object Target => target;
+
         public Tweener SetEase(Ease ease)
         {
             this.ease = ease;

@@ -57,12 +57,12 @@ namespace SytaRen.Screen {
 			label.text = message;
 			warningIcon.gameObject.SetActive(sticky);
 			CanvasGroup group = GetComponent<CanvasGroup>();
+			group.DOKill();
 			group.DOFade(TOAST_ALPHA, FADE_TIME).SetEase(FADE_EASE);
+			// Cancels any pending auto-hide so a new message gets its full display time. A
+			// sticky message schedules no new auto-hide, so it stays until clicked.
+			CancelInvoke();
 			if (!sticky) {
-				// Cancels any pending auto-hide so a new message gets its full display time. A
-				// sticky message skips this, so an auto-hide already scheduled by an earlier
-				// message can still hide it.
-				CancelInvoke();
 				Invoke(nameof(Hide), TOAST_TIME);
 			}
 			gameObject.SetActive(true);
