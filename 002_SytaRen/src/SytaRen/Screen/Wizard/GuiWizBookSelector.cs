@@ -359,7 +359,7 @@ namespace SytaRen.Screen.Wizard
 				args.StartPage = 0;
 				args.ReadingSettings.EndRule = ReadingSettings.TerminationRule.ReachPageEnd;
 				args.ReadingSettings.EndValue = 9;
-				args.Watermark = book.BookBundles.First()?.Name;
+				args.Watermark = book.BookBundles.FirstOrDefault()?.Name;
 			}
 			// A supplied callback replaces the default push transition to the book screen.
 			if (onBookSelected != null) {
