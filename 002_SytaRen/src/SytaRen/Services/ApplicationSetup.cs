@@ -351,7 +351,7 @@ namespace SytaRen.Services {
 
         private static float ParseFloatDefault(string floatString, float defaultValue) {
 
-            if (float.TryParse(floatString, out float val)) {
+            if (float.TryParse(floatString, NumberStyles.Float, CultureInfo.InvariantCulture, out float val)) {
                 return val;
             }
 
