@@ -117,6 +117,11 @@ namespace SytaRen {
                 return;
             }
 
+            if (!success) {
+                OnSettingsError();
+                return;
+            }
+
             books = carry.GetValue<List<BookInfo>>("books");
 
             settings = carry.GetValue<UserSettings>("settings");
@@ -167,10 +172,14 @@ namespace SytaRen {
             LoadingTask task = TaskFactory.Create("GuiStudent.OnUserSettingsCompleted")
                     .AddJob("SaveUserSettings", t => t.Server.SaveUserSettings(this.settings,
                             (r, s) => t.MarkJobSuccess(),
-                            (e, s) => t.MarkJobSuccess()
+                            (e, s) => t.MarkJobFailed()
                     )
             )
-                .SetOnComplete((_, __) => EventManager.TriggerEvent(Event.OnBack));
+                .SetOnComplete((_, ok) => {
+                    if (ok) {
+                        EventManager.TriggerEvent(Event.OnBack);
+                    }
+                });
             EventManager.TriggerEvent(Event.StartLoading, this, task);
         }
 
