@@ -38,6 +38,8 @@ namespace SytaRen.Table
             
         private ITableViewData _tableData;
         private RectTransform _detailsRow;
+        private bool _showPending;
+        private bool _started;
 
         public UnityEvent<TableViewColumn> OnHeaderClicked;
         public UnityEvent<int> OnRowClicked;
@@ -61,8 +63,17 @@ namespace SytaRen.Table
             scrollView.onValueChanged.AddListener(OnScrolling);
         }
 
+        void OnEnable()
+        {
+            if (_showPending && (_started || _headers != null))
+            {
+                ShowData(_tableData);
+            }
+        }
+
         IEnumerator Start()
         {
+            _started = true;
             if (_tableData != null && _headers == null)
             {
                 // On the first frame the layout may not have given the header a size yet. Building
@@ -158,14 +169,16 @@ namespace SytaRen.Table
         }
         public void ShowData(ITableViewData tableData)
         {
-            // While the object is inactive, the data is only stored. Start shows it once the
-            // object becomes active.
+            // While the object is inactive, the data is only stored. Start or OnEnable shows it
+            // once the object becomes active.
             if (!gameObject.activeInHierarchy)
             {
                 _tableData = tableData;
+                _showPending = true;
                 Debug.Log("Dont show data, we're not active!");
                 return;
             }
+            _showPending = false;
 
             // The header is built once, because its column widths depend on the header's size at
             // that moment.
@@ -348,13 +361,12 @@ namespace SytaRen.Table
             OnUpdateRows?.Invoke();
             // Only as many rows as there is data get filled. Pooled rows beyond the data count are
             // cleared so that they show nothing.
-            for (int i = 0; i < Math.Min(_rows.Count, _tableData.Count); i++)
+            for (int i = 0; i < _rows.Count; i++)
             {
-                _rows[i].SetData(_tableData);
-            }
-            for (int i = _tableData.Count; i < _rows.Count; i++)
-            {
-                _rows[i].ClearData();
+                if (_rows[i].RowIndex < _tableData.Count)
+                    _rows[i].SetData(_tableData);
+                else
+                    _rows[i].ClearData();
             }
             SetAreaSize();
         }
@@ -417,7 +429,7 @@ namespace SytaRen.Table
                 }
             }
 
-            while (bodyArea.anchoredPosition.y < -(rt.anchoredPosition.y + rowHeight))
+            while (_rows[0].RowIndex > 0 && bodyArea.anchoredPosition.y < -(rt.anchoredPosition.y + rowHeight))
             {
                 // Row indices stay consecutive from _rows[0] onward, which is what
                 // UpdateCellContents relies on to map a data index to a pooled row.
