@@ -45,7 +45,9 @@ namespace SytaRen.Table {
         // better make a func a method so it's easier to debug
         private void SetBodyScrollY(float v) => this.bodyArea.anchoredPosition = new Vector2(0, v);
 
-        private List<ChainLineWrapper> chains;
+        private List<ChainLineWrapper> chains = new List<ChainLineWrapper>();
+        private bool _pendingData = false;
+        private bool _started = false;
         private RectTransform _detailsRow;
         private List<long> lastChainIdAnimation = null;
         private bool isChainAnimationInitialized = false;
@@ -71,8 +73,17 @@ namespace SytaRen.Table {
             scrollView.onValueChanged.AddListener(OnScrolling);
         }
 
+        private void OnEnable() {
+            // Data stored while inactive after Start has run is shown here, since Start runs only
+            // once.
+            if (_pendingData && (_started || _headers != null)) {
+                ShowData(_tableData);
+            }
+        }
+
         private IEnumerator Start() {
-            chains = new List<ChainLineWrapper>();
+            _started = true;
+            chains = chains ?? new List<ChainLineWrapper>();
             ShowChains = true;
 
             if (_tableData != null && _headers == null) {
@@ -167,14 +178,17 @@ namespace SytaRen.Table {
         *   Pass table data from the outside, producer 
         */
         public void ShowData(ITableViewData tableData) {
-            // While inactive, only the data is stored. Start shows it later, and only while the
-            // headers have not been built yet.
+            // While inactive, only the data is stored. Start shows it later while the headers have
+            // not been built yet, otherwise OnEnable shows it.
             if (!gameObject.activeInHierarchy) {
                 this._tableData = tableData;
+                _pendingData = true;
 
                 Debug.Log("Dont show data, we're not active!");
                 return;
             }
+
+            _pendingData = false;
 
             // Headers are built once and rebuilt only when fewer exist than columns.
             if (_headers == null || _headers.Count < columns.Length) {
@@ -490,13 +504,17 @@ namespace SytaRen.Table {
         private void UpdateRows() {
             OnUpdateRows?.Invoke();
             // Each widget reads its own data row by its RowIndex from the table data.
-            for (int i = 0; i < Math.Min(_rows.Count, _tableData.Count); i++) {
-                _rows[i].SetData(_tableData);
+            for (int i = 0; i < _rows.Count; i++) {
+                if (_rows[i].RowIndex < _tableData.Count) {
+                    _rows[i].SetData(_tableData);
+                }
             }
             // Pool widgets beyond the data count are cleared rather than removed, so the pool size
             // stays fixed.
-            for (int i = _tableData.Count; i < _rows.Count; i++) {
-                _rows[i].ClearData();
+            for (int i = 0; i < _rows.Count; i++) {
+                if (_rows[i].RowIndex >= _tableData.Count) {
+                    _rows[i].ClearData();
+                }
             }
             
             SetAreaSize();
@@ -560,7 +578,7 @@ namespace SytaRen.Table {
             // the first pooled row, the last widget moves to the front with the index just before
             // it. Both loops keep the pool in ascending, consecutive RowIndex order, which
             // UpdateRowContents and UpdateCellContents rely on.
-            while(bodyArea.anchoredPosition.y < -(firstRt.anchoredPosition.y + rowHeight)) {
+            while(_rows[0].RowIndex > 0 && bodyArea.anchoredPosition.y < -(firstRt.anchoredPosition.y + rowHeight)) {
                 TableViewRow lastRow = _rows.Last();
                 lastRow.RowIndex = _rows[0].RowIndex - 1;
                 _rows.Remove(lastRow);
