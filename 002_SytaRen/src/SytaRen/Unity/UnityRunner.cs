@@ -35,13 +35,17 @@ namespace SytaRen.Unity {
       }
 
       foreach (Action action in runNow) {
-        action();
+        try {
+          action();
+        } catch (Exception e) {
+          Debug.LogException(e);
+        }
       }
 
       lock (invokeInUpdate) {
         // Runs under the lock, so a task calling RunEveryUpdate or RemoveTask from another thread
         // waits until all tasks finish.
-        invokeInUpdate.ForEach(a => a());
+        new List<Action>(invokeInUpdate).ForEach(a => a());
       }
     }
 
