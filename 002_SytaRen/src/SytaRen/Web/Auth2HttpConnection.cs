@@ -92,7 +92,10 @@ namespace SytaRen.Web
         public virtual HttpRequest Send(UnityWebRequest requestToLoad, Action<HttpResponse> onComplete = null)
         {
             requestToLoad.SetRequestHeader(SESSION_HEADER_KEY, DRASATORRaygun.SessionGuid);
-            requestToLoad.SetRequestHeader(AUTH_HEADER_KEY, GetTokenHeaderValue());
+            if (token != null)
+            {
+                requestToLoad.SetRequestHeader(AUTH_HEADER_KEY, GetTokenHeaderValue());
+            }
             requestToLoad.SetRequestHeader(REQUEST_GUID_HEADER_KEY, Guid.NewGuid().ToString());
             return apiConn.Send(requestToLoad, onComplete);
         }
