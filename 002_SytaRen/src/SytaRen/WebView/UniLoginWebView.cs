@@ -211,7 +211,10 @@ namespace SytaRen.WebView
             }
             
             string html = source.Result;
-            string json = html.Substring(html.IndexOf('{'), html.LastIndexOf('}') - html.IndexOf('{') + 1);
+            int start = html.IndexOf('{');
+            int end = html.LastIndexOf('}');
+            // A page without a token is handed on whole, so the login reports it as an invalid grant.
+            string json = start < 0 || end < start ? html : html.Substring(start, end - start + 1);
  
             UnityDebug.LogMethod(json);
             Runner.RunOnMain(()=>
