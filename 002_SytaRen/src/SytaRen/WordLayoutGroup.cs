@@ -112,6 +112,7 @@ namespace SytaRen
                 imageTextArea.ScreenController = ScreenController;
             }
             imageTextArea.Reset();
+            imageTextArea.imageTokenIndex = int.MaxValue;
             Reset();
             
             tokenOpenTokens.Clear();
@@ -268,10 +269,14 @@ namespace SytaRen
                             bool isBold = (((tokens & BBToken.Tokens.bold) == BBToken.Tokens.bold) || ((tokens & BBToken.Tokens.strong) == BBToken.Tokens.strong));
                             bool isItalic = ((tokens & BBToken.Tokens.italic) == BBToken.Tokens.italic);
 
-                            // Words flagged richTextRight go to the image side area without a
-                            // space check, so they never end the page.
+                            // Words flagged richTextRight go to the image side area. When one no
+                            // longer fits there, the page ends before it.
                             if ((tokens & BBToken.Tokens.richTextRight) == BBToken.Tokens.richTextRight)
                             {
+                                if (!imageTextArea.GotSpaceForWord(token, isBold, isItalic, currentTokenIndex))
+                                {
+                                    return currentTokenIndex;
+                                }
                                 lastWord = imageTextArea.CreateWord(token, language, currentTokenIndex, nextWordIndex++, isBold, isItalic);
                             }
                             else

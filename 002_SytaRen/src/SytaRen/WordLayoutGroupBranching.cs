@@ -100,12 +100,12 @@ namespace SytaRen
             contentSlotTextArea.TextAlignment = TextAnchor.LowerCenter;
             contentSlotTextArea.Font = Font;
             contentSlotTextArea.FontSize = 32; // Hard-coded bodyfont size.
+            contentSlotTextArea.Reset();
             // Any non-negative index makes HasContent true for the content slot, so it never
             // widens itself to full width the way a contentless half-page does.
             contentSlotTextArea.contentTokenIndex = Int32.MaxValue;
             contentSlotTextArea.Measurer = Measurer;
             contentSlotTextArea.ScreenController = ScreenController;
-            contentSlotTextArea.Reset();
 
             Reset();
             tokenOpenTokens.Clear();
@@ -333,6 +333,9 @@ namespace SytaRen
                                           (tokens & BBToken.Tokens.Strong) == BBToken.Tokens.Strong;
                             bool isItalic = (tokens & BBToken.Tokens.Italic) == BBToken.Tokens.Italic;
                             if ((tokens & BBToken.Tokens.RightContent) != 0) {
+                                if (!contentSlotTextArea.GotSpaceForWord(token, isBold, isItalic, tokenIndex)) {
+                                    return tokenIndex;
+                                }
                                 _previousWord = contentSlotTextArea.CreateWord(token, language, tokenIndex, ignoredWordIndex++, isBold, isItalic);
                             }
                             //is there space for word? if not and we're not in content 2nd+ column...
