@@ -304,6 +304,13 @@ namespace Unity
 				Destroy(b.gameObject);
 			}
 			_buttons = new List<ChoiceButton>();
+			foreach (HorizontalLayoutGroup row in rows)
+			{
+				Destroy(row.gameObject);
+			}
+			rows = new List<HorizontalLayoutGroup>();
+			buttonsToRender = new List<Tuple<string, Action>>();
+			columnCount = 1;
 		}
 
 		private void MakeChoice(ChoiceButton chosenBtn)
