@@ -30,8 +30,8 @@ public class ListWordType : IWordType
 
 		if(type == null)
 		{
-			// Throws instead of returning null, so the null-coalescing fallback in
-			// WordTypeUtils.Get is never reached through a null result.
+			// Throws instead of returning null; WordTypeUtils.Get catches this to fall back to the
+			// calculated types.
 			throw new System.NullReferenceException(string.Format("The text asset \"{0}\" does not exist in Resources/{1}/.", filename, FOLDER));
 		}
 
@@ -88,7 +88,10 @@ public class WordTypeUtils
 		// request that includes ".txt" therefore misses the cache on every call.
 		if(!cache.ContainsKey(name))
 		{
-			IWordType wt = (IWordType)ListWordType.Get(name) ?? CalcWordType.Get(name);
+			IWordType wt;
+			try { wt = ListWordType.Get(name); }
+			catch(System.NullReferenceException) { wt = null; }
+			wt = wt ?? CalcWordType.Get(name);
 			if(wt != null) cache[wt.GetName()] = wt;
 			return wt;
 		}
