@@ -101,7 +101,7 @@ namespace SytaRen.TransferModel.Basic
 
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
-            return ToString();
+            return value != null ? value.ToString() : base.ConvertTo(context, culture, value, destinationType);
         }
         private string SafeString(object obj)
         {
@@ -207,7 +207,7 @@ namespace SytaRen.TransferModel.Basic
 
         public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
         {
-            return ToString();
+            return value != null ? value.ToString() : base.ConvertTo(context, culture, value, destinationType);
         }
         private string SafeString(object obj)
         {
