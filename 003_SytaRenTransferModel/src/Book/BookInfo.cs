@@ -86,7 +86,7 @@ namespace SytaRen.TransferModel.Book
 
         public override int GetHashCode()
         {
-            return Convert.ToInt32(Id);
+            return Id.GetHashCode();
         }
     }
 }
