@@ -136,9 +136,9 @@ namespace SytaRen.TransferModel.Extensions
         /// <returns>An array containing {lineIndex, indexOnLine}, or null if the word is not found.</returns>
         public static int[] GetLine(this BookLayout layout, int index)
         {
-            // An unknown word gives page -1, and clustering that page fails before the null return
-            // is reached.
+            // An unknown word gives page -1, and null is returned before clustering.
             int page = layout.GetPage(index);
+            if (page < 0) return null;
 
             List<JsonTuple<float, List<WordMeasure>>> clusteredLines = layout.ClusterWordsByLine(page);
             int lineIndex = clusteredLines.IndexOf(l => l.Second.Any(w => w.WordIndex == index));
