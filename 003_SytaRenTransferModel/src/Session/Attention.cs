@@ -77,11 +77,11 @@ namespace SytaRen.TransferModel.Session
 		}
 
 		/// <summary>
-		/// Throws OverflowException if Id exceeds the Int32 range.
+		/// Derives the hash code from Id.
 		/// </summary>
 		public override int GetHashCode ()
 		{
-			return Convert.ToInt32(Id);
+			return Id.GetHashCode();
 		}
 	}
 }
