@@ -40,13 +40,14 @@ namespace SytaRen.TransferModel.Session
 		}
 
 		/// <summary>
-		/// This constructor leaves ChoiceEventJsonStrings null, so this object serializes without
+		/// This constructor also fills ChoiceEventJsonStrings, so this object serializes with
 		/// its choices.
 		/// </summary>
 		public ChoiceProgress(long bookId, MakeChoiceEventValue[] makeChoiceEventValues)
 		{
 			this.BookId = bookId;
 			_choices = makeChoiceEventValues;
+			ChoiceEventJsonStrings = makeChoiceEventValues?.Select(value => JsonConvert.SerializeObject(value)).ToList();
 		}
 	}
 }
