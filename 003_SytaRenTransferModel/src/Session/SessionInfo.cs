@@ -234,12 +234,12 @@ namespace SytaRen.TransferModel.Session
 		}
 		
 		/// <summary>
-		/// Convert.ToInt32 throws OverflowException when Id is outside the int range, so hashing a
-		/// session whose id is above int.MaxValue fails instead of truncating.
+		/// The hash is taken from the full long Id, so sessions whose id is outside the int range
+		/// hash as well.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return Convert.ToInt32(Id);
+			return Id.GetHashCode();
 		}
 	}
 }
