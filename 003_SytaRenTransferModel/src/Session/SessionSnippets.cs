@@ -238,12 +238,13 @@ namespace SytaRen.TransferModel.Session
             // Filling the cache here is required, because _scanpath is indexed directly below and
             // would be null without it.
             GetScanpath(); // makes sure _scanpath carries the results of earlier functions
-            // The snippet is chosen by endTime alone. Points from an earlier snippet that fall
-            // inside the range are not returned.
-            int from = GetSnippetIndex(endTime);
+            // The snippets from the one holding startTime up to the one holding endTime are
+            // searched, in order.
+            int to = GetSnippetIndex(endTime);
+            int from = Math.Min(GetSnippetIndex(startTime), to);
             // SkipWhile and TakeWhile assume that the points are sorted by time within the
             // interval.
-            return _scanpath[from] // we assume that snippets are so short that they do not span more than two sessions
+            return _scanpath.Skip(from).Take(to - from + 1).SelectMany(l => l)
                 .SkipWhile(p => p.EndTime < startTime)
                 .TakeWhile(p => p.StartTime <= endTime)
                 .ToList();
