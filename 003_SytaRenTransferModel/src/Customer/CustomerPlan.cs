@@ -40,9 +40,7 @@ namespace SytaRen.TransferModel.Customer
 
         public override int GetHashCode()
         {
-            // Convert.ToInt32 throws OverflowException for an Id outside the int range, so an Id
-            // that large cannot be hashed.
-            return Convert.ToInt32(this.Id);
+            return this.Id.GetHashCode();
         }
     }
 }

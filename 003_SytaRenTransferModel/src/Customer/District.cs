@@ -56,8 +56,7 @@ namespace SytaRen.TransferModel.Customer
 
         public override int GetHashCode()
         {
-            // Overflows for an Id beyond int range, the same as the other IIdentity types here.
-            return Convert.ToInt32(Id);
+            return Id.GetHashCode();
         }
     }
 }

@@ -76,7 +76,7 @@ namespace SytaRen.TransferModel.Customer
 
         public override int GetHashCode()
         {
-            return Convert.ToInt32(Id);
+            return Id.GetHashCode();
         }
     }
 }

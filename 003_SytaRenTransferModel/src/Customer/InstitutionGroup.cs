@@ -118,7 +118,7 @@ namespace SytaRen.TransferModel.Customer
 
         public override int GetHashCode()
         {
-            return Convert.ToInt32(Id);
+            return Id.GetHashCode();
         }
     }
 }

@@ -109,8 +109,7 @@ namespace SytaRen.TransferModel.Report
 
         public override int GetHashCode()
         {
-            // Convert.ToInt32 throws for report ids above the int range.
-            return Convert.ToInt32(Id);
+            return Id.GetHashCode();
         }
 
         /// <summary>

@@ -35,7 +35,7 @@ namespace SytaRen.TransferModel.Session
 
         public override int GetHashCode ()
         {
-            return Convert.ToInt32(Id);
+            return Id.GetHashCode();
         }
 
         /// <summary>

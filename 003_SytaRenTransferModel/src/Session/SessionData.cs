@@ -274,11 +274,11 @@ namespace SytaRen.TransferModel.Session
 		}
 
 		/// <summary>
-		/// Reading Id throws when Info is null, and the cast overflows above Int32.MaxValue.
+		/// Reading Id throws when Info is null.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return Convert.ToInt32(Id);
+			return Id.GetHashCode();
 		}
 
         /// <summary>

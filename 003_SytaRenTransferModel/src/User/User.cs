@@ -101,7 +101,7 @@ namespace SytaRen.TransferModel.User
 
         public override int GetHashCode()
         {
-            return Convert.ToInt32(this.Id);
+            return this.Id.GetHashCode();
         }
     }
 }

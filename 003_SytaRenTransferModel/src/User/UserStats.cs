@@ -122,12 +122,11 @@ namespace SytaRen.TransferModel.User
         }
 
         /// <summary>
-        /// Convert.ToInt32 throws OverflowException for an Id above Int32.MaxValue, and reading Id
-        /// also needs a non-null User.
+        /// Reading Id needs a non-null User.
         /// </summary>
         public override int GetHashCode()
         {
-            return Convert.ToInt32(Id);
+            return Id.GetHashCode();
         }
 
     }
