@@ -21,6 +21,14 @@ namespace SytaRen.Tests.Utilities
         }
 
         [Fact]
+        public void TagEndingInAQuoteWithoutValueIsStillATag()
+        {
+            var tokens = DrasatorBookUtils.StringToTokens("Hej [a\"] med dig.");
+
+            Assert.Equal(new[] { "Hej med dig." }, DrasatorBookUtils.SeparateSentencesBBCode(tokens).Select(s => string.Join(" ", s)));
+        }
+
+        [Fact]
         public void TokenParsesAndPrintsItsThreeForms()
         {
             var valued = BBToken.Parse("[img=\"a b\"]");
