@@ -33,6 +33,15 @@ namespace SytaRen.Tests.Books
             }
         }
 
+        [Fact]
+        public void WordTypeUtils_FallsBackToTheCalculatedClusterTypeThatSkipsVowelRuns()
+        {
+            IWordType cluster = WordTypeUtils.Get("wordtype.consonantcluster");
+
+            Assert.True(cluster.ContainsWord("strong"));
+            Assert.False(cluster.ContainsWord("beautiful"));
+        }
+
         [Theory]
         [InlineData("wordtype.startmulticonsonant", "Strong", true)]
         [InlineData("wordtype.startmulticonsonant", "apple", false)]
