@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using PridaVia.JsonConverters;
 using SytaRen.TransferModel.Basic;
 using SytaRen.TransferModel.Book;
+using SytaRen.TransferModel.EventValues;
 using SytaRen.TransferModel.Extensions;
 using SytaRen.TransferModel.Planning;
 using SytaRen.TransferModel.Session;
@@ -70,6 +71,15 @@ namespace SytaRen.Tests.TransferModel
             Assert.False(copy.ContainsToken(10));
             Assert.Equal(PridaVia.Enum.SlotContentType.ChoiceButtons, copy.ContentType);
             Assert.Null(new WordHelpPair().ConvertFrom(null, null, "WordHelpPair[x]"));
+        }
+
+        [Fact]
+        public void ChoiceProgressFromChoiceValuesRoundTripsItsChoices()
+        {
+            var copy = RoundTrip(new ChoiceProgress(5, new[] { new MakeChoiceEventValue("door", "1") }), out _);
+
+            Assert.Equal(5, copy.BookId);
+            Assert.Equal(("door", "1"), (copy.Choices.Single().ChoiceId, copy.Choices.Single().SelectedIndex));
         }
 
         [Fact]
