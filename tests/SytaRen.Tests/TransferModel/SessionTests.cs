@@ -2,11 +2,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using SytaRen.TransferModel.Basic;
+using SytaRen.TransferModel.Book;
 using SytaRen.TransferModel.EventValues;
 using SytaRen.TransferModel.Extensions;
 using SytaRen.TransferModel.Planning;
 using SytaRen.TransferModel.Session;
 using Xunit;
+using User = SytaRen.TransferModel.User.User;
 using static SytaRen.TransferModel.Session.SessionData;
 
 namespace SytaRen.Tests.TransferModel
@@ -131,6 +133,17 @@ namespace SytaRen.Tests.TransferModel
             Assert.Equal(new JsonVector2(5, 1), path[2].LeftEye);
             Assert.Equal(new JsonVector2(5, 2), path[2].RightEye);
             Assert.Equal(new[] { 1.5f }, snippets.GetScanpathBetween(2.2f, 2.4f).Select(p => p.StartTime));
+            // From inside the first interval to inside the second.
+            Assert.Equal(new[] { 1f, 1.5f }, snippets.GetScanpathBetween(1.2f, 2.2f).Select(p => p.StartTime));
+        }
+
+        [Fact]
+        public void ModelsWithAnIdAboveTheIntRangeGoIntoAHashSet()
+        {
+            long id = 1L << 40;
+            var models = new HashSet<object> { new BookInfo { Id = id }, new SessionInfo { Id = id }, new WordAttention { Id = id }, new User { Id = id } };
+
+            Assert.Contains(new SessionInfo { Id = id }, models);
         }
 
         [Fact]
