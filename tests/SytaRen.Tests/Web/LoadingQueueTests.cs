@@ -127,6 +127,28 @@ namespace SytaRen.Tests.Web
         }
 
         [Fact]
+        public void ThrowingParallelJobFailsTheTaskBehindALeaderDoneAtOnce()
+        {
+            bool? success = null;
+            var task = NewTask("Load")
+                .AddJob("Users", t => t.MarkJobSuccess())
+                .AddParallelJob("Settings", (t, idx) => throw new InvalidOperationException("no reply"))
+                .SetOnComplete((carry, ok) => success = ok);
+
+            loading.StartLoading(task);
+            Step(3);
+
+            Assert.False(success);
+            Assert.False(loading.IsLoading());
+        }
+
+        [Fact]
+        public void TaskNotStartedYetIsNotStillWorking()
+        {
+            Assert.False(NewTask("Idle").AddJob("Users", t => { }).StillWorking());
+        }
+
+        [Fact]
         public void JobPastItsTimeoutFailsTheTaskAsTimeout()
         {
             bool? success = null;
