@@ -87,5 +87,22 @@ namespace SytaRen.Tests.Processing
                 EngineLoop.Step(0.1f);
             Assert.Equal(new[] { "main", "later" }, order);
         }
+
+        [Fact]
+        public void UnityRunnerGoesOnWithTheFrameAfterAThrowingOrSelfRemovingAction()
+        {
+            EngineLoop.Reset();
+            var runner = new GameObject("runner").AddComponent<UnityRunner>();
+            var order = new System.Collections.Generic.List<string>();
+            runner.RunOnMain(() => throw new InvalidOperationException("broken"));
+            runner.RunOnMain(() => order.Add("after"));
+            Action once = null;
+            once = () => { order.Add("once"); runner.RemoveTask(once); };
+            runner.RunEveryUpdate(once);
+            runner.RunEveryUpdate(() => order.Add("every"));
+
+            EngineLoop.Step();
+            Assert.Equal(new[] { "after", "once", "every" }, order);
+        }
     }
 }
