@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using SytaRen.EyeTracking;
 using SytaRen.Services;
@@ -48,6 +49,18 @@ namespace SytaRen.Tests.Web
             File.WriteAllText(path, "[Calibration]\nTrackerPosition = {0,3,0,6}\n");
 
             Assert.Equal(new[] { 0.3f, 0.6f }, new Configuration().TRACKER_POSITION);
+
+            // The same file read on a Danish system, whose decimal separator is the comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("da-DK");
+            try
+            {
+                Assert.Equal(new[] { 0.3f, 0.6f }, new Configuration().TRACKER_POSITION);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
