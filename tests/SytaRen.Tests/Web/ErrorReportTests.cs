@@ -37,5 +37,16 @@ namespace SytaRen.Tests.Web
                 Application.logMessageReceived -= logger.HandleMessage;
             }
         }
+
+        [Fact]
+        public void AnErrorLoggedOnTheMainThreadIsCountedOnce()
+        {
+            EngineLoop.Reset();
+            var raygun = new GameObject("Raygun").AddComponent<DRASATORRaygun>();
+
+            Debug.LogError("one error");
+
+            Assert.Equal(1, raygun.LogErrorCount);
+        }
     }
 }
