@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using PridaVia.Enum;
@@ -5,6 +6,9 @@ using SytaRen.Books;
 using SytaRen.TransferModel.Basic;
 using SytaRen.TransferModel.Book;
 using SytaRen.Utilities.Ejrbook;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace SytaRen.Tests.Books
@@ -125,6 +129,26 @@ namespace SytaRen.Tests.Books
             Assert.DoesNotContain(buttonRects.SelectMany((a, i) => buttonRects.Skip(i + 1).Select(b => (a, b))), p => Overlap(p.a, p.b));
             var wordIndexes = pages.SelectMany(p => p.AllWords).Select(w => w.WordIndex).ToList();
             Assert.Equal(wordIndexes.Count, wordIndexes.Distinct().Count());
+        }
+
+        [Fact]
+        public void ChoiceContainer_TakesFiveNewChoicesInTwoColumnsAfterClear()
+        {
+            EngineLoop.Reset();
+            var container = new GameObject("Choices").AddComponent<VerticalLayoutGroup>().gameObject.AddComponent<global::Unity.ChoiceContainerTwoColumns>();
+            var button = new GameObject("ChoiceButton").AddComponent<ChoiceButton>();
+            new GameObject("Text").AddComponent<TextMeshProUGUI>().transform.SetParent(button.transform);
+            Fields.Set(container, "buttonPrefab", button);
+            Fields.Set(container, "rowPrefab", new GameObject("Row").AddComponent<HorizontalLayoutGroup>());
+            Tuple<string, Action>[] Choices(int n) => Enumerable.Range(0, n).Select(i => Tuple.Create("Choice " + i, (Action)(() => { }))).ToArray();
+
+            container.AddButtons(Choices(2));
+            container.Clear();
+            container.AddButtons(Choices(5));
+            EngineLoop.Step();
+
+            Assert.Equal(5, container.GetComponentsInChildren<ChoiceButton>().Length);
+            Assert.Equal(3, container.GetComponentsInChildren<HorizontalLayoutGroup>().Length);
         }
 
         [Fact]
