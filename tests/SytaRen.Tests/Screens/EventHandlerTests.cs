@@ -189,6 +189,50 @@ namespace SytaRen.Tests.Screens
             }
         }
 
+        [Fact]
+        public void StudentProfile_TellsWhenTheBooksFailToLoad_AndKeepsTheWizardOpenWhenSavingFails()
+        {
+            using (var scene = Scene())
+            {
+                var student = new User { Id = 5, FullName = "Ida", Institutions = { School } };
+                var told = ((Toast)scene.Container.Resolve<IToast>()).GetComponentsInChildren<TMP_Text>(true).First(t => t.name == "Label");
+                int saves = 0;
+                scene.Server.On("api/v1/user/settings", body =>
+                {
+                    if (body.Length == 0)
+                    {
+                        return new UserSettings { User = student };
+                    }
+                    saves++;
+                    return new ProgramScene.LocalServer.Status { Code = 500 };
+                });
+                // The panel as the student screen holds it; the school's books are not answered.
+                scene.Prefab<Image>("Instantiate/General/ImageShadow");
+                var panel = scene.Container.InstantiateComponentOnNewGameObject<StudentProfilePanel>();
+                foreach (var label in new[] { "labelHeader", "labelDetails", "labelEdit" })
+                {
+                    Fields.Set(panel, label, ProgramScene.Part<TextMeshProUGUI>(panel, label));
+                }
+                Fields.Set(panel, "labelExtra", ProgramScene.Part<TextMeshProUGUI>(ProgramScene.Part<RectTransform>(panel, "Covers"), "labelExtra"));
+                var edit = ProgramScene.Part<Button>(panel, "Edit");
+                Fields.Set(panel, "btnEdit", edit);
+                panel.SetUser(student);
+                Assert.True(scene.StepUntil(() => told.text == "error.reading.nobooks"), "told");
+
+                scene.Server.On("api/v1/book", body => new[] { new BookInfo { Id = 1, IsAccessible = true, Metadata = new ZipBookMeta { Title = "Ræven" } } });
+                panel.SetDirty();
+                Assert.True(scene.StepUntil(() => panel.GetComponentsInChildren<TMP_Text>().Any(t => t.name == "labelDetails" && t.text != "")), "loaded");
+                edit.onClick.Invoke();
+                var wizard = Wizard(scene);
+                Assert.True(scene.StepUntil(() => wizard.GetWizardComponent<GuiWizBookSelector>("books").GetToggledBookIds()?.Any() == true));
+                Complete(wizard);
+
+                var loading = scene.Container.Resolve<GuiLoading>();
+                Assert.True(scene.StepUntil(() => saves == 1 && !loading.IsLoading()), "the save is refused");
+                Assert.Same(wizard, scene.Top<GuiWizard.GuiWizard>());
+            }
+        }
+
         /// <summary>
         /// The group's screen with its planned readings and its reports list.
         /// </summary>
@@ -284,6 +328,32 @@ namespace SytaRen.Tests.Screens
                 Raise(scene, EventManager.Event.OnTrackerInvalid);
                 Assert.Equal("error.invalidtracker", label.text);
                 Assert.True(toast.GetComponentsInChildren<Image>(true).First(i => i.name == "Warning").gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void NewToastWhileTheLastFadesOut_StaysShown_AndAStickyOneOutlastsAnEarlierAutoHide()
+        {
+            using (var scene = Scene())
+            {
+                var toast = (Toast)scene.Container.Resolve<IToast>();
+
+                // "a" hides itself after three seconds; "b" comes while it fades out.
+                toast.Show("a");
+                EngineLoop.Step(3.1f);
+                toast.Show("b");
+                EngineLoop.Step(1f);
+                Assert.True(toast.gameObject.activeSelf, "the new toast stays");
+
+                // A sticky toast one second after "c" stays past the time "c" would have hidden.
+                toast.Show("c");
+                EngineLoop.Step(1f);
+                Raise(scene, EventManager.Event.OnTrackerNotFound);
+                for (int i = 0; i < 5; i++)
+                {
+                    EngineLoop.Step(1f);
+                }
+                Assert.True(toast.gameObject.activeSelf, "the sticky toast stays");
             }
         }
     }
