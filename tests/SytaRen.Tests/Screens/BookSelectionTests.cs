@@ -35,5 +35,24 @@ namespace SytaRen.Tests.Screens
                 Assert.Equal(new[] { "Bamsen", "Cirkus", "Ræven" }, selection.GetComponentsInChildren<BookItem>().Select(b => b.GetBookInfo().Metadata.Title));
             }
         }
+
+        [Fact]
+        public void StudentWithoutDefaultReadingOrPlan_StillGetsTheBookList()
+        {
+            using (var scene = new ProgramScene())
+            {
+                scene.Server.On("api/v1/plannedreading/next", _ => new NextReadingBundle
+                {
+                    UserSettings = new UserSettings { DefaultReading = null },
+                    BookOptions = new List<BookInfo> { new BookInfo { Id = 1, Metadata = new ZipBookMeta { Title = "Ræven" } } },
+                    BookProgress = new Dictionary<long, int>()
+                });
+                scene.LoggedIn(new User { Id = 5, FullName = "Ida", Institutions = { new Institution { Id = 2, Name = "Nord" } } });
+
+                scene.Events.TriggerEvent(EventManager.Event.OnStudentLoggedIn);
+
+                Assert.True(scene.StepUntil(() => scene.Top<GuiBookSelection>()?.GetComponentsInChildren<BookItem>().Length == 1), "the book is listed");
+            }
+        }
     }
 }
