@@ -1,10 +1,12 @@
 using System.Collections.Generic;
+using System.Linq;
 using SytaRen.Screen;
 using SytaRen.Services;
 using SytaRen.TransferModel.Customer;
 using SytaRen.TransferModel.Enum;
 using SytaRen.TransferModel.User;
 using TMPro;
+using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
@@ -43,6 +45,30 @@ namespace SytaRen.Tests.Screens
                 button.onClick.Invoke();
                 Assert.True(scene.StepUntil(() => scene.Top<GuiBookSelection>() != null));
                 Assert.Equal(7, scene.Container.Resolve<ILoginManager>().CurrentUser.Id);
+            }
+        }
+
+        [Fact]
+        public void TeachersScreen_ShowsWithItsTabsReset_WhenNoSchoolIsSelected()
+        {
+            using (var scene = new ProgramScene())
+            {
+                // The teacher's screen as far as showing it reaches: its search field and four tabs.
+                var prefab = scene.Prefab<GuiTeacherMain>("Screen/GuiTeacherMain");
+                var search = ProgramScene.Part<SearchField>(prefab, "Search");
+                Fields.Set(search, "input", ProgramScene.Part<TMP_InputField>(search, "Input"));
+                Fields.Set(search, "deleteButton", ProgramScene.Part<Button>(search, "Delete"));
+                Fields.Set(prefab, "searchField", search);
+                var tabs = ProgramScene.Part<TabController>(prefab, "Tabs");
+                Fields.Set(tabs, "tabButtons", Enumerable.Range(0, 4).Select(i => ProgramScene.TextButton(tabs, "Tab" + i)).ToArray());
+                Fields.Set(prefab, "tabs", tabs);
+                // As for a teacher whose list of schools is empty, no school is selected.
+                var main = scene.Container.InstantiatePrefabResourceForComponent<GuiTeacherMain>("Screen/GuiTeacherMain");
+
+                main.Show(reset: true, refresh: true, new IGuiScreen[0]);
+
+                // The first tab is selected; the tab labels are all the screen's texts.
+                Assert.Equal(new[] { Color.white, Color.gray, Color.gray, Color.gray }, main.GetComponentsInChildren<TMP_Text>().Select(t => t.color));
             }
         }
     }
