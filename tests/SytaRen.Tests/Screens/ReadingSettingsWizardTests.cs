@@ -183,6 +183,18 @@ namespace SytaRen.Tests.Screens
             Assert.Null(completed);
         }
 
+        [Fact]
+        public void ClickingALockedBookWithoutBundles_OpensItsPreview()
+        {
+            var wizard = Open(Stored());
+            var selector = wizard.GetWizardComponent<GuiWizBookSelector>(ReadingSettingsWizardController.COMP_BOOK_SELECTOR);
+            selector.SetBooks(new[] { new BookInfo { Id = 4, BookBundles = new List<BookBundle>(), Metadata = new ZipBookMeta { Title = "Dragen" } } }, new long[0]);
+
+            selector.GetComponent<TableViewV2>().OnRowClicked.Invoke(0);
+
+            Assert.True(scene.StepUntil(() => scene.Server.Asked.Contains("api/v1/file/book/content")), "the preview loads the book");
+        }
+
         private static TMP_Dropdown PublisherFilter(GuiWizard.GuiWizard wizard, string tag)
         {
             return wizard.GetWizardComponent<GuiWizSimpleSelector>(tag).GetComponentsInChildren<TableLayoutElement>(true)
