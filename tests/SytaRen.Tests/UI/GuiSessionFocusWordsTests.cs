@@ -138,6 +138,12 @@ namespace SytaRen.Tests.UI
                     .Where(s => s.Measurement == "GuiReplay_FocusWords_FocusWordList")
                     .Select(s => s.Tags["List"] + "=" + s.Tags["Words"]);
                 Assert.Equal(new[] { "List120=2", "List360=1", "Not360=1" }, lists);
+
+                // Without the page-arrival event, no word counts as presented.
+                data.Events.Clear();
+                focusWords.OnEnable();
+                Assert.Equal(new[] { "hund (3.5s, 2/0)", "kat (3.0s, 1/0)" }, Rows(tables["table120"]));
+                Assert.Equal(new[] { "sol (0.5s, 1/0)" }, Rows(tables["tableRemaining"]));
             }
             finally
             {
