@@ -389,12 +389,12 @@ namespace SytaRen {
             int rowRemaining = 0;
 
 
-            bool notUsed = false;
-            var argumentList = data.GetResolvedAttentions();
-            AddFocusPointAttentions(argumentList);
+            bool usedPlaceholderLengths = false;
+            var attentions = data.GetResolvedAttentions();
+            AddFocusPointAttentions(attentions);
             // Groups visible focus-point attentions by their lowercased word and sorts the groups by
             // total duration, longest first. The table order and the bold top five depend on this order.
-            var attentionGroups=argumentList.Where(a => !a.Attention.Hidden).Where(a => a.Attention.TypeId == FocusPointTypeId)
+            var attentionGroups=attentions.Where(a => !a.Attention.Hidden).Where(a => a.Attention.TypeId == FocusPointTypeId)
                 .GroupBy(a => a.GetFocusWord().ToLower()).OrderByDescending(a => a.Sum(b => b.GetDuration()));
             int sortedIndex = 0;
 
@@ -432,7 +432,7 @@ namespace SytaRen {
                             // Marks this pass as built on placeholder lengths, so the per-list
                             // analytics at the end are held back until a rebuild runs with cached
                             // lengths only.
-                            notUsed = true;
+                            usedPlaceholderLengths = true;
                         }
                     }
 
@@ -470,7 +470,7 @@ namespace SytaRen {
                 sortedIndex++;
             }
 
-            if (!notUsed)
+            if (!usedPlaceholderLengths)
             {
                 SendAnalytics("FocusWordList", ("List", key120), ("Words", words120.Count.ToString()));
                 SendAnalytics("FocusWordList", ("List", key360), ("Words", words360.Count.ToString()));

@@ -190,7 +190,7 @@ namespace SytaRen
         {
             // Number of rows, rounded up: 5 buttons in 2 columns give 3 rows, the last row half
             // full.
-            int buttons = Mathf.CeilToInt(measuredObjects.Count / (float)columns);
+            int rows = Mathf.CeilToInt(measuredObjects.Count / (float)columns);
 
             // Example: a width of 600, 2 columns and a gutter of 40 give (600 − 40) / 2 = 280 per
             // column.
@@ -199,7 +199,7 @@ namespace SytaRen
 
             var rowHeights = new System.Collections.Generic.List<float>();
 
-            for (int i = 0 ; i < buttons ; ++i)
+            for (int i = 0 ; i < rows ; ++i)
             {
                 float rowHeight = 0f;
                 for (int j = 0 ; j < columns ; ++j)
@@ -215,12 +215,12 @@ namespace SytaRen
                 requiredContainerHeight += rowHeight;
             }
 
-            requiredContainerHeight += (buttons - 1) * yPadding;
+            requiredContainerHeight += (rows - 1) * yPadding;
 
             float xOffset = container.xMin;
             float yOffset = (container.height - requiredContainerHeight + measuredObjects.First().Rect.Height - 76.799995f) * 0.5f;
 
-            for (int i = 0 ; i < buttons ; ++i)
+            for (int i = 0 ; i < rows ; ++i)
             {
                 float rowHeight = rowHeights[i];
                 // Rows are placed from the top down: y starts at the top of the remaining height

@@ -76,13 +76,13 @@ namespace SytaRen
         /// Prepends to a singly linked list, so the newest entry for a type shadows older ones in
         /// GetMeta while GetMetas still yields every entry, newest first.
         /// </summary>
-        public void AddMeta(Type type, string item2)
+        public void AddMeta(Type type, string value)
         {
             var next = wordMeta;
             wordMeta = new WordMeta
             {
                 Key = type,
-                Value = item2,
+                Value = value,
                 Next = next
             };
         }

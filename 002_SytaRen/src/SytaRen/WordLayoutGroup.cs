@@ -594,12 +594,12 @@ namespace SytaRen
 
             float totalWidth = contentRect.width;
             int lastStart = 0;
-            float previousLineHeight = _words[0].Rect.Y;
+            float previousLineY = _words[0].Rect.Y;
             float previousLineWidth = _words[0].Rect.X;
             for (int i = 0; i < _words.Count; i++)
             {
                 WordMeasure word = _words[i];
-                if (word.Rect.Y != previousLineHeight)
+                if (word.Rect.Y != previousLineY)
                 {
                     // Each line is shifted by its own free space times the horizontal factor. For
                     // example, centred text in a width of 800 with a line ending at 600 is shifted
@@ -615,7 +615,7 @@ namespace SytaRen
                     lastStart = i;
                 }
                 previousLineWidth = word.Rect.XMax;
-                previousLineHeight = word.Rect.Y;
+                previousLineY = word.Rect.Y;
             }
             // The last line has no following line to trigger it inside the loop, so it is placed
             // here.

@@ -97,14 +97,14 @@ namespace SytaRen.TransferModel.Basic
         /// </summary>
         public void Join(JsonRect r)
         {
-            float x2 = (X < r.X) ? X : r.X;
-            float num = (XMax > r.XMax) ? XMax : r.XMax;
-            float y2 = (Y < r.Y) ? Y : r.Y;
-            float num2 = (YMax > r.YMax) ? YMax : r.YMax;
-            this.X = x2;
-            this.Y = y2;
-            this.Width = num - x2;
-            this.Height = num2 - y2;
+            float xMin = (X < r.X) ? X : r.X;
+            float xMax = (XMax > r.XMax) ? XMax : r.XMax;
+            float yMin = (Y < r.Y) ? Y : r.Y;
+            float yMax = (YMax > r.YMax) ? YMax : r.YMax;
+            this.X = xMin;
+            this.Y = yMin;
+            this.Width = xMax - xMin;
+            this.Height = yMax - yMin;
         }
         public override bool Equals(object obj)
         {

@@ -9,7 +9,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Zenject;
-using DRASATORUtils = SytaRen.Utilities.Utils;
+using SytaRen.Utilities;
 
 namespace SytaRen.Reports
 {
@@ -133,7 +133,7 @@ namespace SytaRen.Reports
             foreach (string elem in orderedElements)
             {
                 // prepare data
-                var placedElem = componentType.Elements.First(pe => pe.Name == DRASATORUtils.SeparateNumber(elem).Item1);
+                var placedElem = componentType.Elements.First(pe => pe.Name == Utils.SeparateNumber(elem).Item1);
                 var rect = calc.GetBoundsForElement(elem);
                 var paperRect = ComponentRectToPaper(placedElem, rect, (int) bounds.xMin, (int) bounds.yMax);
                 int actualHeight = 0;
@@ -172,7 +172,7 @@ namespace SytaRen.Reports
 
         object GetElementConfig(Report.ComponentData comp, string elem)
         {
-            string elemBase = DRASATORUtils.SeparateNumber(elem).Item1;
+            string elemBase = Utils.SeparateNumber(elem).Item1;
             var componentType = ComponentType.Get(comp.ComponentType);
             return componentType.Elements.First(pe => pe.Name == elemBase).ElementConfig;
         }

@@ -138,13 +138,13 @@ namespace LorbeVik.Processing.EyeTracking.I2MC
 					i += stepsamp;
 					continue; // only one cluster
 				}
-				var samplesWithVelocityBelowCutoff = ids.IndexesOfByPrev((c, p) => c != p); //Boundaries where they are not the same.
+				var clusterSwitchIndices = ids.IndexesOfByPrev((c, p) => c != p); //Boundaries where they are not the same.
 				// Each change point gets an equal share of 1, so one window contributes a total
 				// weight of 1 however many switches it has.
-				float weightFactor = 1f / samplesWithVelocityBelowCutoff.Count();
+				float weightFactor = 1f / clusterSwitchIndices.Count();
 				for(int j = 0; j < window.Length; j++)
 				{
-					if(samplesWithVelocityBelowCutoff.Contains(j))
+					if(clusterSwitchIndices.Contains(j))
 					{
 						totalweights[i + j] += weightFactor;
 					}

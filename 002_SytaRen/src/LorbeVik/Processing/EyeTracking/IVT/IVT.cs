@@ -32,7 +32,7 @@ namespace LorbeVik.Processing.EyeTracking.IVT
 			sw.Restart();
 			// Distance between consecutive averaged gaze coordinates; the first sample has no
 			// predecessor and gets 0.
-			double AngleBetweenPoints(IGazePoint cur, IGazePoint prev)
+			double DistanceBetweenPoints(IGazePoint cur, IGazePoint prev)
 			{
 				if(prev == null)
 					return 0.0;
@@ -41,7 +41,7 @@ namespace LorbeVik.Processing.EyeTracking.IVT
 
 			// One velocity value per input sample, so indices of velocity, smoothed and gazeData
 			// line up.
-			var velocity = gazeData.SelectByPrev(AngleBetweenPoints);
+			var velocity = gazeData.SelectByPrev(DistanceBetweenPoints);
 			var smoothed = savgol.Smooth(velocity.ToArray()).ToList();
 			System.Diagnostics.Debug.WriteLine("IVT DetectEvents Smoothed: {0} ms", sw.ElapsedMilliseconds);
 			sw.Restart();
