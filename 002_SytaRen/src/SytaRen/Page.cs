@@ -355,7 +355,7 @@ namespace SytaRen
                     // The same Word object can appear twice in the list, because LoadPageData
                     // appends the relayout words on every call. The copy is logged rather than
                     // reported as overlapping itself.
-                    if (pair.Value == (MonoBehaviour)word)
+                    if (pair.Value == word)
                     {
                         Debug.LogWarning("Duplicate: " + word.WordMeasure.WordRaw, word);
                         continue;

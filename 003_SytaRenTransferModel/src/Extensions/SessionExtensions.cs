@@ -62,11 +62,10 @@ namespace SytaRen.TransferModel.Extensions
         public static FixationCollection CalculateFixations(
             this SessionData data, bool isRaw)
         {
-            // A true isRaw uses RawScanpath and false uses CleanedScanpath. Both are cast to the
-            // same IEnumerable so the shared overload accepts either.
+            // A true isRaw uses RawScanpath and false uses CleanedScanpath.
             return data.CalculateFixations(isRaw,
                 isRaw ?
-                    data.RawScanpath as IEnumerable<SessionData.ScanpathPoint> : data.CleanedScanpath as IEnumerable<SessionData.ScanpathPoint>);
+                    data.RawScanpath : data.CleanedScanpath);
         }
 
         /// <summary>

@@ -308,10 +308,7 @@ namespace SytaRen.Loading
 
                 using (var prefixCarry = data.Prefix("Carry"))
                 {
-                    // The cast is needed because LoadingCarry returns its Dictionary's key
-                    // collection.
-                    var keys = (ICollection<string>) carry.GetKeys();
-                    foreach (var key in keys) {
+                    foreach (var key in carry.GetKeys()) {
                         var value = carry.GetValue<object>(key);
                         using (var prefixKey = data.Prefix(key)) {
                             if (value == null) {

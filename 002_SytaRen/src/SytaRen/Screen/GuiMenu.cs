@@ -117,7 +117,7 @@ namespace SytaRen.Screen
         private void AddOption(MenuOption option) {
             switch (option) {
                 case MenuOption.Calibrate:
-                    AddOption("menu.calibrate", () => EventManager.TriggerEvent(global::EventManager.Event.InvokeTransition, this as MonoBehaviour, TransitionCalibrate()));
+                    AddOption("menu.calibrate", () => EventManager.TriggerEvent(global::EventManager.Event.InvokeTransition, this, TransitionCalibrate()));
                     break;
                 case MenuOption.EndReading:
                     AddOption("menu.endreading", () => EventManager.TriggerEvent(global::EventManager.Event.TerminateBook));
@@ -132,7 +132,7 @@ namespace SytaRen.Screen
                     AddOption("menu.read", () => EventManager.TriggerEvent(global::EventManager.Event.OnStudentLoggedIn));
                     break;
                 case MenuOption.ViewOwnStudent:
-                    AddOption("menu.ownstudent", () => EventManager.TriggerEvent(global::EventManager.Event.InvokeTransition, this as MonoBehaviour, TransitionStudent(Login.CurrentUser)));
+                    AddOption("menu.ownstudent", () => EventManager.TriggerEvent(global::EventManager.Event.InvokeTransition, this, TransitionStudent(Login.CurrentUser)));
                     break;
                 case MenuOption.DisplayArea:
                     AddOption("menu.displayarea", () => EventManager.TriggerEvent(global::EventManager.Event.InvokeTransition, null, TransitionTrackerPosition()));
