@@ -488,9 +488,7 @@ namespace SytaRen
         {
             if (DryRun)
                 return StackTraceUtility.ExtractStackTrace();
-            var s = StackTraceUtility.ExtractStackTrace();
-
-            return s;
+            return StackTraceUtility.ExtractStackTrace();
         }
 
         public void Send(DataCollector dc)

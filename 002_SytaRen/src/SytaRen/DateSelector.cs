@@ -89,8 +89,7 @@ namespace SytaRen
         public DateTime GetDate()
         {
             // Throws if the tags make an invalid date, or if a dropdown has no tag.
-            var ret = new DateTime(GetYear(), GetMonth(), GetDay());
-            return ret;
+            return new DateTime(GetYear(), GetMonth(), GetDay());
         }
 
         public void SetDate(int day, int month, int year)

@@ -52,8 +52,7 @@ namespace SytaRen
 				visited.AddFirst(index);
 				while (visited.Count > maxPages)
 				{
-					var tmp = visited.Last.Value;
-					DestroyPage(tmp);
+					DestroyPage(visited.Last.Value);
 					visited.RemoveLast();
 				}
 			}

@@ -300,8 +300,7 @@ namespace SytaRen
                 {
                     // Built from a Resources prefab through the container, so injected members
                     // such as EventManager are filled in.
-                    var go = Container.InstantiatePrefabResourceForComponent<Word>("Instantiate/General/BookWord");
-                    return go;
+                    return Container.InstantiatePrefabResourceForComponent<Word>("Instantiate/General/BookWord");
                 }
 
                 IMeasurer IFactory<IMeasurer>.Create()

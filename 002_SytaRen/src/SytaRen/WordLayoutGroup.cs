@@ -652,7 +652,6 @@ namespace SytaRen
             foreach (var size in wordSizes.ToList())
             {
                 var lastLine = lines.Last();
-                var probe = size.Item2;
                 if (lastLine.Sum(t => t.Item2.X) + size.Item2.X > width
                     || (size.Item1 != null && forcesNewline.Contains(size.Item1.TokenIndex)))
                 {

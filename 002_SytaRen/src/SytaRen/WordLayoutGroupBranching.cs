@@ -658,7 +658,6 @@ namespace SytaRen
         }
 
         public void SetRelativeWidth(float fraction) {
-            bool shouldRecalculate = !Mathf.Approximately(this.relativeWidth, fraction);
             this.relativeWidth = fraction;
         }
 

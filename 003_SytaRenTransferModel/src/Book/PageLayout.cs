@@ -265,9 +265,7 @@ namespace SytaRen.TransferModel.Book
 
             public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
             {
-                WordHelpPair strPair = value as WordHelpPair;
-                string result = strPair.ToString();
-                return result;
+                return (value as WordHelpPair).ToString();
             }
 
         }

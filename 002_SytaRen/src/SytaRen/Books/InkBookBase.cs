@@ -84,9 +84,7 @@ namespace SytaRen.Books
             UnityEngine.Debug.Log(
                 $"GetChapterTokens IsChoicesInitialized: {IsChoicesInitialized} \n newTokens: {string.Join(", ", newTokens)} \n tokens: {string.Join(", ", tokens)}");
 
-            var res = IsChoicesInitialized ? tokens : GetChapterTokens(fromIndex, toIndex);
-
-            return res;
+            return IsChoicesInitialized ? tokens : GetChapterTokens(fromIndex, toIndex);
         }
 
         /// <summary>

@@ -1193,8 +1193,7 @@ namespace SytaRen.Screen
 			var firstWordIndex = GetWordIndexThroughPage(loader, GetStartArgs().StartPage);
 			var settings = GetStartArgs().ReadingSettings;
 			var wordIndex = (int)settings.EndValue;
-			var ret = firstWordIndex + wordIndex - 1;
-			return ret;
+			return firstWordIndex + wordIndex - 1;
 		}
 
 		/// <summary>

@@ -83,8 +83,7 @@ public class HttpResponse
         {
             body = GetBody();
             if (body == null) return default(T);
-            var obj = JsonConvert.DeserializeObject<T>(body, JSON_SETTINGS);
-            return obj;
+            return JsonConvert.DeserializeObject<T>(body, JSON_SETTINGS);
         }
         catch (Exception e)
         {
@@ -103,8 +102,7 @@ public class HttpResponse
                 return defaultObject;
             }
             
-            var obj = JsonConvert.DeserializeObject<T>(body, JSON_SETTINGS);
-            return obj;
+            return JsonConvert.DeserializeObject<T>(body, JSON_SETTINGS);
         }
         catch (Exception)
         {

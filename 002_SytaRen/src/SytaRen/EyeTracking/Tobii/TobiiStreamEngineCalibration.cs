@@ -271,11 +271,9 @@ namespace SytaRen.EyeTracking.Tobii
 
 		private void RemovePoints(CalibrationResult abstResult, List<Vector2> toDiscard)
 		{
-			int numbBefore = abstResult.PointAccuracies.Length;
 			// Exact float comparison is avoided because the coordinates pass through a conversion
 			// between vector types.
 			abstResult.PointAccuracies = abstResult.PointAccuracies.Where(p => !toDiscard.Any(jv => Mathf.Approximately(jv.x, p.Coordinates.X) && Mathf.Approximately(jv.y, p.Coordinates.Y))).ToArray();
-            int numbAfter = abstResult.PointAccuracies.Length;
             // The score is recalculated from the points that remain.
             abstResult.RecalculateScore();
 			foreach(var v in toDiscard)
