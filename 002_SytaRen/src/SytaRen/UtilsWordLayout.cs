@@ -68,7 +68,7 @@ namespace SytaRen
                 // Example: a content width of 600, a padding fraction of 0.05 and a left fraction
                 // of 0.25 give a gutter of 600 × 0.05 / 0.75 = 40.
                 float gutterWidth = contentRect.width * WordLayoutGroupBase.CONTENT_COLUMN_PADDING_FRACTION / (1f - WordLayoutGroupBase.LEFT_FROM_CONTENT_FRACTION);
-                CalculateAbsoluteCoordinates(contentRect, buttonMeasures.Select(i => i as IMeasuredObject).ToList(), 2, gutterWidth, 55f);
+                CalculateAbsoluteCoordinates(contentRect, buttonMeasures.Select(i => i as IMeasuredObject).ToList(), 2, gutterWidth, WordLayoutGroupBranching.ButtonYSpace);
 
                 foreach (var buttonMeasure in buttonMeasures)
                 {
