@@ -191,7 +191,7 @@ namespace SytaRen.Audio
                         // https://xiph.org/vorbis/doc/Vorbis_I_spec.html
                         processingState.WriteData(arrSamples, samplesRead);
                     }
-                    // BIG STEP 3 Is this whole section. Actually write the entire thing
+                    // This whole section actually writes the entire thing
                     OggPacket packet = new OggPacket();
 
                     // The Finished checks stop page output once the end-of-stream page has been

@@ -184,10 +184,10 @@ namespace SytaRen.Audio
             nAudioBuffers.Clear();
             recordingEvents.Clear();
 
-            // #830 When hiding, don't try to record
+            // When hiding, don't try to record
             if (!Microphone.UseMicrophone()) return;
 
-            // #591 Some people don't have a microphone plugged in. Instead of a flashing
+            // Some people don't have a microphone plugged in. Instead of a flashing
             // vaporeon, tell the person instead.
             lastDeviceCount = Microphone.devices.Length;
             if (lastDeviceCount > 0)
