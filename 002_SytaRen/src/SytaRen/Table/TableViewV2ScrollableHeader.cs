@@ -503,16 +503,12 @@ namespace SytaRen.Table {
         */
         private void UpdateRows() {
             OnUpdateRows?.Invoke();
-            // Each widget reads its own data row by its RowIndex from the table data.
+            // Each widget reads its own data row by its RowIndex from the table data. Pool widgets
+            // beyond the data count are cleared rather than removed, so the pool size stays fixed.
             for (int i = 0; i < _rows.Count; i++) {
                 if (_rows[i].RowIndex < _tableData.Count) {
                     _rows[i].SetData(_tableData);
-                }
-            }
-            // Pool widgets beyond the data count are cleared rather than removed, so the pool size
-            // stays fixed.
-            for (int i = 0; i < _rows.Count; i++) {
-                if (_rows[i].RowIndex >= _tableData.Count) {
+                } else {
                     _rows[i].ClearData();
                 }
             }
