@@ -48,7 +48,11 @@ namespace SytaRen.Tests.Books
             Assert.Equal(3, folderBook.GetImage("cover.png").texture.width);
 
             var thinLoader = new LazyTokenLoader(thinBook);
-            Assert.Equal(new[] { "[img=\"[cover]\"]", "[/img]", "[page]" }.Concat(body), ReadAll(thinLoader));
+            var thinTokens = new[] { "[img=\"[cover]\"]", "[/img]", "[page]" }.Concat(body).ToList();
+            Assert.Equal(thinTokens, ReadAll(thinLoader));
+            // After a Reset the same tokens are read again, none of them twice.
+            thinLoader.Reset();
+            Assert.Equal(thinTokens, ReadAll(thinLoader));
             Sprite called = null;
             thinBook.GetImageAsync("[cover]", (key, sprite) => called = sprite);
             Assert.Null(called);

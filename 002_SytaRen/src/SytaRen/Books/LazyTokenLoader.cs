@@ -68,15 +68,14 @@ namespace SytaRen.Books
 
         public void Reset()
         {
-            lastLoadedChapter = -1;
-
             isDisposed = false;
             curIndex = -1;
 
-            // Tokens already loaded are kept across Reset; only the chapter counter and position
-            // restart, so the next load after a Reset appends the first real chapter again.
+            // Tokens already loaded are kept across Reset together with their chapter counter;
+            // only the position restarts.
             if (loadedTokens == null)
             {
+                lastLoadedChapter = -1;
                 loadedTokens = new List<string>();
                 LoadFrontPage();
             }
