@@ -57,7 +57,7 @@ namespace SytaRen
                 }
 
                 ddDay.onValueChanged.AddListener(OnDayChanged);
-                ddMonth.onValueChanged.AddListener(OnMonthChanged);
+                ddMonth.onValueChanged.AddListener(month => { OnMonthChanged(month); NotifyListeners(); });
                 ddYear.onValueChanged.AddListener(OnYearChanged);
 
             }

@@ -49,6 +49,10 @@ namespace SytaRen.Tests.UI
             selector.SetDate(31, 3, 2021);
             selector.SetMonth(4);
             Assert.Equal(new DateTime(2021, 4, 30), selector.GetDate());
+
+            // A month change that keeps the day is told to the listeners too.
+            selector.SetMonth(5);
+            Assert.Equal(new DateTime(2021, 5, 30), dates[dates.Count - 1]);
         }
     }
 }
