@@ -138,7 +138,7 @@ namespace SytaRen.EyeTracking.Tobii
 				var pointsMissedByTobii = pointStatuses
 					.Where(kv => kv.Value == CalibrationStatus.Failure && !abstResult.PointAccuracies.Any(a => a.Coordinates.Equals(kv.Key.ToJsonVector())))
 					.Select(kv => new CalibrationResult.Point(kv.Key.ToJsonVector(), float.MaxValue));
-				abstResult.PointAccuracies = abstResult.PointAccuracies.Union(pointsMissedByTobii).ToArray();
+				lock(pointStatuses) abstResult.PointAccuracies = abstResult.PointAccuracies.Union(pointsMissedByTobii).ToArray();
 			}
 			catch(System.IO.FileNotFoundException e)
 			{
@@ -176,7 +176,8 @@ namespace SytaRen.EyeTracking.Tobii
 
 		private bool TooManyFailed()
 		{
-			var numSuccess = pointStatuses.Count(p => p.Value == CalibrationStatus.Success);
+			int numSuccess;
+			lock(pointStatuses) numSuccess = pointStatuses.Count(p => p.Value == CalibrationStatus.Success);
 			var numPoints = (float)pointStatuses.Count;
 			// Example: 5 successes out of 9 gives 0.56, which is below 0.67, so the calibration
 			// fails.
