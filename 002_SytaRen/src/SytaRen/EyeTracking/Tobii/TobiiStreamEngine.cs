@@ -276,6 +276,7 @@ namespace SytaRen.EyeTracking.Tobii
                 if (position_result != 0)
                 {
                     Debug.LogWarningFormat("Unable to subscribe to User Position Guide, treating as tracker not found. Response = " + position_result);
+                    onUserPositionGuideDelegate = null;
                     UnsubscribeToData();
                     runner.RunOnMain(() => EventManager.TriggerEvent(EventManager.Event.OnTrackerNotFound));
                 }
@@ -301,9 +302,10 @@ namespace SytaRen.EyeTracking.Tobii
         private void UnsubscribeToData()
         {
             tobii_error_t result = tobii_error_t.TOBII_ERROR_NO_ERROR;
-            // subscribed is reset even when there is no device, so a later SubscribeToData starts
-            // clean.
-            if (subscribed && deviceContext != null)
+            // The delegates tell which streams are subscribed, also while SubscribeToData undoes
+            // a partial subscription; subscribed is reset even when there is no device, so a later
+            // SubscribeToData starts clean.
+            if (deviceContext != null)
             {
                 if (onGazeDataDelegate != null)
                 {
