@@ -87,6 +87,14 @@ namespace SytaRen.Tests.Books
             Assert.Equal(new Color(1f, 1f, 0.6f), morning.HighLight.GetComponent<Image>().color);
             Assert.Null(fox.GetMeta(typeof(SignLanguageHelp)));
             Assert.Null(fox.HighLight);
+
+            // Sets loaded again later are the ones the help reads.
+            engine.UpdateHighlights(new List<HighLightingSet>
+            {
+                new HighLightingSet { SetName = nameof(SignLanguageHelp), Sequences = new List<HighlightSequence> { Sequence("fox", "fox") } }
+            });
+            help.HighLightWord(words, 2, fox, words[2].Rect);
+            Assert.Equal("https://videolexicon.example/video/fox.mp4", fox.GetMeta(typeof(SignLanguageHelp)));
         }
     }
 }

@@ -63,14 +63,11 @@ namespace SytaRen.Help
 
         void IWordHighlighter.HighLightWord(System.Collections.Generic.List<SytaRen.TransferModel.Book.WordMeasure> wordList, int index, Word word, JsonRect rect)
         {
-            // Sets may load after Initialize ran, so the lookup is retried lazily. With still no
-            // set, nothing is highlighted.
+            // Sets may load or be replaced after Initialize ran, so the lookup is made again for
+            // each word. With no set, nothing is highlighted.
+            Initialize();
             if (signLanguageHighlightSet == null)
-            {
-                Initialize();
-                if (signLanguageHighlightSet == null)
-                    return;
-            }
+                return;
 
             (var highlight, string videoName) = signLanguageHighlightSet.ShouldHighlight(wordList, index);
             if (highlight)
