@@ -101,6 +101,12 @@ namespace SytaRen
 			EventManager.SubscribeTo<MakeChoiceEventValue>(global::EventManager.Event.OnChoiceMade, MakeChoice);
 		}
 
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			EventManager?.UnSubscribeToAll(this);
+		}
+
 		private void OnChoiceButtonClicked()
 		{
 			if (interactable)

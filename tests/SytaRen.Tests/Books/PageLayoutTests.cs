@@ -152,6 +152,29 @@ namespace SytaRen.Tests.Books
         }
 
         [Fact]
+        public void ChoiceButton_OfAPageThatIsGone_NoLongerTakesTheChoice()
+        {
+            EngineLoop.Reset();
+            var events = new GameObject("Events").AddComponent<EventManager>();
+            ChoiceButton Button()
+            {
+                var button = new GameObject("ChoiceButton").AddComponent<ChoiceButton>();
+                button.EventManager = events;
+                button.InitializeChoiceButton("door", "1", true);
+                return button;
+            }
+            var gone = Button();
+            var shown = Button();
+            UnityEngine.Object.Destroy(gone.gameObject);
+            EngineLoop.Step();
+
+            events.TriggerEvent(EventManager.Event.OnChoiceMade, null, new SytaRen.TransferModel.EventValues.MakeChoiceEventValue("door", "1"));
+
+            Assert.False(shown.interactable);
+            Assert.True(gone.interactable, "the destroyed button's handler did not run");
+        }
+
+        [Fact]
         public void ListBullet_IsMeasuredAsTheBullet_NotAsItsTag()
         {
             string content = "Fruit: [list] [*] apple [*] pear [/list]";
