@@ -111,6 +111,22 @@ namespace SytaRen.Tests.Screens
         }
 
         [Fact]
+        public void BlockThatIsTheWholeStack_HasNoPreviousScreen_AndStaysOnReset_AndAnEmptyStackTakesBackAndReset()
+        {
+            Transit(ScreenTransition.CreatePushTransition<BookScreen>());
+            var part = controller.screens[1];
+
+            Assert.Null(controller.GetPreviousScreen());
+            Assert.Same(part, controller.ResetScreenStack());
+            Assert.Equal(2, controller.Count);
+
+            events.TriggerEvent(EventManager.Event.OnBack);
+            Assert.Equal(0, controller.Count);
+            events.TriggerEvent(EventManager.Event.OnBack);
+            Assert.Null(controller.ResetScreenStack());
+        }
+
+        [Fact]
         public void PushWithArgument_InitializesTheScreenBeforeItShows()
         {
             Transit(ScreenTransition.CreatePushTransition<ArgScreen, string>("Anna"));

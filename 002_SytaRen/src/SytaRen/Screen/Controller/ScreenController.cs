@@ -126,10 +126,9 @@ namespace SytaRen.Screen.Controller
         public IGuiScreen GetPreviousScreen()
         {
             // Skips the whole top block, so with a block of 3 screens in a stack of 5, this
-            // returns the fourth entry. Having at least 2 screens does not guarantee one exists
-            // past the block, and First then throws.
+            // returns the fourth entry, and null when the block is the whole stack.
             if (screens.Count < 2) { return null; }
-            return screens.Skip(GetTopBlock().Count()).First();
+            return screens.Skip(GetTopBlock().Count()).FirstOrDefault();
         }
 
         /// <summary>
@@ -262,8 +261,8 @@ namespace SytaRen.Screen.Controller
         /// <returns>The current screen after popping the current screen or the same screen, if it is the first</returns>
         public IGuiScreen PopScreen(bool refreshPrevious = true)
         {
-            // Reads screens[0] before any check, so popping an empty stack throws here.
-            Debug.LogFormat("Popped Screen ({0}): Size: {1} -> {2}\n{3}", screens[0].GetType().ToString(), screens.Count, screens.Count - 1, ScreensToString());
+            // An empty stack pops nothing and gives null.
+            Debug.LogFormat("Popped Screen ({0}): Size: {1} -> {2}\n{3}", screens.FirstOrDefault()?.GetType().ToString(), screens.Count, screens.Count - 1, ScreensToString());
             // The whole block comes off together, so a screen is never left behind without its
             // required subscreens.
             var block = GetTopBlock();
@@ -412,8 +411,8 @@ namespace SytaRen.Screen.Controller
                 shownFirst = true;
             }
 
-            // Should never be 0, but enough to be sure!
-            if (screens.Count > 1)
+            // Pops the top screen only when it is not in one block with the last one.
+            if (screens.Count > GetTopBlock().Count)
             {
                 // Here we know the length is 2
                 // Don't pop the last screen, but make it visible
@@ -421,13 +420,12 @@ namespace SytaRen.Screen.Controller
             }
             else
             {
-                // 0 or 1, no pop, but make the last one visible
-                screens.Last().Show();
+                // 0, 1 or one block, no pop, but make the last one visible
+                screens.LastOrDefault()?.Show();
             }
 
-            // Throws if the stack is empty, after the earlier branch has already called Show on
-            // it.
-            var lastScreen = screens.Last();
+            // Null when the stack is empty.
+            var lastScreen = screens.LastOrDefault();
             return lastScreen;
         }
 
