@@ -108,6 +108,16 @@ namespace SytaRen.Tests.Screens
         }
 
         [Fact]
+        public void WithoutStoredSettings_TheBooksAreListed_AndAChosenOneIsSaved()
+        {
+            var wizard = Open(null);
+
+            wizard.GetWizardComponent<GuiWizBookSelector>(ReadingSettingsWizardController.COMP_BOOK_SELECTOR).ChangeBookSelection(books[0], true);
+            Assert.True(Complete(wizard));
+            Assert.Equal(new long[] { 1 }, completed.BookOptions);
+        }
+
+        [Fact]
         public void ChosenOptions_BecomeTheSettings()
         {
             var wizard = Open(Stored());
@@ -144,9 +154,12 @@ namespace SytaRen.Tests.Screens
         {
             var wizard = Open(Stored());
             var help = wizard.GetWizardComponent<GuiWizHelpModes>("help");
+            IEnumerable<ReadingHelp> selection = null;
+            help.OnSelectionChanged.AddListener(h => selection = h);
 
             help.GetComponentsInChildren<Button>(true).Single(b => b.GetComponent<TMP_Text>()?.text == "readinghelp.signlanguage").onClick.Invoke();
 
+            Assert.Equal(new[] { ReadingHelpType.Word, ReadingHelpType.SignLanguage }, selection.Select(h => h.GetHelpType()).OrderBy(h => h));
             Assert.True(Complete(wizard));
             Assert.Equal(new[] { ReadingHelpType.Word, ReadingHelpType.SignLanguage }, completed.AllowedHelp.OrderBy(h => h));
         }

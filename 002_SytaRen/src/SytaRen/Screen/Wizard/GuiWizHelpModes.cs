@@ -169,6 +169,7 @@ namespace SytaRen.Screen.Wizard
 		/// <returns>En IEnumerable af ReadingHelp hvor hver værdi repræsenterer en valgt ReadingHelp'er.</returns>
 		public IEnumerable<ReadingHelp> GetToggledHelp()
 		{
+			Start();
 			// Aids come back in the order of the dictionary, not in the order of helpOptions.
 			return helpToggles.Where(kv => kv.Value.isOn).Select(kv => helpOptions.First(h => h.GetHelpType() == kv.Key));
 		}
@@ -195,9 +196,7 @@ namespace SytaRen.Screen.Wizard
 					queue.Enqueue(hType);
 				}
 			}
-			// Listeners receive every available aid, not only the ones that are ticked; use
-			// GetToggledHelp to read the selection.
-			OnSelectionChanged.Invoke(GetAvailableHelp());
+			OnSelectionChanged.Invoke(GetToggledHelp());
 		}
 
 		/// <summary>Henter alle de toggled ID'er fra de togglede readinghelps.</summary>

@@ -298,11 +298,11 @@ namespace SytaRen.Screen.Wizard
 
 				yield return 0;
                 // Pre-selects the stored book ids.
-                bookSelector.SetBooks(visibleBooks, settings.BookOptions);
+                bookSelector.SetBooks(visibleBooks, settings?.BookOptions);
                 bookSelector.SetReadingSettingsController(() => GetCurrentReadingSettings(wizard));
                 // Sets the clear button for the preselection, since the selection event has not
                 // fired yet.
-                UpdateBooksClearButtonLabel(bookClearButton, settings.BookOptions?.Count ?? 0);
+                UpdateBooksClearButtonLabel(bookClearButton, settings?.BookOptions?.Count ?? 0);
                 bookSelector.OnSelectionChanged.AddListener(i => UpdateSummaryLabels(wizard));
                 wizard.GetWizardComponent<TMP_Dropdown>("ddStart").onValueChanged.AddListener(i => UpdateSummaryLabels(wizard));
                 var help = wizard.GetWizardComponent<GuiWizHelpModes>("help");
@@ -362,9 +362,9 @@ namespace SytaRen.Screen.Wizard
                 btnFilterClear.gameObject.SetActive(!bookFilters.IsClear);
 
                 yield return 0;
-                bookSelector.SetBooks(visibleBooks, settings.WebBookOptions);
+                bookSelector.SetBooks(visibleBooks, settings?.WebBookOptions);
                 bookSelector.SetReadingSettingsController(() => GetCurrentReadingSettings(wizard));
-                UpdateBooksClearButtonLabel(bookClearButton, settings.WebBookOptions?.Count ?? 0);
+                UpdateBooksClearButtonLabel(bookClearButton, settings?.WebBookOptions?.Count ?? 0);
                 bookSelector.OnSelectionChanged.AddListener(i => UpdateSummaryLabels(wizard));
                 // The web tab only reacts to its own selection; other controls already refresh the
                 // summary through the listeners set for the first tab.
