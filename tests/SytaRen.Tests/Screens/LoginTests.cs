@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using SytaRen.Loading;
 using SytaRen.Screen;
 using SytaRen.Services;
+using SytaRen.TransferModel.Basic;
 using SytaRen.TransferModel.Customer;
 using SytaRen.TransferModel.Enum;
 using SytaRen.TransferModel.User;
@@ -45,6 +47,36 @@ namespace SytaRen.Tests.Screens
                 button.onClick.Invoke();
                 Assert.True(scene.StepUntil(() => scene.Top<GuiBookSelection>() != null));
                 Assert.Equal(7, scene.Container.Resolve<ILoginManager>().CurrentUser.Id);
+            }
+        }
+
+        [Fact]
+        public void NewPasswordThatTheServerRefuses_EndsTheLoading_AndIsNotToldAsChanged()
+        {
+            using (var scene = new ProgramScene())
+            {
+                var user = new User { Id = 7, Username = "ida", Institutions = { new Institution { Id = 2, Name = "Nord", District = new District { Id = 1 } } } };
+                user.Notices.Add(new JsonTuple<UserNotice, string>(UserNotice.PasswordResetRequired, null));
+                int updates = 0;
+                scene.Server.On("connect/token", _ => ProgramScene.LocalServer.Token(7));
+                scene.Server.On("api/v1/user", _ => new[] { user });
+                scene.Server.On("api/v1/account/update", _ => { updates++; return new ProgramScene.LocalServer.Status { Code = 400 }; });
+                var form = scene.StartAtLogin().GetComponentInChildren<LocalLogin>();
+                var fields = form.GetComponentsInChildren<TMP_InputField>();
+                fields[0].text = "ida";
+                fields[1].text = "gammel";
+                form.GetComponentInChildren<Button>().onClick.Invoke();
+                Assert.True(scene.StepUntil(() => scene.Top<GuiWizard.GuiWizard>() != null), "the new password is asked for");
+                EngineLoop.Step();
+                var wizard = scene.Top<GuiWizard.GuiWizard>();
+                wizard.GetWizardComponent<TMP_InputField>("inputPassword").text = "abcdef";
+                wizard.GetWizardComponent<TMP_InputField>("inputPasswordRepeat").text = "abcdef";
+                wizard.GetComponentsInChildren<Button>(true).First(b => b.name == "buttonComplete").onClick.Invoke();
+
+                var loading = scene.Container.Resolve<GuiLoading>();
+                Assert.True(scene.StepUntil(() => updates == 1 && !loading.IsLoading()), "the refused change ends the loading");
+                var told = ((Toast)scene.Container.Resolve<IToast>()).GetComponentsInChildren<TMP_Text>(true).First(t => t.name == "Label");
+                Assert.NotEqual("toast.passwordchanged", told.text);
             }
         }
 
